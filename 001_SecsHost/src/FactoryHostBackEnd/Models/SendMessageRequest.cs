@@ -1,0 +1,7 @@
+namespace FactoryHostBackEnd.Models
+{
+    public class SendMessageRequest
+    {
+        public string? DeviceName { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using FactoryHostBackEnd.Models;
+
+namespace FactoryHostBackEnd.Interfaces;
+public interface ISecsConnectionService
+{
+    Task<SECSConnection> AddOrUpdateConnectionAsync(SECSConnectionParameter parameter, bool isActive);
+    Task<SECSConnection?> GetConnectionAsync(string connectionName);
+    Task<List<SECSConnection>> GetAllConnectionsAsync();
+    Task DeleteConnectionAsync(string connectionName);
+    Task UpdateConnectionStatusAsync(string connectionName, bool isActive);
+}

@@ -1,0 +1,7 @@
+namespace SecsHost.Mcp.Session;
+
+public enum EventAlarmKind
+{
+    Event,
+    Alarm
+}

@@ -46,12 +46,12 @@ public class SecsMessage
     {
     }
 
-    public SecsMessage(int stream, int function, SecsValue? body, bool expectsReply, int transactionId)
+    public SecsMessage(int stream, int function, SecsValue? body, bool wbit, int transactionId)
     {
         Stream = stream;
         Function = function;
         Body = body;
-        ExpectsReply = expectsReply;
+        ExpectsReply = wbit;
         TransactionId = transactionId;
     }
 

@@ -92,3 +92,55 @@ public class SdkConfiguration
         return Agents.Where(a => a.Enabled).ToList();
     }
 }
+
+public class ServiceConfig
+{
+    public string Name { get; set; } = string.Empty;
+    public int Priority { get; set; } = 3;
+    public bool Critical { get; set; }
+    public int Port { get; set; }
+    public string ExecutablePath { get; set; } = string.Empty;
+    public string HealthEndpoint { get; set; } = "/health";
+    public bool AutoStart { get; set; } = true;
+    public string Description { get; set; } = string.Empty;
+    public List<string> Dependencies { get; set; } = new();
+}
+
+public class AgentConfig
+{
+    public string Name { get; set; } = string.Empty;
+    public string DisplayName { get; set; } = string.Empty;
+    public string Description { get; set; } = string.Empty;
+    public string AssemblyPath { get; set; } = string.Empty;
+    public bool Enabled { get; set; }
+    public string AIPatterns { get; set; } = string.Empty;
+    public string RequiredServices { get; set; } = string.Empty;
+    public Dictionary<string, string> Configuration { get; set; } = new();
+}
+
+public class OllamaConfig
+{
+    public string BaseUrl { get; set; } = "http://localhost:11434";
+    public string DefaultModel { get; set; } = "gemma3:270m";
+    public int TimeoutSeconds { get; set; } = 90;
+    public int MaxRetries { get; set; } = 3;
+}
+
+public class LoggingConfig
+{
+    public string LogLevel { get; set; } = "Information";
+    public string LogPath { get; set; } = ".\\Logs";
+    public int MaxLogFileSizeMB { get; set; } = 10;
+    public int RetainLogDays { get; set; } = 30;
+    public bool EnableConsoleLogging { get; set; } = true;
+    public bool EnableFileLogging { get; set; } = true;
+}
+
+public class SecurityConfig
+{
+    public string JwtSecretKey { get; set; } = string.Empty;
+    public int JwtExpiryHours { get; set; } = 8;
+    public int RefreshTokenExpiryDays { get; set; } = 7;
+    public int MaxFailedLoginAttempts { get; set; } = 5;
+    public int AccountLockoutMinutes { get; set; } = 15;
+}

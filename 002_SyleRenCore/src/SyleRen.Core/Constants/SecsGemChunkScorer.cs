@@ -410,28 +410,3 @@ public static class SecsGemChunkScorer
         return breakdown;
     }
 }
-
-public class SecsGemScoreBreakdown
-{
-    public List<string> HighConfidenceMatches { get; set; } = new();
-    public List<string> MediumConfidenceMatches { get; set; } = new();
-    public List<string> LowConfidenceMatches { get; set; } = new();
-    public List<string> NegativeMatches { get; set; } = new();
-
-    public int HighConfidenceScore { get; set; }
-    public int MediumConfidenceScore { get; set; }
-    public int LowConfidenceScore { get; set; }
-    public int NegativeScore { get; set; }
-    public int StructuralBonus { get; set; }
-    public int TotalScore { get; set; }
-
-    public List<string> StreamFunctions { get; set; } = new();
-    public bool HasSemiStandards { get; set; }
-    public bool HasDataItemIds { get; set; }
-    public bool HasGemStates { get; set; }
-    public bool HasSecsDataTypes { get; set; }
-    public bool HasMessageStructure { get; set; }
-
-    public string? PrimaryCategory { get; set; }
-    public Dictionary<string, int> Categories { get; set; } = new();
-}

@@ -1,3 +1,4 @@
+using AlarmNote = SyleRen.Core.Services.AlarmNoteResult;
 namespace SyleRen.Core.Models;
 
 /// <summary>

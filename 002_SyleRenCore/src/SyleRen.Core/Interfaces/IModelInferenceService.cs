@@ -1,3 +1,4 @@
+using AlarmNote = SyleRen.Core.Services.AlarmNoteResult;
 using SyleRen.Core.Models.AI;
 
 namespace SyleRen.Core.Models;
@@ -40,7 +41,7 @@ public interface IModelInferenceService
     /// <param name="equipmentId">Equipment context</param>
     /// <returns>AI response</returns>
     Task<string> ContinueConversationAsync(
-        List<ChatMessage> conversationHistory,
+        List<Inference.ConversationMessage> conversationHistory,
         string newMessage,
         string equipmentId);
 

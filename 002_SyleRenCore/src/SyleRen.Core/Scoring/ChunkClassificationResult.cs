@@ -105,7 +105,7 @@ public class ChunkClassificationResult
     /// <summary>
     /// Whether this chunk was successfully classified.
     /// </summary>
-    public bool IsClassified => WinningAgent != AgentType.None;
+    public bool IsClassified => WinningAgent != AgentType.Unknown;
 
     /// <summary>
     /// Whether this classification has high confidence.

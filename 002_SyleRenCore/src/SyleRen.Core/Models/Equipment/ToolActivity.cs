@@ -28,7 +28,12 @@ public enum ToolActivityCategory
     /// <summary>
     /// Safety incident or unplanned event requiring investigation.
     /// </summary>
-    Incident
+    Incident,
+
+    /// <summary>
+    /// General state change
+    /// </summary>
+    StateChange
 }
 
 /// <summary>

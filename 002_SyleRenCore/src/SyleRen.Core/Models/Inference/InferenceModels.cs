@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using SyleRen.Core.Enums;
+using SyleRen.Core.Models.MetaController;
 
 namespace SyleRen.Core.Models.Inference
 {
@@ -313,7 +314,7 @@ namespace SyleRen.Core.Models.Inference
         public string? ProcessType { get; set; }
         public string? EquipmentType { get; set; }
         public DateTime Timestamp { get; set; } = DateTime.UtcNow;
-        public List<ChatMessage>? ConversationHistory { get; set; }
+        public List<ConversationMessage>? ConversationHistory { get; set; }
         public string? Intent { get; set; }
         public Dictionary<string, object>? SessionData { get; set; }
         public Dictionary<string, object>? Context { get; set; }

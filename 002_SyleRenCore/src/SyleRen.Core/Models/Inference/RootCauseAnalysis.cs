@@ -32,7 +32,7 @@ public class RootCauseAnalysis
     public RootCause PrimaryRootCause { get; set; } = new();
     public List<RootCause> ContributingFactors { get; set; } = new();
     public double AnalysisConfidence { get; set; }
-    public List<Evidence> SupportingEvidence { get; set; } = new();
+    public List<Diagnosis.DiagnosticEvidence> SupportingEvidence { get; set; } = new();
     public List<string> SimilarHistoricalCases { get; set; } = new();
     public List<RecommendedAction> CorrectiveActions { get; set; } = new();
     public List<RecommendedAction> PreventiveActions { get; set; } = new();

@@ -1,3 +1,5 @@
+using SyleRen.Core.Models.Inference;
+
 namespace SyleRen.Core.Models.MetaController;
 
 public class ConversationContext

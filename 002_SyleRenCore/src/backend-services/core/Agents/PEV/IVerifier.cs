@@ -8,5 +8,5 @@ public interface IVerifier
     /// <summary>
     /// Verify the step result using the verification method and confidence.
     /// </summary>
-    Task<VerificationResult> VerifyAsync(StepExecutionResult<object> result, string verificationMethod, double confidence, CancellationToken cancellationToken);
+    Task<VerificationResult<object>> VerifyAsync(StepExecutionResult<object> result, string verificationMethod, double confidence, CancellationToken cancellationToken);
 }

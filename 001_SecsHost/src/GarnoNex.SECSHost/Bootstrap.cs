@@ -46,6 +46,7 @@ public static class Bootstrap
         services.AddScoped<ISecsConnectionService, SecsConnectionService>();
         services.AddScoped<IScriptService, ScriptService>();
         services.AddSingleton<IScriptsLicenseService, ScriptsLicenseService>();
+        services.AddSingleton<IMcpLicenseService, McpLicenseService>();
         services.AddSingleton<ISecsTrafficBus, SecsTrafficBus>();
 
         services.AddScoped<ConnectionController>();

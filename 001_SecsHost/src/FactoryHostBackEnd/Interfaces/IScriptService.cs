@@ -5,7 +5,7 @@ namespace FactoryHostBackEnd.Interfaces
     /// <summary>
     /// スクリプト管理のビジネスロジックを定義するインターフェース
     /// </summary>
-    public interface IScriptService
+    public partial interface IScriptService
     {
     }
 

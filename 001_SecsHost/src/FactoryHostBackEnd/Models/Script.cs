@@ -48,7 +48,7 @@ namespace FactoryHostBackEnd.Models
     /// <summary>
     /// スクリプトの項目のデータモデル
     /// </summary>
-    public class ScriptItem
+    public partial class ScriptItem
     {
         /// <summary>
         /// 項目のID

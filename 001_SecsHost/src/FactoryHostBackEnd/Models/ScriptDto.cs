@@ -41,7 +41,7 @@ namespace FactoryHostBackEnd.Models
     /// <summary>
     /// スクリプト項目の表示用DTOクラス
     /// </summary>
-    public class ScriptItemDto
+    public partial class ScriptItemDto
     {
         /// <summary>
         /// 項目のID
@@ -101,7 +101,7 @@ namespace FactoryHostBackEnd.Models
         /// <summary>
         /// 項目の実行状態
         /// </summary>
-        public ScriptItemExecutionState ExecutionState { get; set; } = ScriptItemExecutionState.NotExecuted;
+        public ScriptItemExecutionState ExecutionState { get; set; } = ScriptItemExecutionState.Pending;
     }
 
     /// <summary>

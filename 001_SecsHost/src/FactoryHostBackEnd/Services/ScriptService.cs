@@ -16,12 +16,14 @@ namespace FactoryHostBackEnd.Services
         private readonly ILogger<ScriptService> _logger;
         private readonly ISecService _secsService;
         private readonly IScriptsLicenseService _licenseService;
+        private readonly ISecsTrafficBus _trafficBus;
         private static int _fireAndForgetRunning;
         private static readonly Random _tidRandom = new Random();
         private static readonly ConcurrentDictionary<int, ScriptExecutionHandle> _runningExecutions = new ConcurrentDictionary<int, ScriptExecutionHandle>();
 
-        public ScriptService(JsonDataStore store, ILogger<ScriptService> logger, ISecService secsService, IScriptsLicenseService licenseService)
+        public ScriptService(JsonDataStore store, ILogger<ScriptService> logger, ISecService secsService, IScriptsLicenseService licenseService, ISecsTrafficBus trafficBus)
         {
+            _trafficBus = trafficBus;
             _store = store;
             _logger = logger;
             _secsService = secsService;
@@ -277,6 +279,9 @@ namespace FactoryHostBackEnd.Services
         public async Task<ScriptExecutionSummary> ExecuteScriptAsync(int id, bool dryRun = false, string? connectionName = null)
         {
             Interlocked.Increment(ref _fireAndForgetRunning);
+            var handle = new ScriptExecutionHandle(singleStepMode: false);
+            var registered = _runningExecutions.TryAdd(id, handle);
+            var cancellationToken = handle.Cancellation.Token;
             try
             {
             var summary = new ScriptExecutionSummary
@@ -314,11 +319,17 @@ namespace FactoryHostBackEnd.Services
 
                 foreach (var item in orderedItems)
                 {
-                    var itemResult = await ExecuteScriptItemAsync(item, dryRun, connectionName);
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        summary.Status = ScriptExecutionStatus.Cancelled;
+                        summary.ErrorMessage = $"Execution stopped before item {item.OrderPosition}";
+                        break;
+                    }
+                    var itemResult = await ExecuteScriptItemAsync(item, dryRun, connectionName, cancellationToken);
                     summary.ItemResults.Add(itemResult);
                     if (itemResult.Status == ScriptItemExecutionStatus.Failed)
                     {
-                        summary.Status = ScriptExecutionStatus.Failed;
+                        summary.Status = cancellationToken.IsCancellationRequested ? ScriptExecutionStatus.Cancelled : ScriptExecutionStatus.Failed;
                         summary.ErrorMessage = $"Execution failed at item {item.OrderPosition}: {itemResult.ErrorMessage}";
                         break;
                     }
@@ -343,6 +354,7 @@ namespace FactoryHostBackEnd.Services
             }
             finally
             {
+                if (registered) ReleaseExecutionHandle(id, handle); else handle.Dispose();
                 Interlocked.Decrement(ref _fireAndForgetRunning);
             }
         }
@@ -350,7 +362,7 @@ namespace FactoryHostBackEnd.Services
         public async Task<bool> StopScriptExecutionAsync(int id)
         {
             _logger.LogInformation("Stop request for script execution: {ScriptId}", id);
-            return await Task.FromResult(true);
+            return await StopControlledExecutionAsync(id, _trafficBus);
         }
 
         /// <summary>True while any controlled or direct script execution is running.</summary>
@@ -789,7 +801,7 @@ namespace FactoryHostBackEnd.Services
 
                     string templateIndicator = isTemplateMessage ? $"[Template: {item.TemplateName}]" : "";
                     var tx_message = $"S{message.StreamNumber}F{message.FunctionNumber} ({message.Name}){templateIndicator} <LIST />";
-                    await hubContext.Clients.All.SendAsync("MessageSent", "Tx", $"{tx_message}|TID:{currentTid}", DateTime.UtcNow, cancellationToken);
+                    await hubContext.Clients.All.SendAsync("MessageSent", "Tx", $"{tx_message}|TID:{currentTid}", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
 
                     if (secsResult.Success)
                     {
@@ -797,20 +809,20 @@ namespace FactoryHostBackEnd.Services
 
                         if (!string.IsNullOrEmpty(secsResult.Response) && secsResult.Response != "Message sent successfully")
                         {
-                            await hubContext.Clients.All.SendAsync("MessageSent", "Rx", secsResult.Response, DateTime.UtcNow, cancellationToken);
+                            await hubContext.Clients.All.SendAsync("MessageSent", "Rx", secsResult.Response, DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                             if (result.ReplyStatus == ReplyValidationStatus.S9Error)
                             {
-                                await hubContext.Clients.All.SendAsync("MessageSent", "Error", $"S9 Error detected in reply: {secsResult.Response}", DateTime.UtcNow, cancellationToken);
+                                await hubContext.Clients.All.SendAsync("MessageSent", "Error", $"S9 Error detected in reply: {secsResult.Response}", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                             }
                             else if (result.ReplyStatus == ReplyValidationStatus.Timeout)
                             {
-                                await hubContext.Clients.All.SendAsync("MessageSent", "Error", "Timeout: No reply received", DateTime.UtcNow, cancellationToken);
+                                await hubContext.Clients.All.SendAsync("MessageSent", "Error", "Timeout: No reply received", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                             }
                         }
                         else if (message.ExpectsReply)
                         {
                             var defaultReply = $"S{message.StreamNumber}F{message.FunctionNumber + 1} <LIST><ASC /></LIST>";
-                            await hubContext.Clients.All.SendAsync("MessageSent", "Rx", $"{defaultReply}|TID:{currentTid}", DateTime.UtcNow, cancellationToken);
+                            await hubContext.Clients.All.SendAsync("MessageSent", "Rx", $"{defaultReply}|TID:{currentTid}", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                             result.ReplyStatus = ReplyValidationStatus.Success;
                         }
                         else
@@ -851,16 +863,16 @@ namespace FactoryHostBackEnd.Services
                 }
                 else if (item.Type == ScriptItemType.Delay && item.DelayMs.HasValue)
                 {
-                    await hubContext.Clients.All.SendAsync("MessageSent", "Info", $"Waiting {item.DelayMs}ms...", DateTime.UtcNow, cancellationToken);
+                    await hubContext.Clients.All.SendAsync("MessageSent", "Info", $"Waiting {item.DelayMs}ms...", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                     await Task.Delay(item.DelayMs.Value, cancellationToken);
-                    await hubContext.Clients.All.SendAsync("MessageSent", "Info", "Delay completed", DateTime.UtcNow, cancellationToken);
+                    await hubContext.Clients.All.SendAsync("MessageSent", "Info", "Delay completed", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                     result.Status = ScriptItemExecutionStatus.Completed;
                     result.ReplyStatus = ReplyValidationStatus.NoReplyExpected;
                 }
                 else if (item.Type == ScriptItemType.Script && item.ChildScriptId.HasValue)
                 {
                     var childName = item.ChildScript?.Name ?? $"Script {item.ChildScriptId}";
-                    await hubContext.Clients.All.SendAsync("MessageSent", "Info", $"Executing nested script '{childName}'...", DateTime.UtcNow, cancellationToken);
+                    await hubContext.Clients.All.SendAsync("MessageSent", "Info", $"Executing nested script '{childName}'...", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                     ScriptExecutionHandle? ownerHandle = _runningExecutions.TryGetValue(ownerScriptId, out var registeredHandle)
                         ? registeredHandle
                         : null;
@@ -1180,7 +1192,7 @@ namespace FactoryHostBackEnd.Services
             item.OrderPosition = newPosition;
         }
 
-        private async Task<ScriptItemExecutionResult> ExecuteScriptItemAsync(ScriptItem item, bool dryRun, string? connectionName)
+        private async Task<ScriptItemExecutionResult> ExecuteScriptItemAsync(ScriptItem item, bool dryRun, string? connectionName, CancellationToken cancellationToken)
         {
             var result = new ScriptItemExecutionResult
             {
@@ -1203,6 +1215,8 @@ namespace FactoryHostBackEnd.Services
                     switch (item.Type)
                     {
                         case ScriptItemType.Message:
+                            if (!item.MessageId.HasValue && !string.IsNullOrEmpty(item.TemplateName))
+                                return await ExecuteScriptItemWithUpdatesAsync(item, item.ScriptId, connectionName ?? string.Empty, _trafficBus, cancellationToken, singleStepMode: false);
                             if (item.MessageId.HasValue)
                             {
                                 if (string.IsNullOrEmpty(connectionName))
@@ -1282,7 +1296,7 @@ namespace FactoryHostBackEnd.Services
                             if (item.DelayMs.HasValue && item.DelayMs.Value > 0)
                             {
                                 _logger.LogInformation("Delaying execution for {DelayMs}ms", item.DelayMs.Value);
-                                await Task.Delay(item.DelayMs.Value);
+                                await Task.Delay(item.DelayMs.Value, cancellationToken);
                                 result.Result = $"Delayed for {item.DelayMs}ms";
                                 result.Status = ScriptItemExecutionStatus.Completed;
                             }

@@ -36,7 +36,7 @@ namespace FactoryHostBackEnd.Helpers
             };
 
         // Convert ScriptItem -> ScriptItemDto
-        public static ScriptItemDto ToDto(ScriptItem i) =>
+        public static ScriptItemDto ToDto(this ScriptItem i) =>
             new ScriptItemDto
             {
                 Id = i.Id,
@@ -55,7 +55,7 @@ namespace FactoryHostBackEnd.Helpers
             };
 
         // Convert Script -> ScriptDto
-        public static ScriptDto ToDto(Script s) =>
+        public static ScriptDto ToDto(this Script s) =>
             new ScriptDto
             {
                 Id = s.Id,
@@ -67,7 +67,7 @@ namespace FactoryHostBackEnd.Helpers
             };
 
         // Convert IEnumerable<Script> -> IEnumerable<ScriptDto>
-        public static IEnumerable<ScriptDto> ToDto(IEnumerable<Script> scripts) =>
+        public static IEnumerable<ScriptDto> ToDto(this IEnumerable<Script> scripts) =>
             scripts.Select(ToDto).ToList();
     }
 }

@@ -803,7 +803,7 @@ namespace FactoryHostBackEnd.Services
                 string bodyStr = body?.ToString() ?? string.Empty;
                 string messageLabel = $"S{stream}F{function} ({bodyStr})|TID:{transactionId}";
                 await bus.Clients.All.SendAsync(
-                    "MessageSent", direction, messageLabel, DateTime.UtcNow.ToString("O"))
+                    "MessageSent", direction, messageLabel, DateTime.Now.ToString("HH:mm:ss.fff"))
                     .ConfigureAwait(false);
             }
             catch (Exception ex)

@@ -3,7 +3,7 @@ using FactoryHostBackEnd.Models;
 
 namespace FactoryHostBackEnd.Interfaces;
 
-public interface IScriptService
+public partial interface IScriptService
 {
     // Core CRUD operations
     Task<ScriptDto?> GetScriptByIdAsync(int id);

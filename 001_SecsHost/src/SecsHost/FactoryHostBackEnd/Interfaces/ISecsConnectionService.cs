@@ -3,7 +3,7 @@ using FactoryHostBackEnd.Models;
 namespace FactoryHostBackEnd.Interfaces;
 public interface ISecsConnectionService
 {
-    Task<SECSConnection> AddOrUpdateConnectionAsync(SECSConnectionParameter parameter, bool isActive);
+    Task<SECSConnection> AddOrUpdateConnectionAsync(SECSConnectionParameter parameter, bool updateWhenConnected);
     Task<SECSConnection?> GetConnectionAsync(string connectionName);
     Task<List<SECSConnection>> GetAllConnectionsAsync();
     Task DeleteConnectionAsync(string connectionName);

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using FactoryHostBackEnd.Models;
-using FactoryHostBackEnd.DTO;
 using FactoryHostBackEnd.Database;
-using FactoryHostBackEnd.Validator;
 
 namespace FactoryHostBackEnd.Controllers
 {

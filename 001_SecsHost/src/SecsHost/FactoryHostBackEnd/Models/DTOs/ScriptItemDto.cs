@@ -3,19 +3,12 @@ using System;
 namespace FactoryHostBackEnd.Models;
 
 /// <summary>
-/// Data transfer object for ScriptItem entities
+/// Data transfer object for ScriptItem entities (fields beyond the fuller
+/// copy in FactoryHostBackEnd/Models/ScriptDto.cs)
 /// </summary>
-public class ScriptItemDto
+public partial class ScriptItemDto
 {
-    public int Id { get; set; }
     public int ScriptId { get; set; }
-    public int OrderPosition { get; set; }
-    public ScriptItemType Type { get; set; }
-    public string? TemplateName { get; set; }
-    public string? MessageName { get; set; }
     public int? Stream { get; set; }
     public int? Function { get; set; }
-    public int? MessageId { get; set; }
-    public int? ChildScriptId { get; set; }
-    public int? DelayMs { get; set; }
 }

@@ -29,9 +29,13 @@ namespace SyleRen.Core.Configuration
             "SyleRen.Config.template.xml"
         );
 
+        // Root of the writable runtime config, backups and logs (tests point it at a temporary folder)
+        internal static string ProgramDataRoot { get; set; } =
+            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+
         // Runtime config location (writable, persists across updates)
-        private static readonly string RuntimeConfigPath = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+        private static string RuntimeConfigPath => Path.Combine(
+            ProgramDataRoot,
             "GARNONEX",
             "SyleRen",
             "Config",
@@ -39,8 +43,8 @@ namespace SyleRen.Core.Configuration
         );
 
         // Backup directory for config versions
-        private static readonly string BackupDirectory = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+        private static string BackupDirectory => Path.Combine(
+            ProgramDataRoot,
             "GARNONEX",
             "SyleRen",
             "Config",
@@ -48,8 +52,8 @@ namespace SyleRen.Core.Configuration
         );
 
         // Logs directory
-        private static readonly string LogsDirectory = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+        private static string LogsDirectory => Path.Combine(
+            ProgramDataRoot,
             "GARNONEX",
             "SyleRen",
             "Logs"

@@ -113,7 +113,7 @@ public class PEVEngine
 
                     response.Diagnostics.Metrics[$"step_{step.Number}_verification"] = verification;
 
-                    if (!stepResult.ExecutionCompleted)
+                    if (!stepResult.ExecutionCompleted || !verification.IsValid)
                     {
                         _logger.LogWarning("⚠️ Verification failed for step {StepNum}: {Error}",
                             step.Number, stepResult.Error);

@@ -382,8 +382,8 @@ public class ScriptsViewModel : INotifyPropertyChanged
             IsLoading = true;
             StatusMessage = $"Running script '{SelectedScript.Name}'...";
 
-            var devices = await _backend.GetConnectedDeviceNamesAsync();
-            var deviceName = devices.FirstOrDefault();
+            var devices = await _backend.GetDevicesAsync();
+            var deviceName = devices.FirstOrDefault(d => d.IsConnected)?.Name;
             if (string.IsNullOrEmpty(deviceName))
             {
                 StatusMessage = "Cannot run script: no connected device.";
@@ -873,7 +873,7 @@ public class ScriptsViewModel : INotifyPropertyChanged
             {
                 item.ExecutionState = e.Success
                     ? ScriptItemExecutionState.Completed
-                    : ScriptItemExecutionState.Fault;
+                    : ScriptItemExecutionState.Failed;
             }
         });
     }

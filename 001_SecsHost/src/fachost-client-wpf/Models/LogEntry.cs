@@ -102,12 +102,12 @@ namespace FactoryHostClient.Wpf.Models
         /// <summary>
         /// 送信者（H=Host, E=Equipment）
         /// </summary>
-        public string Sender => Direction == MessageDirection.Received ? "E" : "H";
+        public string Sender => Direction == MessageDirection.Equipment ? "E" : "H";
 
         /// <summary>
         /// 受信者（H=Host, E=Equipment）
         /// </summary>
-        public string Receiver => Direction == MessageDirection.Received ? "H" : "E";
+        public string Receiver => Direction == MessageDirection.Equipment ? "H" : "E";
 
         /// <summary>
         /// 方向表示（例: "H→E", "E→H"）

@@ -1,7 +1,6 @@
 using System.Text.Json;
 using FactoryHostBackEnd.Interfaces;
 using ModelContextProtocol.Server;
-using SecsHost.ControlIpc;
 using SecsHost.Mcp.Session;
 
 namespace SecsHost.Mcp.Licensing;

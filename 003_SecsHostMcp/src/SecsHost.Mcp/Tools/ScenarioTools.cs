@@ -80,7 +80,7 @@ public sealed class ScenarioTools
 
         var summary = await _scripts.ExecuteScriptAsync(
             script.Id,
-            debugMode: false,
+            dryRun: false,
             _session.ConnectionName).ConfigureAwait(false);
 
         var itemResults = summary.ItemResults.Select(i => new
@@ -96,7 +96,7 @@ public sealed class ScenarioTools
 
         return JsonSerializer.Serialize(new
         {
-            success = summary.Status is ScriptExecutionStatus.Completed or ScriptExecutionStatus.Stopped,
+            success = summary.Status is ScriptExecutionStatus.Completed or ScriptExecutionStatus.Cancelled,
             scriptId = summary.ScriptId,
             scriptName = summary.ScriptName,
             status = summary.Status.ToString(),

@@ -90,7 +90,7 @@ public static class GemHostOps
     ///   Caller-known ALID list (skips the wildcard and enumeration paths).
     /// </param>
     public static async Task<EnableAlarmsResult> EnableAlarmsAsync(HostSession session,
-        IReadOnlyList<uint>? explicitAlids)
+        IReadOnlyList<uint>? explicitAlids = null)
     {
         if (explicitAlids != null && explicitAlids.Count > 0)
         {
@@ -246,7 +246,7 @@ public static class GemHostOps
             else if (item is U2Value u2) outList.Add((uint)u2.Value);
             else if (item is LValue nested && nested.Value.Count > 0)
             {
-                var first = nested.Value[0];
+                var first = nested.Value.FirstOrDefault(v => v is U4Value or U2Value or U1Value);
                 uint? probe = first switch
                 {
                     U4Value x => x.Value,

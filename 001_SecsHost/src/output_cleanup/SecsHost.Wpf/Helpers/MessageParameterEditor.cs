@@ -309,7 +309,7 @@ public sealed class MessageParameterEditor
         }
     }
 
-    internal static object ParseBinaryParameterValue(string value)
+    public static object ParseBinaryParameterValue(string value)
     {
         if (string.IsNullOrWhiteSpace(value))
         {

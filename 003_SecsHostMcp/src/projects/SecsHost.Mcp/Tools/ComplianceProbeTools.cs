@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using FactoryHostBackEnd.Interfaces;
-using GarnoNex.Secs.Items;
 using GarnoNex.Secs.Values;
 using ModelContextProtocol.Server;
 using SecsHost.Mcp.Licensing;
@@ -101,7 +100,7 @@ public sealed class ComplianceProbeTools
             traceSeqRange: new { from = aytStart, to = aytEnd }));
 
         var s1f3Start = _trace.NextSequence;
-        var s1f3 = await _session.SendSmlAsync(HostSession.BuildS1F3Sml(), expectReply: true, waitReplyTimeoutMs: null).ConfigureAwait(false);
+        var s1f3 = await _session.SendSmlAsync(HostSession.BuildS1F3Sml(), expectReply: true, timeoutMs: null).ConfigureAwait(false);
         var s1f3End = _trace.NextSequence;
         findings.Add(Finding(
             "control-state-query",
@@ -133,9 +132,9 @@ public sealed class ComplianceProbeTools
         var (cfgOk, cfgDetail) = await GemHostOps.ConfigureEventReportsAsync(
             _session,
             dataId: 0,
-            defineReport: [(1u, new uint[] { 1001u })],
-            linkEventReport: [(1001u, new uint[] { 1u })],
-            enable: new[] { 1001u }).ConfigureAwait(false);
+            reports: [(1u, new uint[] { 1001u })],
+            links: [(1001u, new uint[] { 1u })],
+            enableCeids: new[] { 1001u }).ConfigureAwait(false);
         var cfgTraceEnd = _trace.NextSequence;
         findings.Add(Finding(
             "configure-event-reports",
@@ -155,13 +154,15 @@ public sealed class ComplianceProbeTools
 
         var eventStart = _events.NextSequence;
         var traceRunStart = _trace.NextSequence;
+        // The window opens before the trigger: equipment may report at once.
+        var eventWait = _events.AwaitEventAsync(1001u, timeoutMs: 8000);
 
         string triggerObs;
         string triggerVerdict;
 
         if (trigger != null)
         {
-            var execRes = await _scripts.ExecuteScriptAsync(trigger.Id, isTestRun: false, _session.ConnectionName).ConfigureAwait(false);
+            var execRes = await _scripts.ExecuteScriptAsync(trigger.Id, dryRun: false, _session.ConnectionName).ConfigureAwait(false);
             triggerObs = $"script='{trigger.Name}', status={execRes.Status}, completed={execRes.CompletedItems}/{execRes.TotalItems}";
             triggerVerdict = execRes.Status == ScriptExecutionStatus.Completed ? "Pass" : "Fail";
         }
@@ -185,9 +186,7 @@ public sealed class ComplianceProbeTools
             triggerVerdict = "Pass";
         }
 
-        var eventResult = await _events.AwaitEventAsync(
-            1001u,
-            timeoutMs: 8000).ConfigureAwait(false);
+        var eventResult = await eventWait.ConfigureAwait(false);
         var traceRunEnd = _trace.NextSequence;
         findings.Add(Finding(
             "run-trigger",
@@ -273,11 +272,14 @@ public sealed class ComplianceProbeTools
 
         var eventStart = _events.NextSequence;
         var traceRunStart = _trace.NextSequence;
+        // Both windows open before the trigger: equipment may send set and clear at once.
+        var setWait = _events.AwaitAlarmAsync(alidForSet, alarmSet: true, timeoutMs: 8000);
+        var clearWait = _events.AwaitAlarmAsync(alidForSet, alarmSet: false, timeoutMs: 8000);
         string triggerObs;
         string triggerVerdict;
         if (alarmTrigger != null)
         {
-            var execRes = await _scripts.ExecuteScriptAsync(alarmTrigger.Id, isTestRun: false, _session.ConnectionName).ConfigureAwait(false);
+            var execRes = await _scripts.ExecuteScriptAsync(alarmTrigger.Id, dryRun: false, _session.ConnectionName).ConfigureAwait(false);
             triggerObs = $"script='{alarmTrigger.Name}', status={execRes.Status}";
             triggerVerdict = execRes.Status == ScriptExecutionStatus.Completed ? "Pass" : "Fail";
         }
@@ -306,8 +308,8 @@ public sealed class ComplianceProbeTools
             triggerVerdict = "Pass";
         }
 
-        var alarmSet = await _events.AwaitAlarmAsync(alidForSet, expectSet: true, timeoutMs: 8000).ConfigureAwait(false);
-        var alarmClear = await _events.AwaitAlarmAsync(alidForSet, expectSet: false, timeoutMs: 8000).ConfigureAwait(false);
+        var alarmSet = await setWait.ConfigureAwait(false);
+        var alarmClear = await clearWait.ConfigureAwait(false);
         var traceRunEnd = _trace.NextSequence;
 
         findings.Add(Finding(

@@ -132,7 +132,7 @@ public sealed class HostSession {
     /// Send SML on the active HSMS link. When <paramref name="expectReply"/> is set, ExpectsReply is forced true.
     /// Never adjusts T3 here.
     /// </summary>
-    public async Task<SendResult> SendSmlAsync(string sml, bool expectReply, int? timeoutMs = null) {
+    public async Task<SendResult> SendSmlAsync(string sml, bool expectReply = true, int? timeoutMs = null) {
         if (!IsConnected) {
             return new SendResult {
                 Success = false,
@@ -158,7 +158,7 @@ public sealed class HostSession {
         await _sendGate.WaitAsync().ConfigureAwait(false);
         SecsMessageResult result;
         try {
-            result = await _secs.SendRawMessageAsync(ConnectionName, message, waitReply: true).ConfigureAwait(false);
+            result = await _secs.SendRawMessageAsync(ConnectionName, message, waitForReply: true).ConfigureAwait(false);
         } catch (Exception ex) when (ex is System.IO.IOException or ObjectDisposedException or InvalidOperationException or TimeoutException) {
             return new SendResult {
                 Success = false,
@@ -248,7 +248,7 @@ public sealed class HostSession {
         try {
             await _sendGate.WaitAsync().ConfigureAwait(false);
             try {
-                var result = await _secs.SendRawMessageAsync(ConnectionName, probe, waitReply: false)
+                var result = await _secs.SendRawMessageAsync(ConnectionName, probe, waitForReply: false)
                     .ConfigureAwait(false);
                 if (!result.Success) {
                     _nameResolutionNote = "S1F11 name probe send failed; numeric SVIDs will be returned. "
@@ -305,7 +305,7 @@ public sealed class HostSession {
     };
 
     /// <summary>Build an S1F3 status-variable request for the given SVIDs.</summary>
-    public static string BuildS1F3Sml(IReadOnlyList<uint> svids) {
+    public static string BuildS1F3Sml(IReadOnlyList<uint>? svids = null) {
         var sb = new System.Text.StringBuilder();
         sb.Append("S1F3 W\n");
         if (svids == null || svids.Count == 0) {

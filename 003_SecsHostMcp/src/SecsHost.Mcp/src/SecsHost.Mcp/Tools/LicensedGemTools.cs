@@ -363,7 +363,7 @@ public sealed class LicensedGemTools
                     alids.Add(u2.Value);
                     break;
                 case LValue row when row.Value.Count > 0:
-                    uint? first = row.Value[0] switch
+                    uint? first = row.Value.FirstOrDefault(v => v is U4Value or U2Value or U1Value) switch
                     {
                         U4Value u4 => u4.Value,
                         U2Value u2 => u2.Value,

@@ -387,7 +387,7 @@ public sealed class WaferProcessingViewModel : INotifyPropertyChanged, IDisposab
         CurrentPhase = $"Wafer {slotNo}: UpdateSubstrateObject (load)";
         if (!await SendTemplateAsync(
                 "GSR_UpdateSubstrateObject_Load",
-                WaferFlowMessageBuilder.BuildUpdateSubstrateObjectBody(session, slotNo, processState: 0),
+                WaferFlowMessageBuilder.BuildUpdateSubstrateObjectBody(session, slotNo, substProcState: 0),
                 ct))
             return false;
 
@@ -426,7 +426,7 @@ public sealed class WaferProcessingViewModel : INotifyPropertyChanged, IDisposab
         CurrentPhase = $"Wafer {slotNo}: UpdateSubstrateObject (processed)";
         if (!await SendTemplateAsync(
                 "GSR_UpdateSubstrateObject_Processed",
-                WaferFlowMessageBuilder.BuildUpdateSubstrateObjectBody(session, slotNo, processState: 2),
+                WaferFlowMessageBuilder.BuildUpdateSubstrateObjectBody(session, slotNo, substProcState: 2),
                 ct))
             return false;
 

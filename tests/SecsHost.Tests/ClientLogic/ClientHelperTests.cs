@@ -1,0 +1,63 @@
+using System.Text.Json;
+using FactoryHostBackEnd.Models;
+using FactoryHostClient.Wpf.Helpers;
+using FactoryHostClient.Wpf.Models;
+using FactoryHostClient.Wpf.Services;
+using FactoryHostClient.Wpf.ViewModels;
+using GarnoNex.Secs.Values;
+
+namespace SecsHost.Tests.ClientLogic;
+
+public class ClientHelperTests
+{
+    [Fact]
+    public void Body_types_cross_from_the_back_ends_numbers_to_the_clients_names_and_back()
+    {
+        var shown = Enumerable.Range(0, 16).Select(n =>
+            JsonSerializer.Deserialize<SecsMessageBodyDto>(JsonSerializer.Serialize(new SECSMessageBodyDto { DataType = (SecsValueType)n }))!).ToList();
+        Assert.Equal("Any I1 I2 I4 I8 U1 U2 U4 U8 F4 F8 A W Bo Bi L", string.Join(" ", shown.Select(b => b.DataType)));
+        Assert.Equal(Enumerable.Range(0, 16), shown.Select(b =>
+            (int)JsonSerializer.Deserialize<SECSMessageBodyDto>(JsonSerializer.Serialize(b))!.DataType));
+    }
+
+    [Fact]
+    public void The_link_owner_hint_is_kept_in_the_data_directory()
+    {
+        using var host = new TestHost();
+        Assert.Equal(McpLinkOwnerValues.Idle, McpLinkOwnerHintStore.Load().Owner);
+
+        McpLinkOwnerHintStore.Save(new McpLinkOwnerHint { Owner = McpLinkOwnerValues.Mcp, YieldedConnectionName = "EQ" });
+        Assert.Equal(Path.Combine(host.Dir, "data", McpLinkOwnerHintStore.FileName), McpLinkOwnerHintStore.FilePath);
+        var hint = McpLinkOwnerHintStore.Load();
+        Assert.Equal((McpLinkOwnerValues.Mcp, "EQ"), (hint.Owner, hint.YieldedConnectionName));
+    }
+
+    [Fact]
+    public void Templates_sort_by_stream_then_function_as_numbers_then_name()
+    {
+        var templates = new[] { "S10F1 a", "S2F41 a", "S2F3 b", "S2F3 a", "S1F13 a" }
+            .Select(s => new MessageTemplateSample { StreamFunction = s.Split(' ')[0], Name = s }).ToList();
+        templates.Sort(new StreamFunctionComparer().Compare);
+        Assert.Equal(["S1F13 a", "S2F3 a", "S2F3 b", "S2F41 a", "S10F1 a"], templates.Select(t => t.Name));
+    }
+
+    [Fact]
+    public void Equipment_constant_namelist_entries_are_mapped_with_or_without_a_leading_count()
+    {
+        (string, string)[] plain = [("U4", "7"), ("A", "Speed"), ("U4", "0"), ("U4", "9"), ("U4", "3"), ("A", "rpm")];
+        var entry = SecsEcNamelistParser.TryMapEntry(plain, 0)!;
+        Assert.Equal(("7", "Speed", "0", "9", "3", "rpm", "OK"), (entry.Ecid, entry.Name, entry.Min, entry.Max, entry.Default, entry.Units, entry.Status));
+
+        (string, string)[] counted = [("U1", "5"), ("A", "EC7"), ("A", "Speed"), ("U4", "0"), ("U4", "9"), ("U4", "3")];
+        entry = SecsEcNamelistParser.TryMapEntry(counted, 1)!;
+        Assert.Equal(("EC7", "Speed", "3", ""), (entry.Ecid, entry.Name, entry.Default, entry.Units));
+        Assert.Equal("Partial", SecsEcNamelistParser.TryMapEntry([("U4", "7"), ("A", "Speed")], 2)!.Status);
+    }
+
+    [Fact]
+    public void Log_entries_read_equipment_messages_as_sent_from_E_to_H()
+    {
+        Assert.Equal("E→H", new LogEntry { Direction = MessageDirection.Equipment }.DirectionLabel);
+        Assert.Equal("H→E", new LogEntry { Direction = MessageDirection.Host }.DirectionLabel);
+    }
+}

@@ -26,6 +26,7 @@ builder.Services.AddSingleton(backEnd.GetRequiredService<IScriptService>());
 builder.Services.AddSingleton<IMcpLicenseService, McpLicenseService>();
 builder.Services.AddSingleton<McpLicenseGate>();
 builder.Services.AddSingleton<HostSession>();
+builder.Services.AddSingleton<DesktopHostLink>(sp => new DesktopHostLink(sp.GetRequiredService<HostSession>()));
 // The buffers subscribe in their constructors: created now, before any traffic.
 builder.Services.AddSingleton(new TraceBuffer(backEnd.GetRequiredService<ISecsTrafficBus>()));
 builder.Services.AddSingleton(new EventBuffer(secs, HostSession.DefaultConnectionName));

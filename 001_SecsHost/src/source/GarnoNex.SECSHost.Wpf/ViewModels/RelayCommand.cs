@@ -3,7 +3,8 @@ using System.Windows.Input;
 namespace FactoryHostClient.Wpf.ViewModels;
 
 /// <summary>
-/// ICommand over a delegate; RaiseCanExecuteChanged tells bound controls to query CanExecute again.
+/// ICommand over a delegate. CanExecuteChanged follows WPF's CommandManager, so the view models'
+/// CommandManager.InvalidateRequerySuggested() and RaiseCanExecuteChanged both re-query CanExecute.
 /// </summary>
 public class RelayCommand : ICommand
 {
@@ -16,13 +17,17 @@ public class RelayCommand : ICommand
         _canExecute = canExecute;
     }
 
-    public event EventHandler? CanExecuteChanged;
+    public event EventHandler? CanExecuteChanged
+    {
+        add => CommandManager.RequerySuggested += value;
+        remove => CommandManager.RequerySuggested -= value;
+    }
 
     public bool CanExecute(object? parameter) => _canExecute?.Invoke(parameter) ?? true;
 
     public void Execute(object? parameter) => _execute(parameter);
 
-    public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+    public void RaiseCanExecuteChanged() => CommandManager.InvalidateRequerySuggested();
 }
 
 /// <summary>
@@ -40,7 +45,11 @@ public class AsyncRelayCommand : ICommand
         _canExecute = canExecute;
     }
 
-    public event EventHandler? CanExecuteChanged;
+    public event EventHandler? CanExecuteChanged
+    {
+        add => CommandManager.RequerySuggested += value;
+        remove => CommandManager.RequerySuggested -= value;
+    }
 
     public bool CanExecute(object? parameter) => !_isExecuting && (_canExecute?.Invoke(parameter) ?? true);
 
@@ -60,5 +69,5 @@ public class AsyncRelayCommand : ICommand
         }
     }
 
-    public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+    public void RaiseCanExecuteChanged() => CommandManager.InvalidateRequerySuggested();
 }

@@ -113,11 +113,15 @@ public class BackEndJobsTests
         await Send(33, L(new U4Value(1), L(L(new U4Value(1), L(new U4Value(4))))));
         await Send(35, L(new U4Value(1), L(L(new U4Value(10), L(new U4Value(1))), L(new U4Value(11), L(new U4Value(1))))));
         await Send(37, L(new BoValue(true), L()));
+        Assert.True((await secs.SendRawMessageAsync(name, new SecsMessage(5, 3, L(new BiValue(new byte[] { 0x80 }), new U4Value(2)), true, 0))).Success);
         await Send(41, L(new AValue("DEMO-FIRE"), L()));
 
         // The equipment sends its second S6F11 only once the host's automatic S6F12 has answered the first.
-        await host.WaitForAsync(bus => bus.Count(e => e.Method == "MessageSent" && Equals(e.Args[0], "Rx")
-            && e.Args[1].ToString()!.StartsWith("S6F11")) == 2);
+        static IEnumerable<string> Received(IEnumerable<(string Method, object[] Args)> bus, string sf) => bus.Where(e => e.Method == "MessageSent" && Equals(e.Args[0], "Rx")
+            && e.Args[1].ToString()!.StartsWith(sf)).Select(e => e.Args[1].ToString()!.Split("|TID")[0]);
+        await host.WaitForAsync(bus => Received(bus, "S6F11").Count() == 2 && Received(bus, "S5F1 ").Count() == 2);
+        // The alarm's set (ALCD 0x81) and clear (0x01) read differently.
+        Assert.Equal(2, Received(host.Bus.ToArray(), "S5F1 ").Distinct().Count());
         Assert.All(host.Bus.Where(e => e.Method == "MessageSent"),
             e => Assert.Matches(@"^\d\d:\d\d:\d\d\.\d{3}$", Assert.IsType<string>(e.Args[2])));
     }

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using FactoryHostBackEnd.Interfaces;
 using ModelContextProtocol.Server;
+using SecsHost.ControlIpc;
 using SecsHost.Mcp.Session;
 
 namespace SecsHost.Mcp.Licensing;

@@ -99,7 +99,7 @@ public static class SecsMessageDisplayFormatter
     {
         try
         {
-            return $"{{Bi {binary.Value}}}";
+            return $"{{Bi {string.Join(" ", binary.Value)}}}";
         }
         catch (InvalidOperationException)
         {

@@ -23,10 +23,10 @@ builder.Services.AddSingleton(secs);
 builder.Services.AddSingleton(backEnd.GetRequiredService<ISecsTrafficBus>());
 builder.Services.AddSingleton(backEnd.GetRequiredService<IScriptsLicenseService>());
 builder.Services.AddSingleton(backEnd.GetRequiredService<IScriptService>());
-builder.Services.AddSingleton<IMcpLicenseService, McpLicenseService>();
+builder.Services.AddSingleton(backEnd.GetRequiredService<IMcpLicenseService>());
 builder.Services.AddSingleton<McpLicenseGate>();
 builder.Services.AddSingleton<HostSession>();
-builder.Services.AddSingleton<DesktopHostLink>(sp => new DesktopHostLink(sp.GetRequiredService<HostSession>()));
+builder.Services.AddSingleton<DesktopHostLink>();
 // The buffers subscribe in their constructors: created now, before any traffic.
 builder.Services.AddSingleton(new TraceBuffer(backEnd.GetRequiredService<ISecsTrafficBus>()));
 builder.Services.AddSingleton(new EventBuffer(secs, HostSession.DefaultConnectionName));

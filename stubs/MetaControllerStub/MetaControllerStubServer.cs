@@ -1,7 +1,7 @@
 // STAND-IN: the SyleRen Meta Controller server can't be had here. This is a small HTTP
 // server on 127.0.0.1 that answers the endpoints SyleRen.Core's MetaControllerClient calls
 // (agent registration, health, request metrics, processing state, process id), keeping
-// per-agent state computed from what it is sent. GET /api/routing/agents lists that state.
+// per-agent state computed from what it is sent.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
@@ -15,17 +15,12 @@ public sealed class AgentRecord
 {
     public string AgentId { get; set; } = string.Empty;
     public string DisplayName { get; set; } = string.Empty;
-    public string BaseUrl { get; set; } = string.Empty;
-    public string HandleEndpoint { get; set; } = string.Empty;
     public List<int> SupportedIntents { get; set; } = new();
-    public int Priority { get; set; }
     public bool IsHealthy { get; set; }
     public bool IsProcessing { get; set; }
     public int? ProcessId { get; set; }
     public int SuccessCount { get; set; }
     public int FailureCount { get; set; }
-    public long TotalResponseTimeMs { get; set; }
-    public double AverageResponseTimeMs => SuccessCount + FailureCount == 0 ? 0 : (double)TotalResponseTimeMs / (SuccessCount + FailureCount);
 }
 
 /// <summary>The stand-in server; port 0 picks a free port.</summary>
@@ -75,14 +70,13 @@ public sealed class MetaControllerStubServer : IDisposable
                 : null;
             (status, reply) = (context.Request.HttpMethod, path) switch
             {
-                ("GET", ["api", "routing", "agents"]) => (200, _agents.Values.ToList()),
                 ("POST", ["api", "routing", "agents", "register"]) => Register(body),
                 ("POST", ["api", "routing", "agents", var id, "health"]) =>
                     Update(id, a => a.IsHealthy = Field<bool>(body, "isHealthy")),
                 ("POST", ["api", "agents", var id, "metrics", "success"]) =>
-                    Update(id, a => { a.TotalResponseTimeMs += Field<int>(body, "responseTimeMs"); a.SuccessCount++; }),
+                    Update(id, a => a.SuccessCount++),
                 ("POST", ["api", "agents", var id, "metrics", "failure"]) =>
-                    Update(id, a => { a.TotalResponseTimeMs += Field<int>(body, "responseTimeMs"); a.FailureCount++; }),
+                    Update(id, a => a.FailureCount++),
                 ("POST", ["api", "agents", var id, "metrics", "processing"]) =>
                     Update(id, a => a.IsProcessing = Field<bool>(body, "isProcessing")),
                 ("POST", ["api", "agents", var id, "metrics", "processid"]) =>
@@ -114,10 +108,7 @@ public sealed class MetaControllerStubServer : IDisposable
         {
             AgentId = agentId,
             DisplayName = (string?)capability!["displayName"] ?? agentId,
-            BaseUrl = (string?)capability["baseUrl"] ?? string.Empty,
-            HandleEndpoint = (string?)capability["handleEndpoint"] ?? string.Empty,
             SupportedIntents = capability["supportedIntents"]?.AsArray().Select(i => (int)i!).ToList() ?? new(),
-            Priority = (int?)capability["priority"] ?? 0,
             IsHealthy = (bool?)capability["isAvailable"] ?? true
         };
         _agents[agentId] = record;

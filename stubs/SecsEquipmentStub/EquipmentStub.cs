@@ -8,6 +8,7 @@ using System.Collections.Concurrent;
 using GarnoNex.Secs;
 using GarnoNex.Secs.Hsms;
 using GarnoNex.Secs.Values;
+using static GarnoNex.Secs.Messages.SecsValueReader;
 
 namespace SecsEquipmentStub;
 
@@ -90,9 +91,9 @@ public sealed class EquipmentStub : IDisposable
 
         if ((m.Stream, m.Function) == (10, 3) && items.Count > 1)
         {
-            Send(10, 1, L(items[0], new AValue($"Equipment received: {Text(items[1])}")));
+            Send(10, 1, L(items[0], new AValue($"Equipment received: {ToText(items[1])}")));
         }
-        if ((m.Stream, m.Function) == (2, 41) && Text(items.FirstOrDefault()) == "DEMO-FIRE")
+        if ((m.Stream, m.Function) == (2, 41) && ToText(items.FirstOrDefault()!) == "DEMO-FIRE")
         {
             _ = Task.Run(FireDemo);
         }
@@ -101,7 +102,7 @@ public sealed class EquipmentStub : IDisposable
     private SecsValue RemoteCommand(List<SecsValue> items)
     {
         // HCACK 0 = acknowledged; 1 = invalid command (no RCMD given)
-        byte hcack = (byte)(Text(items.FirstOrDefault()).Length > 0 ? 0 : 1);
+        byte hcack = (byte)(ToText(items.FirstOrDefault()!).Length > 0 ? 0 : 1);
         return L(Ack(hcack), new LValue());
     }
 
@@ -147,7 +148,7 @@ public sealed class EquipmentStub : IDisposable
     {
         foreach (LValue pair in items.OfType<LValue>().Where(p => p.Value.Count == 2))
         {
-            ulong ecid = Num(pair.Value[0]);
+            ulong ecid = ToUInt64(pair.Value[0]);
             if (!_constants.ContainsKey(ecid))
             {
                 return 1; // EAC 1: constant does not exist
@@ -167,7 +168,7 @@ public sealed class EquipmentStub : IDisposable
         }
         foreach (LValue report in reports)
         {
-            ulong rptid = Num(report.Value[0]);
+            ulong rptid = ToUInt64(report.Value[0]);
             var vids = Ids(((LValue)report.Value[1]).Value);
             if (vids.Count == 0)
             {
@@ -186,7 +187,7 @@ public sealed class EquipmentStub : IDisposable
         var links = items.Count > 1 && items[1] is LValue list ? list.Value.OfType<LValue>().ToList() : new List<LValue>();
         foreach (LValue link in links)
         {
-            ulong ceid = Num(link.Value[0]);
+            ulong ceid = ToUInt64(link.Value[0]);
             var rptids = Ids(((LValue)link.Value[1]).Value);
             if (rptids.Any(r => !_reports.ContainsKey(r)))
             {
@@ -218,7 +219,7 @@ public sealed class EquipmentStub : IDisposable
     private byte EnableAlarms(List<SecsValue> items)
     {
         bool enable = items.Count > 0 && items[0] is BiValue b && b.Value.Length > 0 && (b.Value[0] & 0x80) != 0;
-        var alids = items.Count > 1 ? (items[1] is LValue list ? Ids(list.Value) : new List<ulong> { Num(items[1]) }) : new List<ulong>();
+        var alids = items.Count > 1 ? (items[1] is LValue list ? Ids(list.Value) : new List<ulong> { ToUInt64(items[1]) }) : new List<ulong>();
         alids.RemoveAll(a => a == 0);
         if (alids.Any(a => !AlarmTexts.ContainsKey(a)))
         {
@@ -237,7 +238,7 @@ public sealed class EquipmentStub : IDisposable
         {
             return 1;
         }
-        _recipes[Text(items[0])] = items[1] is BiValue body ? body.Value : System.Text.Encoding.ASCII.GetBytes(Text(items[1]));
+        _recipes[ToText(items[0])] = items[1] is BiValue body ? body.Value : System.Text.Encoding.ASCII.GetBytes(ToText(items[1]));
         return 0;
     }
 
@@ -247,27 +248,12 @@ public sealed class EquipmentStub : IDisposable
         {
             _recipes.Clear();
         }
-        return (byte)(items.Select(Text).Count(ppid => !_recipes.TryRemove(ppid, out _)) == 0 ? 0 : 4); // ACKC7 4: PPID not found
+        return (byte)(items.Select(ToText).Count(ppid => !_recipes.TryRemove(ppid, out _)) == 0 ? 0 : 4); // ACKC7 4: PPID not found
     }
 
     private static LValue L(params SecsValue[] items) => new(items.ToList());
 
     private static BiValue Ack(byte code) => new(new[] { code });
 
-    private static List<ulong> Ids(List<SecsValue> items) => items.Select(Num).ToList();
-
-    private static string Text(SecsValue? value) => value is AValue a ? a.Value : string.Empty;
-
-    private static ulong Num(SecsValue value) => value switch
-    {
-        U1Value v => v.Value,
-        U2Value v => v.Value,
-        U4Value v => v.Value,
-        U8Value v => v.Value,
-        I1Value v => (ulong)v.Value,
-        I2Value v => (ulong)v.Value,
-        I4Value v => (ulong)v.Value,
-        I8Value v => (ulong)v.Value,
-        _ => 0
-    };
+    private static List<ulong> Ids(List<SecsValue> items) => items.Select(ToUInt64).ToList();
 }

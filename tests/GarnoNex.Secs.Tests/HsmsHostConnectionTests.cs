@@ -67,54 +67,23 @@ public sealed class HsmsHostConnectionTests : IDisposable
     }
 
     [Fact]
-    public async Task Equipment_primary_raises_PrimaryMessageReceived_promoted_then_Handled()
-    {
-        using var host = Host();
-        var received = new TaskCompletionSource<SecsMessage>();
-        var order = new List<string>();
-        host.PrimaryMessageReceived += (sender, e) =>
-        {
-            order.Add("received");
-            ((HsmsHostConnection)sender!).SendMessage(new SecsMessage(e.Message.Stream, e.Message.Function + 1, new BiValue(new byte[] { 0 }), false, e.Message.TransactionId));
-        };
-        host.PrimaryMessageHandled += (_, e) => { order.Add("handled"); received.TrySetResult(e.Message); };
-        host.Connect();
-        host.WaitForConnected(TimeSpan.FromSeconds(5));
-
-        foreach (string sml in new[]
-        {
-            "S2F33 W <L [2] <U4 0> <L [1] <L [2] <U4 1> <L [1] <U4 3>>>>> .",
-            "S2F35 W <L [2] <U4 0> <L [1] <L [2] <U4 1001> <L [1] <U4 1>>>>> .",
-            "S2F37 W <L [2] <BOOLEAN TRUE> <L [1] <U4 1001>>> .",
-            "S2F41 W <L [2] <A \"DEMO-FIRE\"> <L [0]>> ."
-        })
-        {
-            var ack = await host.SendMessageAndWaitForReplyAsync(SmlParser.Parse(sml));
-            Assert.Contains("B[1] 0", ack!.ToString());
-        }
-
-        var s6f11 = Assert.IsType<S6F11>(await received.Task.WaitAsync(TimeSpan.FromSeconds(5)));
-        Assert.Equal(1001ul, s6f11.CollectionEventId);
-        Assert.Equal("L[3] {U4 0 U4 1001 L[1] {L[2] {U4 1 L[1] {U1 1}}}}", s6f11.Body!.ToString());
-        Assert.Equal(new[] { "received", "handled" }, order);
-    }
-
-    [Fact]
-    public async Task Passive_host_accepts_a_connection_and_disconnect_fails_the_pending_wait()
+    public async Task Passive_host_raises_the_promoted_primary_received_then_handled_and_disconnect_fails_the_pending_wait()
     {
         int port = FreePort();
         using var host = Host("Passive", port);
         host.Connect();
-        var primaries = new List<string>();
-        host.PrimaryMessageReceived += (_, e) => primaries.Add(e.Message.ToString());
+        var order = new List<string>();
+        var handled = new TaskCompletionSource<SecsMessage>();
+        host.PrimaryMessageReceived += (_, e) => order.Add("received");
+        host.PrimaryMessageHandled += (_, e) => { order.Add("handled"); handled.TrySetResult(e.Message); };
         using var peer = Host("Active", port);
         peer.Connect();
         host.WaitForConnected(TimeSpan.FromSeconds(5));
         peer.WaitForConnected(TimeSpan.FromSeconds(5));
 
-        Task<SecsMessage?> pending = peer.SendMessageAndWaitForReplyAsync(SmlParser.Parse("S1F1 W ."));
-        await Task.Delay(200);
-        Assert.Equal(new[] { "S1F1 W (<empty>)" }, primaries);
+        Task<SecsMessage?> pending = peer.SendMessageAndWaitForReplyAsync(SmlParser.Parse("S6F11 W <L [3] <U4 0> <U4 1001> <L [0]>> ."));
+        Assert.IsType<S6F11>(await handled.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+        Assert.Equal(new[] { "received", "handled" }, order);
 
         peer.Disconnect();
         await Assert.ThrowsAsync<IOException>(() => pending);

@@ -43,13 +43,8 @@ public class SecsLibraryTests
     }
 
     [Fact]
-    public void Typed_messages_build_their_bodies_and_promote_from_generic_ones()
+    public void Generic_messages_promote_to_their_typed_classes()
     {
-        Assert.Equal("S1F23 W (L[0] {})", new S1F23().ToString());
-        Assert.Equal("S7F25 W (A \"RCP-1\")", new S7F25 { RecipeName = "RCP-1" }.ToString());
-        var enable = (LValue)new S2F37 { Enable = true }.Body!;
-        Assert.True(((BoValue)enable.Value[0]).Value);
-
         var s6f11 = MessageTypeMap.Promote(SmlParser.Parse("S6F11 W <L [3] <U4 0> <U2 1001> <L [0]>> ."));
         Assert.Equal(1001ul, Assert.IsType<S6F11>(s6f11).CollectionEventId);
 

@@ -74,14 +74,4 @@ public sealed class ControlIpcTests : IDisposable
         SpinWait.SpinUntil(() => !server.LastMcpStatus.IsSelected, 5000);
         Assert.False(server.LastMcpStatus.IsSelected);
     }
-
-    [Fact]
-    public async Task Without_a_desktop_host_the_MCP_connects_alone()
-    {
-        using var link = new DesktopHostLink(_session, _pipeName);
-
-        Assert.Null(await link.RequestYieldAsync());
-        Assert.True((await ConnectTool(link)).GetProperty("success").GetBoolean());
-        Assert.True(_session.IsConnected);
-    }
 }

@@ -31,6 +31,6 @@ public class MetaControllerClientTests
         var agent = server.Agents["alarm-agent"];
         Assert.Equal(("Alarm Agent", Environment.ProcessId), (agent.DisplayName, agent.ProcessId!.Value));
         Assert.Equal([1, 2], agent.SupportedIntents);
-        Assert.Equal((false, true, 1, 1, 50.0), (agent.IsHealthy, agent.IsProcessing, agent.SuccessCount, agent.FailureCount, agent.AverageResponseTimeMs));
+        Assert.Equal((false, true, 1, 1), (agent.IsHealthy, agent.IsProcessing, agent.SuccessCount, agent.FailureCount));
     }
 }

@@ -58,7 +58,7 @@ public static class Bootstrap
         return services.BuildServiceProvider();
     }
 
-    private static string ResolveDataDirectory(string? configured)
+    internal static string ResolveDataDirectory(string? configured)
     {
         if (!string.IsNullOrWhiteSpace(configured) && System.IO.Path.IsPathRooted(configured))
         {

@@ -16,11 +16,11 @@ public class SecsConnectionService : ISecsConnectionService
         _logger = logger;
     }
 
-    public Task<SECSConnection> AddOrUpdateConnectionAsync(SECSConnectionParameter parameter, bool updateWhenConnected)
+    public Task<SECSConnection> AddOrUpdateConnectionAsync(SECSConnectionParameter parameter, bool isActive)
     {
         try
         {
-            var saved = _store.AddOrUpdateConnection(parameter, updateWhenConnected);
+            var saved = _store.AddOrUpdateConnection(parameter, isActive);
             _logger.LogInformation("Saved connection {ConnectionName}: IP={IP}, Port={Port}, DeviceId={DeviceId}", parameter.ConnectionName, parameter.IPAddress, parameter.Port, parameter.DeviceId);
             return Task.FromResult(saved);
         }

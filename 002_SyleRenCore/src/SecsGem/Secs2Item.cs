@@ -11,7 +11,7 @@ public sealed class Secs2Item
 
     /// <summary>
     /// ASCII &#8594; string; Binary &#8594; <c>byte[]</c>; Boolean &#8594; <c>bool</c> or <c>List&lt;bool&gt;</c>;
-    /// Integer &#8594; <c>long</c> or <c>List&lt;long&gt;</c> (U8: <c>ulong</c> or <c>List&lt;ulong&gt;</c>); Floating &#8594; <c>double</c> or <c>List&lt;double&gt;</c>;
+    /// Integer &#8594; <c>long</c> or <c>List&lt;long&gt;</c>; Floating &#8594; <c>double</c> or <c>List&lt;double&gt;</c>;
     /// List &#8594; <c>List&lt;Secs2Item&gt;</c>.
     /// </summary>
     public object? Value { get; set; }

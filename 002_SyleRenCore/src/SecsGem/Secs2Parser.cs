@@ -151,15 +151,12 @@ public sealed class Secs2Parser
 
         int count = bytesPerValue == 0 ? 0 : length / bytesPerValue;
         var values = new List<long>();
-        var unsigned64 = new List<ulong>(); // U8 values above long.MaxValue do not fit a long
 
         for (int i = 0; i < count; i++)
         {
-            ulong raw = 0;
+            long value = 0;
             for (int b = 0; b < bytesPerValue; b++)
-                raw = (raw << 8) | data[offset++];
-            long value = (long)raw;
-            unsigned64.Add(raw);
+                value = (value << 8) | data[offset++];
 
             // Sign-extend the narrower signed formats
             if (signed && bytesPerValue < 8)
@@ -188,9 +185,7 @@ public sealed class Secs2Parser
         return new Secs2Item
         {
             Format = format,
-            Value = format == Secs2Format.U8
-                ? (unsigned64.Count == 1 ? (object)unsigned64[0] : unsigned64)
-                : (values.Count == 1 ? (object)values[0] : values),
+            Value = values.Count == 1 ? (object)values[0] : values,
             Count = count
         };
     }

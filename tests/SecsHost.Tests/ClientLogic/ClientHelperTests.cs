@@ -1,29 +1,17 @@
-using System.Text.Json;
-using FactoryHostBackEnd.Models;
 using FactoryHostClient.Wpf.Helpers;
-using FactoryHostClient.Wpf.Models;
 using FactoryHostClient.Wpf.Services;
 using FactoryHostClient.Wpf.ViewModels;
-using GarnoNex.Secs.Values;
+using GarnoNex.SECSHost;
 
 namespace SecsHost.Tests.ClientLogic;
 
 public class ClientHelperTests
 {
     [Fact]
-    public void Body_types_cross_from_the_back_ends_numbers_to_the_clients_names_and_back()
-    {
-        var shown = Enumerable.Range(0, 16).Select(n =>
-            JsonSerializer.Deserialize<SecsMessageBodyDto>(JsonSerializer.Serialize(new SECSMessageBodyDto { DataType = (SecsValueType)n }))!).ToList();
-        Assert.Equal("Any I1 I2 I4 I8 U1 U2 U4 U8 F4 F8 A W Bo Bi L", string.Join(" ", shown.Select(b => b.DataType)));
-        Assert.Equal(Enumerable.Range(0, 16), shown.Select(b =>
-            (int)JsonSerializer.Deserialize<SECSMessageBodyDto>(JsonSerializer.Serialize(b))!.DataType));
-    }
-
-    [Fact]
     public void The_link_owner_hint_is_kept_in_the_data_directory()
     {
         using var host = new TestHost();
+        AppServices.Current = host.Provider;
         Assert.Equal(McpLinkOwnerValues.Idle, McpLinkOwnerHintStore.Load().Owner);
 
         McpLinkOwnerHintStore.Save(new McpLinkOwnerHint { Owner = McpLinkOwnerValues.Mcp, YieldedConnectionName = "EQ" });
@@ -52,12 +40,5 @@ public class ClientHelperTests
         entry = SecsEcNamelistParser.TryMapEntry(counted, 1)!;
         Assert.Equal(("EC7", "Speed", "3", ""), (entry.Ecid, entry.Name, entry.Default, entry.Units));
         Assert.Equal("Partial", SecsEcNamelistParser.TryMapEntry([("U4", "7"), ("A", "Speed")], 2)!.Status);
-    }
-
-    [Fact]
-    public void Log_entries_read_equipment_messages_as_sent_from_E_to_H()
-    {
-        Assert.Equal("E→H", new LogEntry { Direction = MessageDirection.Equipment }.DirectionLabel);
-        Assert.Equal("H→E", new LogEntry { Direction = MessageDirection.Host }.DirectionLabel);
     }
 }

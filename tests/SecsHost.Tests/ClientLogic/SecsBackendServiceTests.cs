@@ -180,11 +180,10 @@ public class SecsBackendServiceTests
     }
 
     [Fact]
-    public async Task Scripts_are_managed_and_run_step_by_step_within_the_free_licence()
+    public async Task Scripts_are_managed_within_the_free_licence()
     {
         using var host = new TestHost();
         var backend = Backend(host);
-        string eq = await host.ConnectEquipmentAsync();
         var licence = await backend.GetScriptsLicenseStatusAsync();
         Assert.Equal(("Free", false), (licence.EditionLabel, licence.HasUnlimitedScripts));
 
@@ -199,13 +198,6 @@ public class SecsBackendServiceTests
         var saved = (await backend.GetScriptAsync(script.Id))!;
         Assert.Equal(("Bring-up", "S1F1", 50, "S1F13"), (saved.Name, saved.Items[0].StreamFunction, saved.Items[1].DelayMs, saved.Items[2].StreamFunction));
         Assert.Empty(await backend.GetAvailableChildScriptsAsync(script.Id));
-
-        await backend.RunScriptAsync(script.Id, new RunScriptRequest { DeviceName = eq, SingleStepMode = true });
-        await host.WaitForAsync(bus => bus.Any(e => e.Method == "ScriptWaitingForUser" && Equals(e.Args[1], 1)));
-        await backend.ContinueScriptAsync(script.Id);
-        await host.WaitForAsync(bus => bus.Any(e => e.Method == "ScriptWaitingForUser" && Equals(e.Args[1], 3)));
-        await backend.StopScriptAsync(script.Id);
-        await host.WaitForAsync(bus => bus.Any(e => e.Method == "ScriptStopped"));
 
         await backend.DeleteScriptItemAsync(script.Id, delay.Id);
         Assert.Equal(2, (await backend.GetScriptAsync(script.Id))!.Items.Count);

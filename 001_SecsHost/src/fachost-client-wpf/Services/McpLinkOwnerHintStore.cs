@@ -1,11 +1,13 @@
 using System.Text.Json;
+using GarnoNex.SECSHost;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace FactoryHostClient.Wpf.Services;
 
 /// <summary>
 /// Keeps the HSMS link owner hint (<see cref="McpLinkOwnerHint"/>) in mcp-link-owner.json in the
-/// back end's data directory, where the desktop host and the MCP server both read it.
+/// back end's data directory.
 /// </summary>
 public static class McpLinkOwnerHintStore
 {
@@ -30,18 +32,6 @@ public static class McpLinkOwnerHintStore
         File.WriteAllText(FilePath, JsonSerializer.Serialize(hint, Json));
     }
 
-    // The data directory as Bootstrap resolves it: DataDirectory (absolute) in
-    // SECSHost.appsettings.json beside the binary, else LocalApplicationData/GarnoNex/SECSHost/data.
-    private static string DataDirectory()
-    {
-        var configured = new ConfigurationBuilder()
-            .SetBasePath(AppContext.BaseDirectory)
-            .AddJsonFile("SECSHost.appsettings.json", optional: true)
-            .Build()["DataDirectory"];
-        var directory = !string.IsNullOrWhiteSpace(configured) && Path.IsPathRooted(configured)
-            ? configured
-            : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GarnoNex", "SECSHost", "data");
-        Directory.CreateDirectory(directory);
-        return directory;
-    }
+    private static string DataDirectory() =>
+        Bootstrap.ResolveDataDirectory(AppServices.Current.GetRequiredService<IConfiguration>()["DataDirectory"]);
 }

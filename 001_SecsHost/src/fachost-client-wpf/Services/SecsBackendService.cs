@@ -68,13 +68,7 @@ public class SecsBackendService
     {
         try
         {
-            var connected = await Get<ConnectionController>().ConnectDevice(new Back.SECSConnectionParameter
-            {
-                ConnectionName = request.ConnectionName,
-                IPAddress = request.IPAddress,
-                Port = request.Port,
-                DeviceId = request.DeviceId
-            });
+            var connected = await Get<ConnectionController>().ConnectDevice(Convert<Back.SECSConnectionParameter>(request));
             return (connected, connected
                 ? $"Connected to {request.ConnectionName}"
                 : $"Failed to connect to {request.ConnectionName}");
@@ -90,13 +84,7 @@ public class SecsBackendService
 
     /// <summary>Saves a connection record without connecting; a changed name replaces the record under originalName.</summary>
     public Task SaveConnectionAsync(ConnectDeviceRequest record, string? originalName = null) =>
-        Get<ConnectionController>().SaveConnection(new Back.SECSConnectionParameter
-        {
-            ConnectionName = record.ConnectionName,
-            IPAddress = record.IPAddress,
-            Port = record.Port,
-            DeviceId = record.DeviceId
-        }, originalName);
+        Get<ConnectionController>().SaveConnection(Convert<Back.SECSConnectionParameter>(record), originalName);
 
     public Task DeleteConnectionAsync(string connectionName) => Get<ConnectionController>().DeleteDevice(connectionName);
 

@@ -402,12 +402,10 @@ public sealed class SecsGemEventFactory
         switch (item.Value)
         {
             case long l: return l;
-            case ulong ul: return (long)ul;
             case int i: return i;
             case short s: return s;
             case byte b: return b;
             case IEnumerable<long> en: return en.FirstOrDefault();
-            case IEnumerable<ulong> uen: return (long)uen.FirstOrDefault();
             case IEnumerable<int> ien: return ien.FirstOrDefault();
             case IEnumerable<short> sen: return sen.FirstOrDefault();
             case IEnumerable<byte> ben: return ben.FirstOrDefault();

@@ -40,7 +40,6 @@ public sealed class HsmsHostConnection : IDisposable
     private TcpClient? _client;
     private NetworkStream? _stream;
     private int _nextSystemBytes = 0x10000000;
-    private bool _started;
     private bool _disposed;
 
     public HsmsHostConnection(string connectionName, ConnectionSettings settings, ILogger? logger)
@@ -50,7 +49,7 @@ public sealed class HsmsHostConnection : IDisposable
         _logger = logger;
     }
 
-    public string ConnectionName { get; }
+    private string ConnectionName { get; }
 
     /// <summary>True while the HSMS session is SELECTED.</summary>
     public bool IsSelected => _selected.IsSet;
@@ -67,11 +66,6 @@ public sealed class HsmsHostConnection : IDisposable
     public void Connect()
     {
         ObjectDisposedException.ThrowIf(_disposed, this);
-        if (_started)
-        {
-            throw new InvalidOperationException($"HSMS connection '{ConnectionName}' is already started.");
-        }
-        _started = true;
         _ = Task.Run(DispatchLoopAsync);
 
         IPAddress address = IPAddress.Parse(_settings.IpAddress);
@@ -165,12 +159,6 @@ public sealed class HsmsHostConnection : IDisposable
         {
             message.TransactionId = (int)NextSystemBytes();
         }
-        if (!message.ExpectsReply)
-        {
-            SendMessage(message);
-            return null;
-        }
-
         uint systemBytes = (uint)message.TransactionId;
         var waiter = new TaskCompletionSource<SecsMessage?>(TaskCreationOptions.RunContinuationsAsynchronously);
         _pending[systemBytes] = waiter;

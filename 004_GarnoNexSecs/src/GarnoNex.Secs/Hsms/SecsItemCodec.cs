@@ -119,7 +119,7 @@ public static class SecsItemCodec
         Secs2Format.U1 => new U1Value((byte)(long)value),
         Secs2Format.U2 => new U2Value((ushort)(long)value),
         Secs2Format.U4 => new U4Value((uint)(long)value),
-        Secs2Format.U8 => new U8Value((ulong)value),
+        Secs2Format.U8 => new U8Value((ulong)(long)value),
         Secs2Format.I1 => new I1Value((sbyte)(long)value),
         Secs2Format.I2 => new I2Value((short)(long)value),
         Secs2Format.I4 => new I4Value((int)(long)value),

@@ -40,5 +40,9 @@ public class ClientHelperTests
         entry = SecsEcNamelistParser.TryMapEntry(counted, 1)!;
         Assert.Equal(("EC7", "Speed", "3", ""), (entry.Ecid, entry.Name, entry.Default, entry.Units));
         Assert.Equal("Partial", SecsEcNamelistParser.TryMapEntry([("U4", "7"), ("A", "Speed")], 2)!.Status);
+
+        // ECID 4 in a five-field entry is an ECID, not a leading count.
+        entry = SecsEcNamelistParser.TryMapEntry([("U4", "4"), ("A", "Speed"), ("U4", "0"), ("U4", "9"), ("U4", "3")], 3)!;
+        Assert.Equal(("4", "Speed", "3"), (entry.Ecid, entry.Name, entry.Default));
     }
 }

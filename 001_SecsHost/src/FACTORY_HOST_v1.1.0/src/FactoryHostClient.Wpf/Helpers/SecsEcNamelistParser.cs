@@ -73,7 +73,7 @@ public static class SecsEcNamelistParser
             return fields;
         }
 
-        if (!LooksLikeAscii(fields[1].Type))
+        if (!LooksLikeAscii(fields[1].Type) || !LooksLikeAscii(fields[2].Type))
         {
             return fields;
         }

@@ -1012,7 +1012,7 @@ public class MessageWorkspaceViewModel : INotifyPropertyChanged
                     var id = (template.StreamNumber << 8) | template.FunctionNumber;
                     if (template.Name.Contains("-"))
                     {
-                        id = id + (template.Name.GetHashCode() % 10000);
+                        id = 1 + (id + (int)((uint)template.Name.GetHashCode() % 10000u)) % 9999;
                     }
                     
                     var direction = DetermineDirection(template.StreamNumber, template.FunctionNumber);

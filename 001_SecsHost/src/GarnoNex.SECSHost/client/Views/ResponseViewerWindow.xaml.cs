@@ -692,7 +692,7 @@ namespace FactoryHostClient.Wpf.Views
                 }
 
                 string messageBody = null;
-                var functionMatch = Regex.Match(responseText, @"(?:Full Response:\s*)?S\d+F\d+\s*\(([^)]+)\)", RegexOptions.IgnoreCase);
+                var functionMatch = Regex.Match(responseText, @"(?:Full Response:\s*)?S\d+F\d+\s*\((.+)\)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
                 if (functionMatch.Success)
                     messageBody = functionMatch.Groups[1].Value.Trim();
 

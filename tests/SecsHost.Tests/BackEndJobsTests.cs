@@ -47,6 +47,10 @@ public class BackEndJobsTests
 
         await connections.DeleteDevice("B");
         Assert.Empty(await connections.GetConnectedDevices());
+
+        // A damaged file stops the start; it is not read as empty and saved over.
+        File.WriteAllText(Path.Combine(host.Dir, "data", "connections.json"), "[{");
+        Assert.ThrowsAny<JsonException>(() => new JsonDataStore(Path.Combine(host.Dir, "data")));
     }
 
     [Fact]

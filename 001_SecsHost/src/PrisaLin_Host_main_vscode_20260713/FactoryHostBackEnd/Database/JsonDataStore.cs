@@ -74,18 +74,11 @@ namespace FactoryHostBackEnd.Database
         {
             var path = Path.Combine(_dir, file);
             if (!File.Exists(path)) return new List<T>();
-            try
+            return WithCrossProcessFileLock(() =>
             {
-                return WithCrossProcessFileLock(() =>
-                {
-                    var json = ReadAllTextShared(path);
-                    return JsonSerializer.Deserialize<List<T>>(json, Json) ?? new List<T>();
-                });
-            }
-            catch
-            {
-                return new List<T>();
-            }
+                var json = ReadAllTextShared(path);
+                return JsonSerializer.Deserialize<List<T>>(json, Json) ?? new List<T>();
+            });
         }
 
         /// <summary>

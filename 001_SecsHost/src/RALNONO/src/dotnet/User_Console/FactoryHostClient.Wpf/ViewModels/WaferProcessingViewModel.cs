@@ -248,6 +248,8 @@ public sealed class WaferProcessingViewModel : INotifyPropertyChanged, IDisposab
                     CurrentPhase = "PJEnd failed";
                     return false;
                 }
+
+                ResetPjState();
             }
 
             CurrentPhase = sendPjEnd ? $"Completed {waferCount} wafer(s) + PJEnd" : $"Completed wafer slot {_nextSlotIndex - 1}";

@@ -43,10 +43,11 @@ namespace FactoryHostBackEnd.Helpers
                 var seedPath = ResolveSeedPath();
                 var seed = LoadDocument(seedPath) ?? CreateEmptyDocument();
 
-                var live = File.Exists(_dataFilePath) ? (LoadDocument(_dataFilePath) ?? CreateEmptyDocument()) : null;
+                var liveExists = File.Exists(_dataFilePath);
+                var live = liveExists ? LoadDocument(_dataFilePath) : null;
                 if (live is null)
                 {
-                    if (!readOnly)
+                    if (!readOnly && !liveExists)
                         SaveDocument(_dataFilePath, seed);
                     live = seed;
                 }

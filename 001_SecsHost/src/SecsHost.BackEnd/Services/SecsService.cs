@@ -654,18 +654,16 @@ namespace FactoryHostBackEnd.Services
             device.LifecycleGate.Wait();
             try
             {
-                S7F25 s7F25 = new S7F25
-                {
-                    RecipeName = "Demo"
-                };
+                // S7F19 requests the equipment's process program directory (header only).
+                SecsMessage s7F19 = new SecsMessage(7, 19, null, true, GetNextTransactionId());
 
                 List<string> recipeList = new List<string>();
 
-                var response = device.Connection.SendMessageAndWaitForReply(s7F25);
+                var response = device.Connection.SendMessageAndWaitForReply(s7F19);
 
                 if (response?.Body is LValue lValue)
                 {
-                    foreach (AValue aValue in lValue.Value)
+                    foreach (AValue aValue in lValue.Value.OfType<AValue>())
                     {
                         recipeList.Add(aValue.Value);
                     }

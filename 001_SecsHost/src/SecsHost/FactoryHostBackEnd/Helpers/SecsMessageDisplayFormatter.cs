@@ -111,7 +111,7 @@ public static class SecsMessageDisplayFormatter
     {
         var items = new List<string>();
         var itemPattern = new Regex(
-            @"<(ASC|A|UI1|UI2|UI4|UI8|I1|I2|I4|I8|F4|F8|BIN|BI|BO|BOOLEAN|LIST)(?:\s[^>]*)?>(.*?)</\1>",
+            @"<(ASC|A|UI1|UI2|UI4|UI8|I1|I2|I4|I8|F4|F8|BIN|BI|BO|BOOLEAN|LIST)(?:\s[^>]*)?>((?:<LIST\b[^>]*/>|<LIST\b[^>]*(?<!/)>(?<d>)|</LIST>(?<-d>)|(?!</?LIST\b).)*?(?(d)(?!)))</\1>",
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         foreach (Match match in itemPattern.Matches(listBody))

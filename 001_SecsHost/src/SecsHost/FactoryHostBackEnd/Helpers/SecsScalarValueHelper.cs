@@ -192,7 +192,7 @@ public static class SecsScalarValueHelper
                     : throw new FormatException(signedError);
             case "F4" or "F8":
                 return double.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
-            case "Bo":
+            case "BO":
                 return bool.Parse(value);
             case "A" or "W":
                 return value;

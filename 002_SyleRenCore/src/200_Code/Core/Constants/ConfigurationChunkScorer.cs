@@ -343,7 +343,7 @@ public static class ConfigurationChunkScorer
             var categoryName = category.Key;
             var keywords = category.Value;
 
-            int score = keywords.Count(kw => lowerText.Contains(kw.ToLowerInvariant()));
+            int score = keywords.Count(kw => ContainsWord(lowerText, kw.ToLowerInvariant()));
             if (score > bestScore)
             {
                 bestScore = score;
@@ -368,7 +368,7 @@ public static class ConfigurationChunkScorer
 
         foreach (var category in CategoryKeywords)
         {
-            int score = category.Value.Count(kw => lowerText.Contains(kw.ToLowerInvariant()));
+            int score = category.Value.Count(kw => ContainsWord(lowerText, kw.ToLowerInvariant()));
             if (score >= 1)
             {
                 result[category.Key] = score;

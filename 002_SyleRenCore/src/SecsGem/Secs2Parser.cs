@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Text;
 using Microsoft.Extensions.Logging;
 
@@ -95,6 +96,7 @@ public sealed class Secs2Parser
 
     private Secs2Item ParseList(byte[] data, ref int offset, int itemCount)
     {
+        RuntimeHelpers.EnsureSufficientExecutionStack();
         var items = new List<Secs2Item>();
         for (int i = 0; i < itemCount; i++)
         {

@@ -68,7 +68,8 @@ namespace SyleRen.Core.Configuration
         {
             get
             {
-                if (_config == null)
+                var config = _config;
+                if (config == null)
                 {
                     lock (_lock)
                     {
@@ -76,9 +77,10 @@ namespace SyleRen.Core.Configuration
                         {
                             LoadConfiguration();
                         }
+                        config = _config;
                     }
                 }
-                return _config!;
+                return config!;
             }
         }
 
@@ -138,6 +140,8 @@ namespace SyleRen.Core.Configuration
                             LogMessage("✅ Successfully recovered from backup");
                             return;
                         }
+                        // Preserve the unreadable runtime config before it is replaced
+                        CreateBackup("Unreadable runtime config preserved before replacement");
                     }
                 }
                 else

@@ -143,7 +143,7 @@ public static class IOChunkScorer
     
     /// <summary>Pattern for SEMI variable IDs like DVID=1234, SVID 5678</summary>
     private static readonly Regex VariableIdPattern = new(
-        @"\b(DVID|SVID|EVID|VID)\s*[=:\-]?\s*[\w\d]+\b",
+        @"\b(DVID|SVID|EVID|VID)(?:\b\s*[=:\-]?\s*[\w\d]+|\d+)\b",
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
     
     /// <summary>Pattern for signal names with underscores like INTERLOCK_ACTIVE, PROC_COMPLETE</summary>
@@ -327,7 +327,7 @@ public static class IOChunkScorer
 
         foreach (var (category, keywords) in CategoryKeywords)
         {
-            int categoryScore = keywords.Count(kw => lowerText.Contains(kw.ToLowerInvariant()));
+            int categoryScore = keywords.Count(kw => kw.Contains(' ') ? lowerText.Contains(kw.ToLowerInvariant()) : ContainsWord(lowerText, kw.ToLowerInvariant()));
             if (categoryScore > bestScore)
             {
                 bestScore = categoryScore;
@@ -352,7 +352,7 @@ public static class IOChunkScorer
 
         foreach (var (category, keywords) in CategoryKeywords)
         {
-            int matchCount = keywords.Count(kw => lowerText.Contains(kw.ToLowerInvariant()));
+            int matchCount = keywords.Count(kw => kw.Contains(' ') ? lowerText.Contains(kw.ToLowerInvariant()) : ContainsWord(lowerText, kw.ToLowerInvariant()));
             if (matchCount >= 1)
             {
                 results[category] = matchCount;

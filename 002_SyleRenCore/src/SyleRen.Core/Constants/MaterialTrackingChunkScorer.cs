@@ -8,9 +8,9 @@ namespace SyleRen.Core.Constants
   public static class MaterialTrackingChunkScorer
   {
     // Regex patterns for semiconductor material tracking identifiers
-    private static readonly Regex LotIdPattern = new Regex(@"\b(LOT|L)[:\-_]?\s*[A-Z0-9]{4,12}\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private static readonly Regex LotIdPattern = new Regex(@"\b(LOT|L)[:\-_]?\s*(?=[A-Z]*\d)[A-Z0-9]{4,12}\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     private static readonly Regex WaferIdPattern = new Regex(@"\b(W|wafer|slot)\s*[#:]?\s*\d{1,2}\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-    private static readonly Regex CarrierIdPattern = new Regex(@"\b(FOUP|SMIF|carrier|cassette)[:\-_]?\s*[A-Z0-9]+\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private static readonly Regex CarrierIdPattern = new Regex(@"\b(FOUP|SMIF|carrier|cassette)[:\-_]?\s*(?=[A-Z]*\d)[A-Z0-9]+\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     private static readonly Regex SlotPositionPattern = new Regex(@"\b(slot|position|pos)\s*[#:]?\s*\d{1,2}\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     private static readonly Regex WaferMapPattern = new Regex(@"(\[\s*[XO\-\s]{5,}\s*\]|slot\s*\d+\s*:\s*(empty|occupied|present))", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
@@ -171,7 +171,7 @@ namespace SyleRen.Core.Constants
 
       foreach (var (category, keywords) in CategoryKeywords)
       {
-        var keywordScore = keywords.Count(kw => lowerText.Contains(kw.ToLowerInvariant()));
+        var keywordScore = keywords.Count(kw => kw.Contains(' ') ? lowerText.Contains(kw.ToLowerInvariant()) : ContainsWord(lowerText, kw.ToLowerInvariant()));
         if (keywordScore > bestScore)
         {
           bestScore = keywordScore;
@@ -192,7 +192,7 @@ namespace SyleRen.Core.Constants
 
       foreach (var (category, keywords) in CategoryKeywords)
       {
-        var score = keywords.Count(kw => lowerText.Contains(kw.ToLowerInvariant()));
+        var score = keywords.Count(kw => kw.Contains(' ') ? lowerText.Contains(kw.ToLowerInvariant()) : ContainsWord(lowerText, kw.ToLowerInvariant()));
         if (score >= 1)
           results[category] = score;
       }

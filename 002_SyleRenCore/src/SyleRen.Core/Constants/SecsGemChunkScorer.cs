@@ -390,7 +390,8 @@ public static class SecsGemChunkScorer
         breakdown.HasSecsDataTypes = SecsDataTypePattern.IsMatch(chunkText);
         breakdown.HasMessageStructure = HasMessageStructure(lowerText);
 
-        var streamBonus = breakdown.StreamFunctions.Count > 0 ? 6 + (breakdown.StreamFunctions.Count * 2) : 0;
+        var streamMatchCount = StreamFunctionPattern.Matches(chunkText).Count;
+        var streamBonus = streamMatchCount > 0 ? 6 + (streamMatchCount * 2) : 0;
         var dataItemCount = DataItemIdPattern.Matches(chunkText).Count;
         breakdown.StructuralBonus =
             streamBonus +

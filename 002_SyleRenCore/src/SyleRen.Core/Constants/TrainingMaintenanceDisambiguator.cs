@@ -44,8 +44,8 @@ public static class TrainingMaintenanceDisambiguator
         if (hasTheoryPhrase && !hasProcedurePhrase) return (0.9, 0.1);
         if (hasProcedurePhrase) return (0.1, 0.9);
 
-        int trainingMatches = TrainingOnlyIndicators.Count(t => lowerText.Contains(t.ToLower()));
-        int maintenanceMatches = MaintenanceOnlyIndicators.Count(m => lowerText.Contains(m.ToLower()));
+        int trainingMatches = TrainingOnlyIndicators.Count(t => Regex.IsMatch(lowerText, @"\b" + Regex.Escape(t.ToLower()) + @"\b"));
+        int maintenanceMatches = MaintenanceOnlyIndicators.Count(m => Regex.IsMatch(lowerText, @"\b" + Regex.Escape(m.ToLower()) + @"\b"));
 
         bool hasAction = lowerText.Contains("adjust") || lowerText.Contains("calibrate") || 
                          lowerText.Contains("calibration") || lowerText.Contains("zero") || 

@@ -165,7 +165,8 @@ public static class ServiceRegistryLoader
         if (connectionString.StartsWith("Data Source=", StringComparison.OrdinalIgnoreCase))
         {
             var dataSource = connectionString.Substring("Data Source=".Length).Trim();
-            if (!Path.IsPathRooted(dataSource))
+            if (!Path.IsPathRooted(dataSource) &&
+                !dataSource.StartsWith(":memory:", StringComparison.OrdinalIgnoreCase))
             {
                 var fileName = Path.GetFileName(dataSource);
                 if (string.IsNullOrWhiteSpace(fileName)) fileName = "database.db";

@@ -121,7 +121,7 @@ public class ChunkDisambiguator
         IEnumerable<string> chunks,
         bool includeBreakdowns = false)
     {
-        return chunks.AsParallel()
+        return chunks.AsParallel().AsOrdered()
             .Select((chunk, index) => Classify(chunk, $"chunk_{index}", includeBreakdowns))
             .ToList();
     }

@@ -147,8 +147,8 @@ public sealed class SecsGemEventFactory
                 evt.Description = "S6F11 - Event Report Send";
                 PopulateS6F11(evt, parsed);
                 break;
-            case (1, 10):
-                evt.Description = "S1F10 - Selected Equipment Status Data";
+            case (1, 4):
+                evt.Description = "S1F4 - Selected Equipment Status Data";
                 evt.Kind = SecsGemEventKind.StatusData;
                 var statusText = TryExtractFirstAscii(parsed!);
                 if (!string.IsNullOrWhiteSpace(statusText))

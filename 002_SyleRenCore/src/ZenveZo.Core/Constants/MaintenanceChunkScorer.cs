@@ -302,7 +302,7 @@ public static class MaintenanceChunkScorer
                            lowerText.Contains("semi-annual") ||
                            lowerText.Contains("bi-weekly");
 
-        bool hasMaintenance = lowerText.Contains("pm") ||
+        bool hasMaintenance = ContainsWord(lowerText, "pm") ||
                               lowerText.Contains("preventive") ||
                               lowerText.Contains("maintenance") ||
                               lowerText.Contains("calibration");
@@ -310,7 +310,7 @@ public static class MaintenanceChunkScorer
         bool hasScheduleWord = lowerText.Contains("interval") ||
                                lowerText.Contains("frequency") ||
                                lowerText.Contains("schedule") ||
-                               lowerText.Contains("every");
+                               ContainsWord(lowerText, "every");
 
         // Need at least 2 of these 3 to suggest a schedule
         int matches = (hasInterval ? 1 : 0) + (hasMaintenance ? 1 : 0) + (hasScheduleWord ? 1 : 0);

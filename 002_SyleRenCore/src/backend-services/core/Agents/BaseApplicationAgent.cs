@@ -72,6 +72,20 @@ namespace SyleRen.Core.Agents
         {
             return ServiceProvider.GetService<T>() != null;
         }
+
+        private static System.Type? ResolveType(string typeName)
+        {
+            return System.Type.GetType(typeName)
+                ?? AppDomain.CurrentDomain.GetAssemblies()
+                    .Select(a => a.GetType(typeName))
+                    .FirstOrDefault(t => t != null);
+        }
+
+        private object? GetServiceByName(string typeName)
+        {
+            var serviceType = ResolveType(typeName);
+            return serviceType != null ? ServiceProvider.GetService(serviceType) : null;
+        }
         
         /// <summary>
         /// Initialize the agent with configuration
@@ -381,7 +395,7 @@ namespace SyleRen.Core.Agents
             try
             {
                 // Try to get SecurityService via reflection
-                var securityServiceType = System.Type.GetType("SyleRen.SecurityService.ISecurityService");
+                var securityServiceType = ResolveType("SyleRen.SecurityService.ISecurityService");
                 var securityService = securityServiceType != null
                     ? ServiceProvider.GetService(securityServiceType)
                     : null;
@@ -414,14 +428,14 @@ namespace SyleRen.Core.Agents
         {
             try
             {
-                var auditService = ServiceProvider.GetService(System.Type.GetType("SyleRen.AuditService.IAuditService"));
+                var auditService = GetServiceByName("SyleRen.AuditService.IAuditService");
                 if (auditService == null)
                 {
                     return;
                 }
                 
                 // Create audit event via reflection
-                var auditEventType = System.Type.GetType("SyleRen.AuditService.Models.AuditEvent");
+                var auditEventType = ResolveType("SyleRen.AuditService.Models.AuditEvent");
                 if (auditEventType != null)
                 {
                     var auditEvent = Activator.CreateInstance(auditEventType);
@@ -451,13 +465,13 @@ namespace SyleRen.Core.Agents
         {
             try
             {
-                var metricsService = ServiceProvider.GetService(System.Type.GetType("SyleRen.MetricsService.IMetricsService"));
+                var metricsService = GetServiceByName("SyleRen.MetricsService.IMetricsService");
                 if (metricsService == null)
                 {
                     return;
                 }
                 
-                var metricType = System.Type.GetType("SyleRen.MetricsService.Models.Metric");
+                var metricType = ResolveType("SyleRen.MetricsService.Models.Metric");
                 if (metricType != null)
                 {
                     var metric = Activator.CreateInstance(metricType);
@@ -487,7 +501,7 @@ namespace SyleRen.Core.Agents
         {
             try
             {
-                var dataService = ServiceProvider.GetService(System.Type.GetType("SyleRen.DataService.IDataService"));
+                var dataService = GetServiceByName("SyleRen.DataService.IDataService");
                 if (dataService == null)
                 {
                     return;
@@ -550,7 +564,7 @@ namespace SyleRen.Core.Agents
             // Optionally store in data service (conditional)
             try
             {
-                var dataService = ServiceProvider.GetService(System.Type.GetType("SyleRen.DataService.IDataService"));
+                var dataService = GetServiceByName("SyleRen.DataService.IDataService");
                 if (dataService != null)
                 {
                     var storeMethod = dataService.GetType().GetMethod("StoreActivityAsync");

@@ -181,7 +181,7 @@ public sealed class EventBuffer : IDisposable
         {
             BiValue bi when bi.Value.Length > 0 => bi.Value[0],
             U1Value u1 => u1.Value,
-            BoValue bo => bo.Value ? (byte)1 : (byte)0,
+            BoValue bo => bo.Value ? (byte)0x80 : (byte)0,
             _ => null
         };
 

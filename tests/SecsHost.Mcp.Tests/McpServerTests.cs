@@ -128,6 +128,8 @@ public sealed class McpServerTests : IAsyncLifetime
         var plan = """{"dataId":0,"reports":[{"rptid":7,"vids":[1,2]}],"links":[{"ceid":2001,"rptids":[7]}],"enableCeids":[2001]}""";
         var steps = (await Call("configure_event_reports", new() { ["plan"] = plan })).GetProperty("steps").EnumerateArray();
         Assert.Equal(new[] { 0, 0, 0 }, steps.Select(s => s.GetProperty("ackCode").GetInt32()));
+        // Report 7 is already defined: the equipment refuses (DRACK 3) and the tool reports no success.
+        Assert.False((await Call("configure_event_reports", new() { ["plan"] = plan })).GetProperty("success").GetBoolean());
         Assert.Equal("wildcard-alid-empty", (await Call("enable_alarms")).GetProperty("mode").GetString());
         var command = await Call("send_remote_command", new() { ["rcmd"] = "START", ["parameters"] = """{"PPID":"A"}""" });
         Assert.Equal(0, command.GetProperty("hcack").GetInt32());

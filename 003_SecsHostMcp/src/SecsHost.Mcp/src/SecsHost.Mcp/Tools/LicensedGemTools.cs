@@ -91,7 +91,7 @@ public sealed class LicensedGemTools
         string s2f33 = BuildS2F33(dataId, parsed.Reports ?? new List<ReportDef>());
         SendResult s2f33Result = await _session.SendSmlAsync(s2f33).ConfigureAwait(false);
         steps.Add(StepResult("S2F33", s2f33Result));
-        if (!s2f33Result.Success)
+        if (!s2f33Result.Success || ReadBinaryAck(s2f33Result.ReplyMessage?.Body) != 0)
         {
             return Json(new { success = false, steps });
         }
@@ -99,7 +99,7 @@ public sealed class LicensedGemTools
         string s2f35 = BuildS2F35(dataId, parsed.Links ?? new List<LinkDef>());
         SendResult s2f35Result = await _session.SendSmlAsync(s2f35).ConfigureAwait(false);
         steps.Add(StepResult("S2F35", s2f35Result));
-        if (!s2f35Result.Success)
+        if (!s2f35Result.Success || ReadBinaryAck(s2f35Result.ReplyMessage?.Body) != 0)
         {
             return Json(new { success = false, steps });
         }
@@ -108,7 +108,7 @@ public sealed class LicensedGemTools
         SendResult s2f37Result = await _session.SendSmlAsync(s2f37).ConfigureAwait(false);
         steps.Add(StepResult("S2F37", s2f37Result));
 
-        return Json(new { success = s2f37Result.Success, steps });
+        return Json(new { success = s2f37Result.Success && ReadBinaryAck(s2f37Result.ReplyMessage?.Body) == 0, steps });
     }
 
     [McpServerTool(Name = "enable_alarms"),
@@ -128,7 +128,7 @@ public sealed class LicensedGemTools
             SendResult wildResult = await _session.SendSmlAsync(wild).ConfigureAwait(false);
             return Json(new
             {
-                success = wildResult.Success,
+                success = wildResult.Success && ReadBinaryAck(wildResult.ReplyMessage?.Body) == 0,
                 mode = "explicit-alids",
                 replySml = wildResult.ReplySml,
                 error = wildResult.ErrorMessage,

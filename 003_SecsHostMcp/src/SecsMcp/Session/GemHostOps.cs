@@ -44,17 +44,17 @@ public static class GemHostOps
         var rptSml = BuildS2F33(dataId, reports);
         var rptRes = await session.SendSmlAsync(rptSml).ConfigureAwait(false);
         steps.Add(Step("S2F33", rptRes));
-        if (!rptRes.Success) return (false, steps);
+        if (!rptRes.Success || ReadAck(rptRes.ReplyMessage?.Body) != 0) return (false, steps);
 
         var linkSml = BuildS2F35(dataId, links);
         var linkRes = await session.SendSmlAsync(linkSml).ConfigureAwait(false);
         steps.Add(Step("S2F35", linkRes));
-        if (!linkRes.Success) return (false, steps);
+        if (!linkRes.Success || ReadAck(linkRes.ReplyMessage?.Body) != 0) return (false, steps);
 
         var enableSml = BuildS2F37(enableCeids);
         var enableRes = await session.SendSmlAsync(enableSml).ConfigureAwait(false);
         steps.Add(Step("S2F37", enableRes));
-        return (enableRes.Success, steps);
+        return (enableRes.Success && ReadAck(enableRes.ReplyMessage?.Body) == 0, steps);
     }
 
     /// <summary>Outcome of <see cref="EnableAlarmsAsync"/>.</summary>

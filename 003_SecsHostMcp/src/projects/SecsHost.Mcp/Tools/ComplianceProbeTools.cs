@@ -84,7 +84,7 @@ public sealed class ComplianceProbeTools
             "establish-communications",
             "S1F13 → S1F14 with COMMACK=0 (or accepted)",
             est.Success ? $"reply ok, COMMACK={commAck?.ToString() ?? "n/a"}, replySml present={est.ReplySml != null}" : est.ErrorMessage ?? "send failed",
-            est.Success ? "Pass" : "Fail",
+            est.Success && (commAck ?? 0) == 0 ? "Pass" : "Fail",
             eventSeqRange: null,
             traceSeqRange: new { from = estStart, to = estEnd }));
 

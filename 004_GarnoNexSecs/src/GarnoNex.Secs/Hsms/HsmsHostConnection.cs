@@ -41,6 +41,7 @@ public sealed class HsmsHostConnection : IDisposable
     private NetworkStream? _stream;
     private int _nextSystemBytes = 0x10000000;
     private bool _disposed;
+    private int _dispatchStarted;
 
     public HsmsHostConnection(string connectionName, ConnectionSettings settings, ILogger? logger)
     {
@@ -66,7 +67,10 @@ public sealed class HsmsHostConnection : IDisposable
     public void Connect()
     {
         ObjectDisposedException.ThrowIf(_disposed, this);
-        _ = Task.Run(DispatchLoopAsync);
+        if (Interlocked.Exchange(ref _dispatchStarted, 1) == 0)
+        {
+            _ = Task.Run(DispatchLoopAsync);
+        }
 
         IPAddress address = IPAddress.Parse(_settings.IpAddress);
         if (_settings.Mode == HsmsConnectionMode.Passive)

@@ -881,7 +881,7 @@ public class MessageWorkspaceViewModel : INotifyPropertyChanged
         var tid = tidMatch.Success ? tidMatch.Groups[1].Value : "N/A";
         
         // Extract content inside the parentheses if available
-        var contentMatch = Regex.Match(message, @"\(([^)]+)\)");
+        var contentMatch = Regex.Match(message, @"\((.+)\)");
         var content = contentMatch.Success ? contentMatch.Groups[1].Value : "";
 
         // Build detailed info string using shared helper for consistent formatting

@@ -1,10 +1,10 @@
 namespace SecsHost.Mcp.Session;
 
 /// <summary>
-/// W3.1-T2 FR-13 — outcome of <c>HostSession.AwaitEventAsync</c>.
+/// Outcome of <c>EventBuffer.AwaitEventAsync</c> and <c>AwaitAlarmAsync</c>.
 ///
 /// Deconstruct shape is canonical for polling-loop callers:
-/// <c>var (ok, match, seen, from, to) = await session.AwaitEventAsync(...)</c>.
+/// <c>var (ok, match, seen, from, to) = await events.AwaitEventAsync(...)</c>.
 /// </summary>
 public sealed record AwaitWindowResult(
     bool Matched,

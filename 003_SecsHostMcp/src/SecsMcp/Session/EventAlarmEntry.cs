@@ -3,16 +3,13 @@ using GarnoNex.Secs.Values;
 namespace SecsHost.Mcp.Session;
 
 /// <summary>
-/// W3.1-T2 FR-13 — one classified inbound primary message in
-/// <see cref="HostSession"/>'s Event/Alarm log.
-///
-/// Data shape mirrors <see cref="MessageLogEntry"/> (Naming Consistency:
-/// the same concept must not carry two names — an Event and an Alarm differ
-/// by <see cref="Kind"/>, not by row shape).
+/// One classified inbound primary message (S6F11 event or S5F1 alarm) in
+/// <see cref="EventBuffer"/>'s log. An Event and an Alarm differ by
+/// <see cref="Kind"/>, not by row shape.
 /// </summary>
 public sealed record EventAlarmEntry
 {
-    /// <summary>Monotonic sequence number assigned under <c>eventAlarmLogLock</c>.</summary>
+    /// <summary>Monotonic sequence number assigned by <see cref="EventBuffer"/>.</summary>
     public long Seq { get; init; }
 
     /// <summary>UTC timestamp when the message was classified and logged.</summary>

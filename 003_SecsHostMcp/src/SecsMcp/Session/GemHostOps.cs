@@ -5,7 +5,7 @@ using GarnoNex.Secs.Values;
 namespace SecsHost.Mcp.Session;
 
 /// <summary>
-/// Host-initiated GEM transactions for SecsHost.Mcp v2.
+/// Host-initiated GEM transactions for the MCP server.
 ///
 /// Higher-level, equipment-independent operations:
 ///   S1F13 / S1F1 link checks, S2F33/S2F35/S2F37 report/link setup,
@@ -230,7 +230,7 @@ public static class GemHostOps
     // -------------------------------------------------------------------
 
     public static byte? ReadAck(SecsValue? body)
-        => body is BiValue bi && bi.Value.Length > 0 ? (byte?)bi.Value[0] : null;
+        => body is BiValue bi && bi.Value.Length > 0 ? bi.Value[0] : null;
 
     /// <summary>
     /// Extract ALIDs from S5F6 body — takes bare U4/U2 items of the top-level
@@ -243,7 +243,7 @@ public static class GemHostOps
         foreach (var item in l.Value)
         {
             if (item is U4Value u) outList.Add(u.Value);
-            else if (item is U2Value u2) outList.Add((uint)u2.Value);
+            else if (item is U2Value u2) outList.Add(u2.Value);
             else if (item is LValue nested && nested.Value.Count > 0)
             {
                 var first = nested.Value.FirstOrDefault(v => v is U4Value or U2Value or U1Value);

@@ -102,7 +102,7 @@ public static class SecsItemCodec
             case Secs2Format.Binary:
                 return new BiValue((byte[])item.Value!);
             case Secs2Format.Boolean:
-                return item.Value is bool b ? new BoValue(b) : Many(((List<bool>)item.Value!).Select(v => (SecsValue)new BoValue(v)));
+                return item.Value is bool b ? new BoValue(b) : Many(((List<bool>)item.Value!).Select(v => new BoValue(v)));
         }
 
         if (item.Value is System.Collections.IEnumerable many)

@@ -13,7 +13,7 @@ using SecsHost.Mcp.Session;
 namespace SecsHost.Mcp.Tools;
 
 /// <summary>
-/// Wave 1 — structured GEM compliance probes over the host's honest capabilities. Each probe returns a
+/// Structured GEM compliance probes over the host's honest capabilities. Each probe returns a
 /// verdict list with observations and evidence citing <see cref="EventBuffer"/> sequence ranges. HSMS-control
 /// frames (Select/Linktest/Separate) are handled inside HsmsHostConnection below the
 /// <see cref="ISecsTrafficBus"/> seam, so CEID capture / alarm observation / traffic recording cannot see
@@ -296,12 +296,12 @@ public sealed class ComplianceProbeTools
                     eventSeqRange: null,
                     traceSeqRange: new { from = enableTraceStart, to = enableTraceEnd },
                     note: "Probe degraded to configuration verification — not an exception."));
-                var allLimit = findings.All(f =>
+                var allPassOrLimitation = findings.All(f =>
                 {
                     var v = VerdictOf(f);
                     return v == "Pass" || v == "Limitation";
                 });
-                return ProbeResult("alarms", allLimit, findings);
+                return ProbeResult("alarms", allPassOrLimitation, findings);
             }
 
             triggerObs = "S2F41 RCMD DEMO-FIRE accepted (demo-exerciser convention)";

@@ -93,8 +93,7 @@ public sealed class HostSession {
     }
 
     public bool Disconnect() {
-        var name = ConnectionName;
-        var ok = _secs.Disconnect(name);
+        var ok = _secs.Disconnect(ConnectionName);
         if (ok) {
             _parameter = null;
         }

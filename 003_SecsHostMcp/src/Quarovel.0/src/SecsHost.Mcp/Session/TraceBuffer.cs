@@ -146,8 +146,7 @@ public sealed class TraceBuffer : IDisposable {
 
         // Time-only: attach today's local calendar date, then convert to UTC.
         if (TimeSpan.TryParse(raw, out var timeOfDay)) {
-            var localDate = DateTime.Today;
-            return DateTime.SpecifyKind(localDate.Add(timeOfDay), DateTimeKind.Local).ToUniversalTime();
+            return DateTime.SpecifyKind(DateTime.Today.Add(timeOfDay), DateTimeKind.Local).ToUniversalTime();
         }
 
         if (DateTime.TryParse(raw, out var localish)) {

@@ -124,15 +124,15 @@ public sealed class LicensedGemTools
         List<uint>? explicitAlids = ParseUIntList(alids);
         if (explicitAlids is { Count: > 0 })
         {
-            string wild = BuildS5F3(enable: true, explicitAlids);
-            SendResult wildResult = await _session.SendSmlAsync(wild).ConfigureAwait(false);
+            string explicitSml = BuildS5F3(enable: true, explicitAlids);
+            SendResult explicitResult = await _session.SendSmlAsync(explicitSml).ConfigureAwait(false);
             return Json(new
             {
-                success = wildResult.Success && ReadBinaryAck(wildResult.ReplyMessage?.Body) == 0,
+                success = explicitResult.Success && ReadBinaryAck(explicitResult.ReplyMessage?.Body) == 0,
                 mode = "explicit-alids",
-                replySml = wildResult.ReplySml,
-                error = wildResult.ErrorMessage,
-                ackCode = ReadBinaryAck(wildResult.ReplyMessage?.Body),
+                replySml = explicitResult.ReplySml,
+                error = explicitResult.ErrorMessage,
+                ackCode = ReadBinaryAck(explicitResult.ReplyMessage?.Body),
                 alids = explicitAlids
             });
         }
@@ -178,13 +178,13 @@ public sealed class LicensedGemTools
         {
             string s5f3 = BuildS5F3(enable: true, new[] { alid });
             SendResult single = await _session.SendSmlAsync(s5f3).ConfigureAwait(false);
-            byte? ok = ReadBinaryAck(single.ReplyMessage?.Body);
-            if (!single.Success || ok != 0)
+            byte? ack = ReadBinaryAck(single.ReplyMessage?.Body);
+            if (!single.Success || ack != 0)
             {
                 allOk = false;
             }
 
-            per.Add(new { alid, success = single.Success && ok == 0, ackCode = ok, replySml = single.ReplySml, error = single.ErrorMessage });
+            per.Add(new { alid, success = single.Success && ack == 0, ackCode = ack, replySml = single.ReplySml, error = single.ErrorMessage });
         }
 
         return Json(new { success = allOk, mode = "enumerate-s5f5-per-alid", wildcardAckCode = wildAck, enumeratedAlids = found, perAlid = per });
@@ -294,9 +294,9 @@ public sealed class LicensedGemTools
 
     private static string BuildS5F3(bool enable, IReadOnlyList<uint> alids)
     {
-        string ceed = enable ? "0x80" : "0x00";
+        string aled = enable ? "0x80" : "0x00";
         StringBuilder sb = new();
-        sb.Append("S5F3 W\n<L [2]\n  <B ").Append(ceed).Append(">\n  <L [").Append(alids.Count).Append("]\n");
+        sb.Append("S5F3 W\n<L [2]\n  <B ").Append(aled).Append(">\n  <L [").Append(alids.Count).Append("]\n");
         foreach (uint alid in alids)
         {
             sb.Append("    <U4 ").Append(alid).Append(">\n");

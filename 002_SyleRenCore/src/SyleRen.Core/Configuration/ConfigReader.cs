@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
+using SyleRen.Core.Constants;
 
 namespace SyleRen.Core.Configuration
 {
@@ -943,8 +944,8 @@ namespace SyleRen.Core.Configuration
                 Orchestrator = new OrchestratorConfig(),
                 Services = new List<ServiceConfig>
                 {
-                    new ServiceConfig { Name = "SecurityService", Port = 5001, Priority = 1, Critical = true, HealthEndpoint = "/health", AutoStart = true, Description = "Authentication and authorization service" },
-                    new ServiceConfig { Name = "ModelService", Port = 5003, Priority = 4, Critical = true, HealthEndpoint = "/health", AutoStart = true, Description = "AI model management and inference" }
+                    new ServiceConfig { Name = "SecurityService", Port = ServicePorts.SecurityService, Priority = 1, Critical = true, HealthEndpoint = "/health", AutoStart = true, Description = "Authentication and authorization service" },
+                    new ServiceConfig { Name = "ModelService", Port = ServicePorts.ModelService, Priority = 4, Critical = true, HealthEndpoint = "/health", AutoStart = true, Description = "AI model management and inference" }
                 },
                 Ollama = new OllamaConfig(),
                 Databases = new DatabaseConfig(),

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using System.ComponentModel.DataAnnotations;
+using SyleRen.Core.Constants;
 
 namespace SyleRen.Core.Configuration;
 
@@ -14,7 +15,7 @@ public class InstallationConfig
 
 public class OrchestratorConfig
 {
-    public int Port { get; set; } = 5100;
+    public int Port { get; set; } = ServicePorts.Orchestrator;
     public int HealthCheckIntervalSeconds { get; set; } = 30;
     public int ServiceStartupTimeoutSeconds { get; set; } = 60;
     public int MaxConcurrentStartups { get; set; } = 3;

@@ -36,8 +36,8 @@ public static class ModelTypes
             [FastModel] = new ModelCharacteristics
             {
                 ModelName = FastModel,
-                PerformanceTier = "lightning",
-                ResponseQuality = "quick",
+                PerformanceTier = PerformanceTier.Lightning,
+                ResponseQuality = ResponseQuality.Quick,
                 AverageResponseTime = TimeSpan.FromSeconds(3.5),
                 MaxTokens = 400,
                 UseCase = "Immediate troubleshooting guidance, quick diagnostics, real-time alerts",
@@ -47,8 +47,8 @@ public static class ModelTypes
             [DetailedModel] = new ModelCharacteristics
             {
                 ModelName = DetailedModel,
-                PerformanceTier = "detailed", 
-                ResponseQuality = "expert",
+                PerformanceTier = PerformanceTier.Detailed, 
+                ResponseQuality = ResponseQuality.Expert,
                 AverageResponseTime = TimeSpan.FromSeconds(96),
                 MaxTokens = 2000,
                 UseCase = "Comprehensive analysis, complex troubleshooting, detailed procedures",

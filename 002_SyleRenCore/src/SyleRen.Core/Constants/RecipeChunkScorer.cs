@@ -246,15 +246,13 @@ public static class RecipeChunkScorer
 
     private static bool HasMultipleParameterValues(string text)
     {
-        var matches = ParameterValuePattern.Matches(text);
-        return matches.Count >= 3;
+        return ParameterValuePattern.Matches(text).Count >= 3;
     }
 
     private static bool HasRecipeTableStructure(string lowerText)
     {
         var tableIndicators = new[] { "step", "time", "temperature", "pressure", "flow", "power", "gas", "setpoint" };
-        var matchCount = tableIndicators.Count(i => lowerText.Contains(i));
-        return matchCount >= 4;
+        return tableIndicators.Count(i => lowerText.Contains(i)) >= 4;
     }
 
     public static bool IsRecipeChunk(string chunkText, int threshold = 6)

@@ -288,8 +288,7 @@ public static class SecsGemChunkScorer
             "block", "length"
         };
 
-        var matchCount = structureIndicators.Count(i => lowerText.Contains(i));
-        return matchCount >= 3;
+        return structureIndicators.Count(i => lowerText.Contains(i)) >= 3;
     }
 
     public static bool IsSecsGemChunk(string chunkText, int threshold = 6)

@@ -19,8 +19,8 @@ public static class ServiceRegistryLoader
     {
         try
         {
-            var base_dir = PublishPath(baseDirectory);
-            var configPath = Path.Combine(base_dir, "Config", "ServiceRegistry.json");
+            var publishRoot = PublishPath(baseDirectory);
+            var configPath = Path.Combine(publishRoot, "Config", "ServiceRegistry.json");
 
             if (!File.Exists(configPath))
                 return new ServiceRegistry();

@@ -95,23 +95,23 @@ public class MaintenanceChunkScorerAdapter : IChunkScorer
     
     public ChunkScoreBreakdown GetScoreBreakdown(string chunkText)
     {
-        var oldBreakdown = Constants.MaintenanceChunkScorer.GetScoreBreakdown(chunkText);
+        var breakdown = Constants.MaintenanceChunkScorer.GetScoreBreakdown(chunkText);
         return new ChunkScoreBreakdown
         {
             ScorerId = ScorerId,
             TargetAgent = TargetAgent,
-            HighConfidenceMatches = oldBreakdown.HighConfidenceMatches,
-            MediumConfidenceMatches = oldBreakdown.MediumConfidenceMatches,
-            LowConfidenceMatches = oldBreakdown.LowConfidenceMatches,
-            NegativeMatches = oldBreakdown.NegativeMatches,
-            HighConfidenceScore = oldBreakdown.HighConfidenceScore,
-            MediumConfidenceScore = oldBreakdown.MediumConfidenceScore,
-            LowConfidenceScore = oldBreakdown.LowConfidenceScore,
-            NegativeScore = oldBreakdown.NegativeScore,
-            StructuralBonus = oldBreakdown.StructuralBonus,
-            TotalScore = oldBreakdown.TotalScore,
-            PrimaryCategory = oldBreakdown.PrimaryCategory,
-            AllCategories = oldBreakdown.Categories
+            HighConfidenceMatches = breakdown.HighConfidenceMatches,
+            MediumConfidenceMatches = breakdown.MediumConfidenceMatches,
+            LowConfidenceMatches = breakdown.LowConfidenceMatches,
+            NegativeMatches = breakdown.NegativeMatches,
+            HighConfidenceScore = breakdown.HighConfidenceScore,
+            MediumConfidenceScore = breakdown.MediumConfidenceScore,
+            LowConfidenceScore = breakdown.LowConfidenceScore,
+            NegativeScore = breakdown.NegativeScore,
+            StructuralBonus = breakdown.StructuralBonus,
+            TotalScore = breakdown.TotalScore,
+            PrimaryCategory = breakdown.PrimaryCategory,
+            AllCategories = breakdown.Categories
         };
     }
     

@@ -47,7 +47,7 @@ public sealed class SecsGemEventFactory
             // HSMS header (14 bytes)
             var sessionId = (ushort)((data[4] << 8) | data[5]);
             var headerByte2 = data[6]; // W-bit + stream
-            var hostCommand = (headerByte2 & 0x80) != 0; // W-bit
+            var wBit = (headerByte2 & 0x80) != 0; // W-bit
             var stream = headerByte2 & 0x7F;
             var function = data[7];
             var sType = data[9];
@@ -62,7 +62,7 @@ public sealed class SecsGemEventFactory
                 SessionId = sessionId,
                 SType = sType,
                 SystemBytes = systemBytes,
-                IsReply = !hostCommand && (function % 2 == 0)
+                IsReply = !wBit && (function % 2 == 0)
             };
 
             // HSMS control messages (sType != 0) have no SECS-II body.
@@ -267,14 +267,14 @@ public sealed class SecsGemEventFactory
 
         foreach (var entry in outer)
         {
-            if (entry.Format != Secs2Format.List || entry.Value is not List<Secs2Item> pair)
+            if (entry.Format != Secs2Format.List || entry.Value is not List<Secs2Item> alarmFields)
             {
                 continue;
             }
 
             var nums = new List<long>();
             string? text = null;
-            foreach (var child in pair)
+            foreach (var child in alarmFields)
             {
                 if (child.Format == Secs2Format.ASCII && child.Value is string s)
                 {
@@ -405,10 +405,10 @@ public sealed class SecsGemEventFactory
             case int i: return i;
             case short s: return s;
             case byte b: return b;
-            case IEnumerable<long> en: return en.FirstOrDefault();
-            case IEnumerable<int> ien: return ien.FirstOrDefault();
-            case IEnumerable<short> sen: return sen.FirstOrDefault();
-            case IEnumerable<byte> ben: return ben.FirstOrDefault();
+            case IEnumerable<long> longs: return longs.FirstOrDefault();
+            case IEnumerable<int> ints: return ints.FirstOrDefault();
+            case IEnumerable<short> shorts: return shorts.FirstOrDefault();
+            case IEnumerable<byte> bytes: return bytes.FirstOrDefault();
             default: return null;
         }
     }

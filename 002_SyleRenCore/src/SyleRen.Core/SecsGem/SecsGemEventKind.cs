@@ -1,7 +1,7 @@
 namespace SyleRen.Core.SecsGem;
 
 /// <summary>
-/// Secsgem event kind.
+/// SECS/GEM event kind.
 /// </summary>
 public enum SecsGemEventKind
 {

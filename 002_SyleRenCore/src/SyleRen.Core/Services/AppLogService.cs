@@ -6,9 +6,8 @@ namespace SyleRen.Core.Services
 
         public static void WriteLog(string message)
         {
-            string timeKey = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
-            var fullMessage = $"[{timeKey}] {message}";
-            LogMessage?.Invoke(fullMessage);
+            string timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            LogMessage?.Invoke($"[{timestamp}] {message}");
         }
     }
 }

@@ -306,8 +306,7 @@ public static class ShiftHandoffChunkScorer
     private static bool HasStatusListStructure(string lowerText)
     {
         var statusWords = new[] { "running", "down", "idle", "pm", "qual", "offline", "online", "waiting" };
-        var matches = statusWords.Count(s => lowerText.Contains(s));
-        return matches >= 3;
+        return statusWords.Count(s => lowerText.Contains(s)) >= 3;
     }
 
     /// <summary>

@@ -264,7 +264,7 @@ namespace SyleRen.Core.Agents
                     Output = response.Data,
                     Success = response.Success,
                     Duration = DateTime.UtcNow - startTime,
-                    Context = request.Metadata.ToDictionary(k => k.Key, v => v.Value?.ToString() ?? string.Empty)
+                    Context = request.Metadata.ToDictionary(kv => kv.Key, kv => kv.Value?.ToString() ?? string.Empty)
                 });
                 
                 // Record metrics (conditional - only if MetricsService available)

@@ -593,7 +593,7 @@ public class ScriptsViewModel : INotifyPropertyChanged
     {
         var result = new ScriptImportResult();
         var existingScripts = (await _backend.GetScriptsAsync()).ToList();
-        var messages = (await _backend.GetMessagesAsync()).ToList();
+        var messages = await _backend.GetMessagesAsync();
         var templates = (await _backend.GetTemplateNamesAsync()).ToHashSet(StringComparer.OrdinalIgnoreCase);
 
         var license = await _backend.GetScriptsLicenseStatusAsync();

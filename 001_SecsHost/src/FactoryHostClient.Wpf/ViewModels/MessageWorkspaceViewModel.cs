@@ -301,9 +301,9 @@ public class MessageWorkspaceViewModel : INotifyPropertyChanged
 
     public MessageWorkspaceViewModel()
     {
-        SendCommand = new AsyncRelayCommand(async _ => await SendAsync(_), CanSend);
+        SendCommand = new AsyncRelayCommand(async parameter => await SendAsync(parameter), CanSend);
         AbortSendCommand = new RelayCommand(_ => AbortSend(), _ => IsSending);
-        SaveAsMessageCommand = new AsyncRelayCommand(async _ => await SaveAsMessageAsync(_), CanSaveAsMessage);
+        SaveAsMessageCommand = new AsyncRelayCommand(async parameter => await SaveAsMessageAsync(parameter), CanSaveAsMessage);
         ClearLogCommand = new RelayCommand(_ => ClearLog());
         ExportLogCommand = new RelayCommand(_ => ExportLog());
         ToggleLogExpandedCommand = new RelayCommand(_ => IsLogExpanded = !IsLogExpanded);
@@ -514,8 +514,7 @@ public class MessageWorkspaceViewModel : INotifyPropertyChanged
             // Wait a bit for UI to update with placeholder parameters
             await Task.Delay(300);
             
-            var paramCount = Parameters.Count;
-            System.Diagnostics.Debug.WriteLine($"📊 [LoadSavedMessageIntoEditorAsync] Parameters count after template selection: {paramCount}");
+            System.Diagnostics.Debug.WriteLine($"📊 [LoadSavedMessageIntoEditorAsync] Parameters count after template selection: {Parameters.Count}");
 
             // Update parameter values on UI thread
             await Application.Current.Dispatcher.InvokeAsync(() =>
@@ -532,8 +531,7 @@ public class MessageWorkspaceViewModel : INotifyPropertyChanged
                     
                     if (needsRebuild)
                     {
-                        var currentCount2 = Parameters.Count;
-                        System.Diagnostics.Debug.WriteLine($"🔨 [LoadSavedMessageIntoEditorAsync] Rebuilding parameters from saved message (Count: {currentCount2})");
+                        System.Diagnostics.Debug.WriteLine($"🔨 [LoadSavedMessageIntoEditorAsync] Rebuilding parameters from saved message (Count: {Parameters.Count})");
                         Parameters.Clear();
                         
                         foreach (var body in fullMessage.Value.OrderBy(b => b.OrderPosition))
@@ -541,13 +539,11 @@ public class MessageWorkspaceViewModel : INotifyPropertyChanged
                             BuildParameterFromValue(body, 0);
                         }
                         
-                        var newCount2 = Parameters.Count;
-                        System.Diagnostics.Debug.WriteLine($"✅ [LoadSavedMessageIntoEditorAsync] Rebuilt {newCount2} top-level parameters");
+                        System.Diagnostics.Debug.WriteLine($"✅ [LoadSavedMessageIntoEditorAsync] Rebuilt {Parameters.Count} top-level parameters");
                     }
                     else
                     {
-                        var currentCount3 = Parameters.Count;
-                        System.Diagnostics.Debug.WriteLine($"⚠️ [LoadSavedMessageIntoEditorAsync] Parameters already loaded (Count: {currentCount3}), will update values");
+                        System.Diagnostics.Debug.WriteLine($"⚠️ [LoadSavedMessageIntoEditorAsync] Parameters already loaded (Count: {Parameters.Count}), will update values");
                     }
                 }
                 
@@ -612,7 +608,7 @@ public class MessageWorkspaceViewModel : INotifyPropertyChanged
                 // Force UI refresh - notify that parameters collection changed
                 OnPropertyChanged(nameof(Parameters));
                 
-                // Force PropertyGrid to refresh by temporarily removing and re-adding items
+                // Force ParametersGrid to refresh by temporarily removing and re-adding items
                 var tempList = Parameters.ToList();
                 Parameters.Clear();
                 foreach (var param in tempList)
@@ -802,8 +798,7 @@ public class MessageWorkspaceViewModel : INotifyPropertyChanged
                         // If it's an array with one item, extract the item
                         if (jsonElement.GetArrayLength() == 1)
                         {
-                            var firstItem = jsonElement[0];
-                            return FormatSavedValue(firstItem, dataType);
+                            return FormatSavedValue(jsonElement[0], dataType);
                         }
                     }
                     catch (Exception ex)
@@ -1291,8 +1286,8 @@ public class MessageWorkspaceViewModel : INotifyPropertyChanged
 
         try
         {
-            var templateId = -SelectedTemplate.Id;
-            if (!_messagesById.TryGetValue(templateId, out var templateMessage))
+            var templateMessageId = -SelectedTemplate.Id;
+            if (!_messagesById.TryGetValue(templateMessageId, out var templateMessage))
             {
                 AppendLogLine($">> Error: Template data not found for {SelectedTemplate.Name}");
                 return;
@@ -1416,8 +1411,8 @@ public class MessageWorkspaceViewModel : INotifyPropertyChanged
             else
             {
                 // Standard template - create a temporary message first
-                var templateId = -template.Id;
-                if (!_messagesById.TryGetValue(templateId, out var message))
+                var templateMessageId = -template.Id;
+                if (!_messagesById.TryGetValue(templateMessageId, out var message))
                 {
                     AppendLogLine($">> Error: Template data not found for {template.Name}");
                     return;
@@ -1651,7 +1646,6 @@ public class MessageWorkspaceViewModel : INotifyPropertyChanged
     private static List<uint> ExtractAlarmIdsFromS5F6(string response)
     {
         return Regex.Matches(response, @"\bU4\s+(\d+)\b", RegexOptions.IgnoreCase)
-            .Cast<Match>()
             .Select(match => uint.TryParse(match.Groups[1].Value, out var alarmId) ? alarmId : 0u)
             .Where(alarmId => alarmId != 0)
             .Distinct()
@@ -1858,12 +1852,11 @@ public class MessageWorkspaceViewModel : INotifyPropertyChanged
         // One row per message, host or equipment side
         foreach (var (entry, isHost) in combined)
         {
-            var pair = new MessagePair
+            MessagePairs.Add(new MessagePair
             {
                 HostMessage = isHost ? entry : null,
                 EquipmentMessage = isHost ? null : entry
-            };
-            MessagePairs.Add(pair);
+            });
         }
     }
 
@@ -1971,7 +1964,7 @@ public class MessageWorkspaceViewModel : INotifyPropertyChanged
     {
         var ecidParam = Parameters.FirstOrDefault(p =>
             p.Name.Contains("ECID", StringComparison.OrdinalIgnoreCase));
-        var raw = ecidParam?.Value?.ToString();
+        var raw = ecidParam?.Value;
         if (string.IsNullOrWhiteSpace(raw) || raw.Equals("<empty list>", StringComparison.OrdinalIgnoreCase))
         {
             _lastS2F13Ecids = null;

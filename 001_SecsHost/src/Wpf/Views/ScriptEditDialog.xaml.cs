@@ -520,8 +520,7 @@ namespace FactoryHostClient.Wpf.Views
                 Owner = this
             };
 
-            bool? ok = dialog.ShowDialog();
-            return ok == true ? dialog.ResultMessage : null;
+            return dialog.ShowDialog() == true ? dialog.ResultMessage : null;
         }
 
         private static void ApplyConfiguredMessage(ScriptItemDto item, SecsMessageDto message)
@@ -613,8 +612,8 @@ namespace FactoryHostClient.Wpf.Views
                     savedScript = await _backend.UpdateScriptAsync(_originalScript.Id, createDto);
 
                     // Delete items that were removed
-                    var existingItemIds = _originalScript.Items ?? new System.Collections.Generic.List<ScriptItemDto>();
-                    foreach (var existingItem in existingItemIds)
+                    var existingItems = _originalScript.Items ?? new System.Collections.Generic.List<ScriptItemDto>();
+                    foreach (var existingItem in existingItems)
                     {
                         if (!ScriptItems.Any(i => i.Id == existingItem.Id))
                         {

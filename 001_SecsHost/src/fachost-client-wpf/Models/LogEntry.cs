@@ -133,10 +133,10 @@ namespace FactoryHostClient.Wpf.Models
         {
             get
             {
-                var fuMatch = System.Text.RegularExpressions.Regex.Match(StreamFunction, @"F(\d+)");
-                return !fuMatch.Success
-                    || !int.TryParse(fuMatch.Groups[1].Value, out var fNum)
-                    || fNum % 2 == 1;
+                var functionMatch = System.Text.RegularExpressions.Regex.Match(StreamFunction, @"F(\d+)");
+                return !functionMatch.Success
+                    || !int.TryParse(functionMatch.Groups[1].Value, out var function)
+                    || function % 2 == 1;
             }
         }
 

@@ -64,12 +64,12 @@ namespace FactoryHostClient.Wpf.Services
 
         private void DispatchMessageSent(object[] args)
         {
-            var deviceName = args.Length > 0 ? args[0]?.ToString() ?? string.Empty : string.Empty;
+            var direction = args.Length > 0 ? args[0]?.ToString() ?? string.Empty : string.Empty;
             var message = args.Length > 1 ? args[1]?.ToString() ?? string.Empty : string.Empty;
             var timestamp = args.Length > 2
                 ? (args[2] is DateTime d ? d.ToString("HH:mm:ss.fff") : args[2]?.ToString() ?? string.Empty)
                 : DateTime.Now.ToString("HH:mm:ss.fff");
-            MessageReceived?.Invoke(deviceName, message, timestamp);
+            MessageReceived?.Invoke(direction, message, timestamp);
         }
 
         private void DispatchScriptStarted(object[] args)

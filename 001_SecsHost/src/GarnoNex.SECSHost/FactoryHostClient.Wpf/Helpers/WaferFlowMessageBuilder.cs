@@ -101,7 +101,6 @@ public static class WaferFlowMessageBuilder
     {
         var slotIdItems = Enumerable.Range(1, waferCount)
             .Select(i => Leaf("SLOTID", "U1", i.ToString()))
-            .Cast<SecsMessageBodyDto>()
             .ToList();
 
         var recipeTuning = new List<SecsMessageBodyDto>

@@ -343,11 +343,11 @@ namespace FactoryHostClient.Wpf.Views
 
                     if (item.IsNestedList)
                     {
-                        var aliens = item.NestedItems.Where(n => n.DataType.StartsWith("A", StringComparison.OrdinalIgnoreCase)).Select(n => n.Value).Where(v => !string.IsNullOrWhiteSpace(v)).ToList();
-                        if (aliens.Count > 0)
-                            mdln = aliens[0];
-                        if (aliens.Count > 1)
-                            softrev = aliens[1];
+                        var asciiValues = item.NestedItems.Where(n => n.DataType.StartsWith("A", StringComparison.OrdinalIgnoreCase)).Select(n => n.Value).Where(v => !string.IsNullOrWhiteSpace(v)).ToList();
+                        if (asciiValues.Count > 0)
+                            mdln = asciiValues[0];
+                        if (asciiValues.Count > 1)
+                            softrev = asciiValues[1];
                     }
                 }
 
@@ -364,11 +364,11 @@ namespace FactoryHostClient.Wpf.Views
 
                         if (item.IsNestedList)
                         {
-                            var aliens = item.NestedItems.Where(n => n.DataType.StartsWith("A", StringComparison.OrdinalIgnoreCase)).Select(n => n.Value).Where(v => !string.IsNullOrWhiteSpace(v)).ToList();
-                            if (aliens.Count > 0 && mdln == null)
-                                mdln = aliens[0];
-                            if (aliens.Count > 1 && softrev == null)
-                                softrev = aliens[1];
+                            var asciiValues = item.NestedItems.Where(n => n.DataType.StartsWith("A", StringComparison.OrdinalIgnoreCase)).Select(n => n.Value).Where(v => !string.IsNullOrWhiteSpace(v)).ToList();
+                            if (asciiValues.Count > 0 && mdln == null)
+                                mdln = asciiValues[0];
+                            if (asciiValues.Count > 1 && softrev == null)
+                                softrev = asciiValues[1];
                         }
                     }
                 }
@@ -584,7 +584,7 @@ namespace FactoryHostClient.Wpf.Views
                     IdColumn.Header = "Field";
 
                 var headBytes = SecsBusBodyExtractor.TryExtractBinaryBytes(responseText);
-                if (headBytes != null && SecsBusBodyExtractor.TryDecodeMhead(headBytes, out var mdev, out var stream, out var wBit, out var function))
+                if (headBytes != null && SecsBusBodyExtractor.TryDecodeMhead(headBytes, out var deviceId, out var stream, out var wBit, out var function))
                 {
                     var row = 0;
                     rows.Add(new EquipmentConstantView
@@ -607,7 +607,7 @@ namespace FactoryHostClient.Wpf.Views
                     {
                         Index = row++,
                         ECID = "DeviceId",
-                        Value = mdev.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                        Value = deviceId.ToString(System.Globalization.CultureInfo.InvariantCulture),
                         DataType = "U2",
                         Status = "OK"
                     });
@@ -642,14 +642,14 @@ namespace FactoryHostClient.Wpf.Views
                 var body = SecsBusBodyExtractor.TryExtractCurlyListBody(responseText);
                 if (!string.IsNullOrWhiteSpace(body))
                 {
-                    var ints = ExtractTopLevelItems(body)
+                    var binaryValues = ExtractTopLevelItems(body)
                         .Where(t => !t.IsNestedList && t.DataType.StartsWith("B", StringComparison.OrdinalIgnoreCase))
                         .Select(t => t.Value)
                         .ToList();
-                    if (ints.Count >= 2)
+                    if (binaryValues.Count >= 2)
                     {
-                        rows.Add(new EquipmentConstantView { Index = 0, ECID = "Stream", Value = ints[0], DataType = "B", Status = "OK" });
-                        rows.Add(new EquipmentConstantView { Index = 1, ECID = "Function", Value = ints[1], DataType = "B", Status = "Unrecognized" });
+                        rows.Add(new EquipmentConstantView { Index = 0, ECID = "Stream", Value = binaryValues[0], DataType = "B", Status = "OK" });
+                        rows.Add(new EquipmentConstantView { Index = 1, ECID = "Function", Value = binaryValues[1], DataType = "B", Status = "Unrecognized" });
                         StructuredDataGrid.ItemsSource = rows;
                         return;
                     }

@@ -28,15 +28,15 @@ public sealed class StreamFunctionComparer : IComparer
             return 1;
         }
 
-        TryParse(a.StreamFunction, out var as1, out var af1);
-        TryParse(b.StreamFunction, out var bs1, out var bf1);
-        var streamCompare = as1.CompareTo(bs1);
+        ParseStreamFunction(a.StreamFunction, out var aStream, out var aFunction);
+        ParseStreamFunction(b.StreamFunction, out var bStream, out var bFunction);
+        var streamCompare = aStream.CompareTo(bStream);
         if (streamCompare != 0)
         {
             return streamCompare;
         }
 
-        var functionCompare = af1.CompareTo(bf1);
+        var functionCompare = aFunction.CompareTo(bFunction);
         if (functionCompare != 0)
         {
             return functionCompare;
@@ -45,7 +45,7 @@ public sealed class StreamFunctionComparer : IComparer
         return string.Compare(a.Name, b.Name, StringComparison.OrdinalIgnoreCase);
     }
 
-    private static void TryParse(string streamFunction, out int stream, out int function)
+    private static void ParseStreamFunction(string streamFunction, out int stream, out int function)
     {
         stream = 0;
         function = 0;

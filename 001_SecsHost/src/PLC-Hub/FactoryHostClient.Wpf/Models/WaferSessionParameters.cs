@@ -2,11 +2,11 @@ namespace FactoryHostClient.Wpf.Helpers;
 
 public sealed class WaferSessionParameters
 {
-    public string CarrierId { get; set; } = "AHA5";
-    public string LotName { get; set; } = "Lot_AHA5";
-    public string RecipePath { get; set; } = "Engineering\\Recipe.rcp";
-    public string ProcessJobId { get; set; } = "VFH-E127-PJ01";
-    public string ControlJobId { get; set; } = "VFH-CJ01";
-    public string ImmId { get; set; } = "TELE127";
-    public string SubstSource { get; set; } = "TRACK";
+    public string CarrierId { get; set; } = E127SmokeInitCatalog.DefaultCarrierId;
+    public string LotName { get; set; } = E127SmokeInitCatalog.DefaultLotName;
+    public string RecipePath { get; set; } = E127SmokeInitCatalog.DefaultRecipePath;
+    public string ProcessJobId { get; set; } = E127SmokeInitCatalog.DefaultProcessJobId;
+    public string ControlJobId { get; set; } = E127SmokeInitCatalog.DefaultControlJobId;
+    public string ImmId { get; set; } = E127SmokeInitCatalog.DefaultImmId;
+    public string SubstSource { get; set; } = E127SmokeInitCatalog.DefaultSubstSource;
 }

@@ -1,7 +1,7 @@
 namespace FactoryHostClient.Wpf.Services
 {
     /// <summary>
-    /// F11 HSMS Link interlock: SecsHost owns the active data link, or MCP (MINI) owns the terminal link.
+    /// HSMS link interlock: SecsHost owns the active data link, or MCP (MINI) owns the terminal link.
     /// </summary>
     public static class McpLinkOwnerValues
     {

@@ -182,7 +182,7 @@ public sealed class MessageParameterEditor
                      body.Label?.Contains("OBJTYPE", StringComparison.OrdinalIgnoreCase) == true)
             {
                 descriptiveText = " (select or type object class)";
-                currentValue = "Equipment";
+                currentValue = SecsObjTypeCatalog.Default;
                 choices = SecsObjTypeCatalog.CommonValues;
             }
             else if (streamFunction == "S1F19" && body.DataType == "A" &&
@@ -284,7 +284,7 @@ public sealed class MessageParameterEditor
             }
             labelName = labelName.Trim();
 
-            object parsedValue = ParseParameterValue(param.Value?.ToString() ?? string.Empty, param.Type);
+            object parsedValue = ParseParameterValue(param.Value ?? string.Empty, param.Type);
             result.Add(new SecsMessageBodyDto
             {
                 Label = labelName,
@@ -349,11 +349,11 @@ public sealed class MessageParameterEditor
 
     private List<SecsMessageBodyDto> BuildS2F23ParameterValues()
     {
-        string? trid = Parameters.FirstOrDefault(p => p.Name.Contains("TRID", StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
-        string? dsper = Parameters.FirstOrDefault(p => p.Name.Contains("DSPER", StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
-        string? totsmp = Parameters.FirstOrDefault(p => p.Name.Contains("TOTSMP", StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
-        string? repgsz = Parameters.FirstOrDefault(p => p.Name.Contains("REPGSZ", StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
-        string? svids = Parameters.FirstOrDefault(p => p.Name.Contains("SVID", StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
+        string? trid = Parameters.FirstOrDefault(p => p.Name.Contains("TRID", StringComparison.OrdinalIgnoreCase))?.Value;
+        string? dsper = Parameters.FirstOrDefault(p => p.Name.Contains("DSPER", StringComparison.OrdinalIgnoreCase))?.Value;
+        string? totsmp = Parameters.FirstOrDefault(p => p.Name.Contains("TOTSMP", StringComparison.OrdinalIgnoreCase))?.Value;
+        string? repgsz = Parameters.FirstOrDefault(p => p.Name.Contains("REPGSZ", StringComparison.OrdinalIgnoreCase))?.Value;
+        string? svids = Parameters.FirstOrDefault(p => p.Name.Contains("SVID", StringComparison.OrdinalIgnoreCase))?.Value;
         return SecsTraceMessageBuilder.BuildS2F23(trid, dsper, totsmp, repgsz, svids);
     }
 
@@ -431,28 +431,28 @@ public sealed class MessageParameterEditor
 
     private List<SecsMessageBodyDto> BuildS2F33ParameterValues()
     {
-        string? dataId = Parameters.FirstOrDefault(p => p.Name.Contains("DATAID", StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
+        string? dataId = Parameters.FirstOrDefault(p => p.Name.Contains("DATAID", StringComparison.OrdinalIgnoreCase))?.Value;
         string? rpt = Parameters.FirstOrDefault(p => p.Name.Contains("RPTID", StringComparison.OrdinalIgnoreCase) &&
-                                                   !p.Name.Contains("RPTIDs", StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
-        string? vid = Parameters.FirstOrDefault(p => p.Name.Contains("VID", StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
+                                                   !p.Name.Contains("RPTIDs", StringComparison.OrdinalIgnoreCase))?.Value;
+        string? vid = Parameters.FirstOrDefault(p => p.Name.Contains("VID", StringComparison.OrdinalIgnoreCase))?.Value;
         _reportIds.RememberFromRaw(rpt);
         return SecsReportMessageBuilder.BuildS2F33(dataId, rpt, vid);
     }
 
     private List<SecsMessageBodyDto> BuildS2F35ParameterValues()
     {
-        string? dataId = Parameters.FirstOrDefault(p => p.Name.Contains("DATAID", StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
+        string? dataId = Parameters.FirstOrDefault(p => p.Name.Contains("DATAID", StringComparison.OrdinalIgnoreCase))?.Value;
         string? ceid = Parameters.FirstOrDefault(p => p.Name.Contains("CEID", StringComparison.OrdinalIgnoreCase) &&
-                                                    !p.Name.Contains("CEIDs", StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
-        string? rpt = Parameters.FirstOrDefault(p => p.Name.Contains("RPTID", StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
+                                                    !p.Name.Contains("CEIDs", StringComparison.OrdinalIgnoreCase))?.Value;
+        string? rpt = Parameters.FirstOrDefault(p => p.Name.Contains("RPTID", StringComparison.OrdinalIgnoreCase))?.Value;
         _reportIds.RememberFromRaw(rpt);
         return SecsReportMessageBuilder.BuildS2F35(dataId, ceid, rpt);
     }
 
     private List<SecsMessageBodyDto> BuildS2F37ParameterValues()
     {
-        string? ceed = Parameters.FirstOrDefault(p => p.Name.Contains("CEED", StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
-        string? ceid = Parameters.FirstOrDefault(p => p.Name.Contains("CEID", StringComparison.OrdinalIgnoreCase))?.Value?.ToString();
+        string? ceed = Parameters.FirstOrDefault(p => p.Name.Contains("CEED", StringComparison.OrdinalIgnoreCase))?.Value;
+        string? ceid = Parameters.FirstOrDefault(p => p.Name.Contains("CEID", StringComparison.OrdinalIgnoreCase))?.Value;
         return SecsReportMessageBuilder.BuildS2F37(ceed, ceid);
     }
 
@@ -463,13 +463,13 @@ public sealed class MessageParameterEditor
     private List<SecsMessageBodyDto> BuildS2F15ParameterValues()
     {
         string rawId = Parameters.FirstOrDefault(p => p.Name.Contains("ECID", StringComparison.OrdinalIgnoreCase) &&
-                                                   !p.Name.Contains("ECV", StringComparison.OrdinalIgnoreCase))?.Value?.ToString() ?? "1";
+                                                   !p.Name.Contains("ECV", StringComparison.OrdinalIgnoreCase))?.Value ?? "1";
         if (string.IsNullOrWhiteSpace(rawId))
         {
             rawId = "1";
         }
 
-        string rawValue = Parameters.FirstOrDefault(p => p.Name.Contains("ECV", StringComparison.OrdinalIgnoreCase))?.Value?.ToString() ?? "0";
+        string rawValue = Parameters.FirstOrDefault(p => p.Name.Contains("ECV", StringComparison.OrdinalIgnoreCase))?.Value ?? "0";
         if (string.IsNullOrWhiteSpace(rawValue))
         {
             rawValue = "0";
@@ -537,12 +537,12 @@ public sealed class MessageParameterEditor
 
     private List<SecsMessageBodyDto> BuildS1F19ParameterValues()
     {
-        string objType = Parameters.FirstOrDefault(p => p.Name.Contains("OBJTYPE", StringComparison.OrdinalIgnoreCase))?.Value?.ToString() ?? string.Empty;
+        string objType = Parameters.FirstOrDefault(p => p.Name.Contains("OBJTYPE", StringComparison.OrdinalIgnoreCase))?.Value ?? string.Empty;
         string objIds = Parameters.FirstOrDefault(p => p.Name.Contains("OBJID", StringComparison.OrdinalIgnoreCase) &&
                                                       !p.Name.Contains("List", StringComparison.OrdinalIgnoreCase) &&
-                                                      !p.Name.Contains("OBJTYPE", StringComparison.OrdinalIgnoreCase))?.Value?.ToString() ?? string.Empty;
+                                                      !p.Name.Contains("OBJTYPE", StringComparison.OrdinalIgnoreCase))?.Value ?? string.Empty;
         string attrIds = Parameters.FirstOrDefault(p => p.Name.Contains("ATTRID", StringComparison.OrdinalIgnoreCase) &&
-                                                       !p.Name.Contains("List", StringComparison.OrdinalIgnoreCase))?.Value?.ToString() ?? string.Empty;
+                                                       !p.Name.Contains("List", StringComparison.OrdinalIgnoreCase))?.Value ?? string.Empty;
         return new List<SecsMessageBodyDto>
         {
             new SecsMessageBodyDto
@@ -593,7 +593,7 @@ public sealed class MessageParameterEditor
     private List<SecsMessageBodyDto> BuildU4IdListParameterValues(string idLabel, string listLabel)
     {
         string rawValue = Parameters.FirstOrDefault(p => p.Name.Contains(idLabel, StringComparison.OrdinalIgnoreCase) &&
-                                                      !p.Name.Contains("List", StringComparison.OrdinalIgnoreCase))?.Value?.ToString() ?? string.Empty;
+                                                      !p.Name.Contains("List", StringComparison.OrdinalIgnoreCase))?.Value ?? string.Empty;
         var listItem = new SecsMessageBodyDto
         {
             Label = listLabel,
@@ -625,7 +625,7 @@ public sealed class MessageParameterEditor
     private List<SecsMessageBodyDto> BuildS5F3ParameterValues(bool forceEmptyAlidVector)
     {
         string alidDataType = "U4";
-        string? alidVal = Parameters.FirstOrDefault(p => p.Name.Contains("ALID", StringComparison.OrdinalIgnoreCase))?.Value?.ToString() ?? string.Empty;
+        string? alidVal = Parameters.FirstOrDefault(p => p.Name.Contains("ALID", StringComparison.OrdinalIgnoreCase))?.Value ?? string.Empty;
         string aledVal = Parameters.FirstOrDefault(p => p.Name.Contains("ALED", StringComparison.OrdinalIgnoreCase))?.Value ?? "0x80";
         if (string.IsNullOrWhiteSpace(aledVal))
         {
@@ -705,8 +705,8 @@ public sealed class MessageParameterEditor
 
     private List<SecsMessageBodyDto> BuildS10F3ParameterValues()
     {
-        object? tidVal = Parameters.FirstOrDefault(p => p.Name.Contains("TID", StringComparison.OrdinalIgnoreCase))?.Value ?? "0";
-        object? txtVal = Parameters.FirstOrDefault(p => p.Name.Contains("TEXT", StringComparison.OrdinalIgnoreCase) ||
+        string? tidVal = Parameters.FirstOrDefault(p => p.Name.Contains("TID", StringComparison.OrdinalIgnoreCase))?.Value ?? "0";
+        string? txtVal = Parameters.FirstOrDefault(p => p.Name.Contains("TEXT", StringComparison.OrdinalIgnoreCase) ||
                                                        p.Name.Contains("Message text", StringComparison.OrdinalIgnoreCase))?.Value ?? string.Empty;
         return new List<SecsMessageBodyDto>
         {
@@ -717,8 +717,8 @@ public sealed class MessageParameterEditor
                 DataType = "L",
                 Value = new List<SecsMessageBodyDto>
                 {
-                    new SecsMessageBodyDto { Label = "TID", OrderPosition = 0, DataType = "Bi", Value = ParseBinaryParameterValue(tidVal?.ToString() ?? "0") },
-                    new SecsMessageBodyDto { Label = "TEXT", OrderPosition = 1, DataType = "A", Value = txtVal?.ToString() ?? string.Empty }
+                    new SecsMessageBodyDto { Label = "TID", OrderPosition = 0, DataType = "Bi", Value = ParseBinaryParameterValue(tidVal ?? "0") },
+                    new SecsMessageBodyDto { Label = "TEXT", OrderPosition = 1, DataType = "A", Value = txtVal ?? string.Empty }
                 }
             }
         };

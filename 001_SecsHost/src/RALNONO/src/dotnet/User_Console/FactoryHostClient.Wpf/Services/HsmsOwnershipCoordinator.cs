@@ -39,7 +39,7 @@ public sealed class HsmsOwnershipCoordinator : IDisposable
     public string OwnerChipLabel => FormatOwnerLabel(_hint.Owner);
 
     public bool IsMcpOwnerHint =>
-        string.Equals(_hint.Owner, "Mcp", StringComparison.OrdinalIgnoreCase);
+        string.Equals(_hint.Owner, McpLinkOwnerValues.Mcp, StringComparison.OrdinalIgnoreCase);
 
     public bool IsMcpPipeConnected => _pipeServer.IsClientConnected;
 
@@ -47,7 +47,7 @@ public sealed class HsmsOwnershipCoordinator : IDisposable
 
     public void MarkSecsHostOwner(string? connectionName = null)
     {
-        _hint.Owner = "SecsHost";
+        _hint.Owner = McpLinkOwnerValues.SecsHost;
         _hint.YieldedConnectionName = null;
         McpLinkOwnerHintStore.Save(_hint);
         NotifyChanged();
@@ -55,7 +55,7 @@ public sealed class HsmsOwnershipCoordinator : IDisposable
 
     public void MarkIdle()
     {
-        _hint.Owner = "Idle";
+        _hint.Owner = McpLinkOwnerValues.Idle;
         _hint.YieldedConnectionName = null;
         try
         {
@@ -111,7 +111,7 @@ public sealed class HsmsOwnershipCoordinator : IDisposable
             return new RequestYieldResultPayload { Ok = false, Yielded = false, Reason = ex.Message };
         }
 
-        _hint.Owner = "Mcp";
+        _hint.Owner = McpLinkOwnerValues.Mcp;
         _hint.YieldedConnectionName = connectionName;
         McpLinkOwnerHintStore.Save(_hint);
         NotifyChanged();
@@ -243,8 +243,8 @@ public sealed class HsmsOwnershipCoordinator : IDisposable
 
     private static string FormatOwnerLabel(string? owner) => owner switch
     {
-        "Mcp" => "MCP",
-        "SecsHost" => "SecsHost",
+        McpLinkOwnerValues.Mcp => "MCP",
+        McpLinkOwnerValues.SecsHost => "SecsHost",
         _ => "Idle"
     };
 }

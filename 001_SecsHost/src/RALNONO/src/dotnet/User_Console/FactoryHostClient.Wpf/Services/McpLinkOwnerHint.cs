@@ -5,7 +5,7 @@ namespace FactoryHostClient.Wpf.Services;
 public sealed class McpLinkOwnerHint
 {
     [JsonPropertyName("owner")]
-    public string Owner { get; set; } = "Idle";
+    public string Owner { get; set; } = McpLinkOwnerValues.Idle;
 
     [JsonPropertyName("yieldedConnectionName")]
     public string? YieldedConnectionName { get; set; }

@@ -17,14 +17,14 @@ public sealed class WaferProcessingViewModel : INotifyPropertyChanged, IDisposab
     private string _selectedConnection = string.Empty;
     private string _currentPhase = "Idle";
     private bool _isRunning;
-    private string _carrierId = "AHA5";
-    private string _lotName = "Lot_AHA5";
-    private string _recipePath = @"Engineering\Recipe.rcp";
-    private string _processJobId = "VFH-E127-PJ01";
-    private string _controlJobId = "VFH-CJ01";
-    private string _immId = "TELE127";
+    private string _carrierId = E127SmokeInitCatalog.DefaultCarrierId;
+    private string _lotName = E127SmokeInitCatalog.DefaultLotName;
+    private string _recipePath = E127SmokeInitCatalog.DefaultRecipePath;
+    private string _processJobId = E127SmokeInitCatalog.DefaultProcessJobId;
+    private string _controlJobId = E127SmokeInitCatalog.DefaultControlJobId;
+    private string _immId = E127SmokeInitCatalog.DefaultImmId;
     private int _waferCount = 25;
-    private int _processWaitSeconds = 20;
+    private int _processWaitSeconds = E127SmokeInitCatalog.ProcessWaitSeconds;
     private bool _useConduitInit = true;
 
     public WaferProcessingViewModel()

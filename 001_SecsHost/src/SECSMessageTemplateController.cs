@@ -16,7 +16,7 @@ namespace FactoryHostBackEnd.Controllers
             {
                 // Remove any prior S21 templates so re-running is idempotent.
                 var existingTemplates = await context.SECSMessageTemplates
-                    .Where(t => t.StreamNumber == 21)
+                    .Where(t => t.StreamNumber == S21Stream)
                     .Include(t => t.Value)
                     .ToListAsync();
 
@@ -161,7 +161,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 21,
+                StreamNumber = S21Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>()
             };
@@ -172,7 +172,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 21,
+                StreamNumber = S21Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {
@@ -192,7 +192,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 21,
+                StreamNumber = S21Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {
@@ -233,7 +233,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 21,
+                StreamNumber = S21Stream,
                 FunctionNumber = function,
                 Value = body
             };

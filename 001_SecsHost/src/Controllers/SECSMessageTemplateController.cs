@@ -16,7 +16,7 @@ namespace FactoryHostBackEnd.Controllers
             {
                 // Only seed S20 templates — do not touch existing S10/S16/S19/S21 templates
                 var existingTemplates = await context.SECSMessageTemplates
-                    .Where(t => t.StreamNumber == 20)
+                    .Where(t => t.StreamNumber == S20Stream)
                     .Include(t => t.Value)
                     .ToListAsync();
 
@@ -235,7 +235,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 20,
+                StreamNumber = S20Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>()
             };
@@ -246,7 +246,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 20,
+                StreamNumber = S20Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {
@@ -260,7 +260,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 20,
+                StreamNumber = S20Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {
@@ -289,7 +289,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 20,
+                StreamNumber = S20Stream,
                 FunctionNumber = function,
                 Value = bodies
             };

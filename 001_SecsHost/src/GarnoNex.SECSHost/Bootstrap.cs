@@ -86,8 +86,8 @@ public static class Bootstrap
             var templateController = new SECSMessageTemplateController(
                 services.GetRequiredService<ISECSMessageTemplateService>());
             var shim = new TemplateDbShim(store);
-            var existingStreams = store.TemplateCount;
-            if (existingStreams == 0)
+            var existingTemplateCount = store.TemplateCount;
+            if (existingTemplateCount == 0)
             {
                 logger.LogInformation("No templates found. Initializing all default templates...");
                 SeedAll(templateController, shim, logger);
@@ -95,7 +95,7 @@ public static class Bootstrap
             else
             {
                 logger.LogInformation(
-                    "Templates already exist ({Count}). Checking for missing stream groups...", existingStreams);
+                    "Templates already exist ({Count}). Checking for missing stream groups...", existingTemplateCount);
                 SeedMissing(templateController, shim, store, logger);
             }
             var licenseService = services.GetService<IScriptsLicenseService>();
@@ -211,23 +211,23 @@ public static class Bootstrap
         if (!streams.Contains(21))
             RunSeed("S21", logger, () => controller.InitializeS21Templates(shim));
 
-        bool missingSource = false;
+        bool needsMissingTemplatesSeed = false;
         if (streams.Contains(2))
         {
             if (!store.TemplateExists("S2F49") || !store.TemplateExists("S2F50"))
-                missingSource = true;
+                needsMissingTemplatesSeed = true;
         }
         if (!streams.Contains(4) || !streams.Contains(9))
-            missingSource = true;
+            needsMissingTemplatesSeed = true;
         if (streams.Contains(16))
         {
             if (!store.TemplateExists("S16F65") || !store.TemplateExists("S16F66"))
-                missingSource = true;
+                needsMissingTemplatesSeed = true;
         }
-        if (missingSource)
+        if (needsMissingTemplatesSeed)
             RunSeed("missing", logger, () => controller.InitializeMissingTemplates(shim));
 
-        if (!store.TemplateExists("GSR_ClientConnect"))
+        if (!store.TemplateExists(GsrTemplateBuilder.ClientConnectTemplateName))
             RunSeed("smoke-init", logger, () => controller.InitializeSmokeInitTemplates(shim));
     }
 

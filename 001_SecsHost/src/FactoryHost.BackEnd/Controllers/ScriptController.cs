@@ -9,16 +9,16 @@ namespace FactoryHostBackEnd.Controllers
     {
         private readonly IScriptService _scriptService;
         private readonly ILogger<ScriptController> _logger;
-        private readonly ISecsTrafficBus _hubContext;
+        private readonly ISecsTrafficBus _trafficBus;
 
         public ScriptController(
             IScriptService scriptService, 
             ILogger<ScriptController> logger,
-            ISecsTrafficBus hubContext)
+            ISecsTrafficBus trafficBus)
         {
             _scriptService = scriptService;
             _logger = logger;
-            _hubContext = hubContext;
+            _trafficBus = trafficBus;
         }
 
         /// <summary>
@@ -45,8 +45,7 @@ namespace FactoryHostBackEnd.Controllers
         {
             try
             {
-                var script = await _scriptService.GetScriptByIdAsync(id);
-                return script;
+                return await _scriptService.GetScriptByIdAsync(id);
             }
             catch (Exception ex)
             {
@@ -62,8 +61,7 @@ namespace FactoryHostBackEnd.Controllers
         {
             try
             {
-                var scriptDto = await _scriptService.CreateScriptAsync(createScriptDto);
-                return scriptDto;
+                return await _scriptService.CreateScriptAsync(createScriptDto);
             }
             catch (Exception ex)
             {
@@ -82,8 +80,7 @@ namespace FactoryHostBackEnd.Controllers
                 // Ensure ID matches
                 updateScriptDto.Id = id;
                 
-                var scriptDto = await _scriptService.UpdateScriptAsync(id, updateScriptDto);
-                return scriptDto;
+                return await _scriptService.UpdateScriptAsync(id, updateScriptDto);
             }
             catch (Exception ex)
             {
@@ -130,8 +127,7 @@ namespace FactoryHostBackEnd.Controllers
         {
             try
             {
-                var scriptItemDto = await _scriptService.AddScriptItemAsync(id, createItemDto);
-                return scriptItemDto;
+                return await _scriptService.AddScriptItemAsync(id, createItemDto);
             }
             catch (Exception ex)
             {
@@ -147,8 +143,7 @@ namespace FactoryHostBackEnd.Controllers
         {
             try
             {
-                var response = await _scriptService.UpdateScriptItemAsync(id, itemId, updateItemDto);
-                return response;
+                return await _scriptService.UpdateScriptItemAsync(id, itemId, updateItemDto);
             }
             catch (Exception ex)
             {
@@ -249,7 +244,7 @@ namespace FactoryHostBackEnd.Controllers
                 _logger.LogInformation("Starting controlled execution for script {ScriptId} on device {DeviceName}", id, deviceName ?? "default");
                 
                 var singleStepMode = request?.SingleStepMode ?? true;
-                var started = await _scriptService.StartControlledExecutionAsync(id, deviceName, _hubContext, singleStepMode);
+                var started = await _scriptService.StartControlledExecutionAsync(id, deviceName, _trafficBus, singleStepMode);
                 if (!started)
                 {
                     throw new InvalidOperationException("Failed to start script execution");
@@ -270,7 +265,7 @@ namespace FactoryHostBackEnd.Controllers
             try
             {
                 _logger.LogInformation("Stopping controlled execution for script {ScriptId}", id);
-                var stopped = await _scriptService.StopControlledExecutionAsync(id, _hubContext);
+                var stopped = await _scriptService.StopControlledExecutionAsync(id, _trafficBus);
                 if (!stopped)
                 {
                     throw new InvalidOperationException("Failed to stop script execution");
@@ -307,8 +302,7 @@ namespace FactoryHostBackEnd.Controllers
         {
             try
             {
-                var dependencies = await _scriptService.GetScriptDependenciesAsync(id);
-                return dependencies;
+                return await _scriptService.GetScriptDependenciesAsync(id);
             }
             catch (Exception ex)
             {

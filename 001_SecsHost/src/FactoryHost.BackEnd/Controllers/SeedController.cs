@@ -296,7 +296,7 @@ public partial class SECSMessageTemplateController
             };
             templates.Add(new SECSMessageTemplate {
                 Name = "S16F65",
-                StreamNumber = 16,
+                StreamNumber = S16Stream,
                 FunctionNumber = 65,
                 Value = new List<SECSMessageTemplateBody> {
                     s16f65ControlCommand,
@@ -322,7 +322,7 @@ public partial class SECSMessageTemplateController
             };
             templates.Add(new SECSMessageTemplate {
                 Name = "S16F66",
-                StreamNumber = 16,
+                StreamNumber = S16Stream,
                 FunctionNumber = 66,
                 Value = new List<SECSMessageTemplateBody> {
                     s16f66AckData,

@@ -19,11 +19,14 @@ namespace FactoryHostBackEnd.Controllers
         {
             try
             {
-                List<SECSMessageTemplate> existingTemplates = (List<SECSMessageTemplate>)await TemplateSeedShimExtensions.ToListAsync<SECSMessageTemplate>(TemplateSeedShimExtensions.Include<SECSMessageTemplate, List<SECSMessageTemplateBody>>(Enumerable.Where<SECSMessageTemplate>(context.SECSMessageTemplates, (SECSMessageTemplate t) => t.StreamNumber == 16), (SECSMessageTemplate t) => t.Value));
-                if (Enumerable.Any<SECSMessageTemplate>(existingTemplates))
+                List<SECSMessageTemplate> existingTemplates = await context.SECSMessageTemplates
+                    .Where(t => t.StreamNumber == S16Stream)
+                    .Include(t => t.Value)
+                    .ToListAsync();
+                if (existingTemplates.Any())
                 {
                     foreach (SECSMessageTemplate template in existingTemplates)
-                        if (template.Value != null && Enumerable.Any<SECSMessageTemplateBody>(template.Value))
+                        if (template.Value != null && template.Value.Any())
                             foreach (SECSMessageTemplateBody body in template.Value)
                                 await DeleteTemplateBodyRecursive(context, body);
                     context.SECSMessageTemplates.RemoveRange(existingTemplates);
@@ -180,19 +183,19 @@ namespace FactoryHostBackEnd.Controllers
         #region Private helpers
 
         private static SECSMessageTemplate S16HeaderOnly(string name, byte function) =>
-            new() { Name = name, StreamNumber = 16, FunctionNumber = function, Value = [] };
+            new() { Name = name, StreamNumber = S16Stream, FunctionNumber = function, Value = [] };
 
         private static SECSMessageTemplate S16SingleField(string name, byte function, string label, SecsValueType dataType) =>
             new()
             {
-                Name = name, StreamNumber = 16, FunctionNumber = function,
+                Name = name, StreamNumber = S16Stream, FunctionNumber = function,
                 Value = [ new SECSMessageTemplateBody { OrderPosition = 0, DataType = dataType, Label = label } ]
             };
 
         private static SECSMessageTemplate S16ComplexList(string name, byte function, string label) =>
             new()
             {
-                Name = name, StreamNumber = 16, FunctionNumber = function,
+                Name = name, StreamNumber = S16Stream, FunctionNumber = function,
                 Value = [ new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.List, Label = label } ]
             };
 
@@ -228,7 +231,7 @@ namespace FactoryHostBackEnd.Controllers
             ];
             for (int i = 0; i < children.Length; i++)
                 body.Add(new SECSMessageTemplateBody { OrderPosition = i + 1, DataType = children[i].dataType, Label = children[i].label });
-            return new SECSMessageTemplate { Name = name, StreamNumber = 16, FunctionNumber = function, Value = body };
+            return new SECSMessageTemplate { Name = name, StreamNumber = S16Stream, FunctionNumber = function, Value = body };
         }
 
         #endregion
@@ -237,11 +240,14 @@ namespace FactoryHostBackEnd.Controllers
         {
             try
             {
-                List<SECSMessageTemplate> existingTemplates = (List<SECSMessageTemplate>)await TemplateSeedShimExtensions.ToListAsync<SECSMessageTemplate>(TemplateSeedShimExtensions.Include<SECSMessageTemplate, List<SECSMessageTemplateBody>>(Enumerable.Where<SECSMessageTemplate>(context.SECSMessageTemplates, t => t.StreamNumber == 17), t => t.Value));
-                if (Enumerable.Any<SECSMessageTemplate>(existingTemplates))
+                List<SECSMessageTemplate> existingTemplates = await context.SECSMessageTemplates
+                    .Where(t => t.StreamNumber == S17Stream)
+                    .Include(t => t.Value)
+                    .ToListAsync();
+                if (existingTemplates.Any())
                 {
                     foreach (SECSMessageTemplate template in existingTemplates)
-                        if (template.Value != null && Enumerable.Any<SECSMessageTemplateBody>(template.Value))
+                        if (template.Value != null && template.Value.Any())
                             foreach (SECSMessageTemplateBody b in template.Value)
                                 await DeleteTemplateBodyRecursive(context, b);
                     context.SECSMessageTemplates.RemoveRange(existingTemplates);
@@ -346,12 +352,12 @@ namespace FactoryHostBackEnd.Controllers
         #region Private helpers
 
         private static SECSMessageTemplate S17HeaderOnly(string name, byte function) =>
-            new() { Name = name, StreamNumber = 17, FunctionNumber = function, Value = [] };
+            new() { Name = name, StreamNumber = S17Stream, FunctionNumber = function, Value = [] };
 
         private static SECSMessageTemplate S17ComplexList(string name, byte function, string label) =>
             new()
             {
-                Name = name, StreamNumber = 17, FunctionNumber = function,
+                Name = name, StreamNumber = S17Stream, FunctionNumber = function,
                 Value = [ new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.List, Label = label } ]
             };
 
@@ -372,7 +378,7 @@ namespace FactoryHostBackEnd.Controllers
             ];
             for (int i = 0; i < children.Length; i++)
                 body.Add(new SECSMessageTemplateBody { OrderPosition = i + 1, DataType = children[i].dataType, Label = children[i].label });
-            return new SECSMessageTemplate { Name = name, StreamNumber = 17, FunctionNumber = function, Value = body };
+            return new SECSMessageTemplate { Name = name, StreamNumber = S17Stream, FunctionNumber = function, Value = body };
         }
 
         #endregion

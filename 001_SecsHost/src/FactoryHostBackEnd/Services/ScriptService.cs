@@ -17,7 +17,7 @@ namespace FactoryHostBackEnd.Services
         private readonly ISecService _secsService;
         private readonly IScriptsLicenseService _licenseService;
         private readonly ISecsTrafficBus _trafficBus;
-        private static int _fireAndForgetRunning;
+        private static int _directExecutionCount;
         private static readonly Random _tidRandom = new Random();
         private static readonly ConcurrentDictionary<int, ScriptExecutionHandle> _runningExecutions = new ConcurrentDictionary<int, ScriptExecutionHandle>();
 
@@ -130,8 +130,8 @@ namespace FactoryHostBackEnd.Services
                     var script = FindScript(id);
                     if (script == null) return Task.FromResult(false);
 
-                    var referencedBy = AllItems().Any(si => si.ChildScriptId == id);
-                    if (referencedBy)
+                    var isReferenced = AllItems().Any(si => si.ChildScriptId == id);
+                    if (isReferenced)
                         throw new InvalidOperationException($"Cannot delete script '{script.Name}' because it is referenced by other scripts.");
 
                     _store.ScriptsLive.Remove(script);   // removes its items together with the script
@@ -278,7 +278,7 @@ namespace FactoryHostBackEnd.Services
 
         public async Task<ScriptExecutionSummary> ExecuteScriptAsync(int id, bool dryRun = false, string? connectionName = null)
         {
-            Interlocked.Increment(ref _fireAndForgetRunning);
+            Interlocked.Increment(ref _directExecutionCount);
             var handle = new ScriptExecutionHandle(singleStepMode: false);
             var registered = _runningExecutions.TryAdd(id, handle);
             var cancellationToken = handle.Cancellation.Token;
@@ -355,7 +355,7 @@ namespace FactoryHostBackEnd.Services
             finally
             {
                 if (registered) ReleaseExecutionHandle(id, handle); else handle.Dispose();
-                Interlocked.Decrement(ref _fireAndForgetRunning);
+                Interlocked.Decrement(ref _directExecutionCount);
             }
         }
 
@@ -367,9 +367,9 @@ namespace FactoryHostBackEnd.Services
 
         /// <summary>True while any controlled or direct script execution is running.</summary>
         public bool HasActiveScriptExecution() =>
-            !_runningExecutions.IsEmpty || Volatile.Read(ref _fireAndForgetRunning) > 0;
+            !_runningExecutions.IsEmpty || Volatile.Read(ref _directExecutionCount) > 0;
 
-        public Task<bool> StartControlledExecutionAsync(int id, string connectionName, ISecsTrafficBus hubContext, bool singleStepMode = true)
+        public Task<bool> StartControlledExecutionAsync(int id, string connectionName, ISecsTrafficBus trafficBus, bool singleStepMode = true)
         {
             try
             {
@@ -390,7 +390,7 @@ namespace FactoryHostBackEnd.Services
                     return Task.FromResult(false);
                 }
 
-                _ = Task.Run(async () => { await ExecuteScriptWithUpdatesAsync(id, script.Name, connectionName, hubContext, handle); });
+                _ = Task.Run(async () => { await ExecuteScriptWithUpdatesAsync(id, script.Name, connectionName, trafficBus, handle); });
                 return Task.FromResult(true);
             }
             catch (Exception ex)
@@ -400,7 +400,7 @@ namespace FactoryHostBackEnd.Services
             }
         }
 
-        public async Task<bool> StopControlledExecutionAsync(int id, ISecsTrafficBus hubContext)
+        public async Task<bool> StopControlledExecutionAsync(int id, ISecsTrafficBus trafficBus)
         {
             try
             {
@@ -409,7 +409,7 @@ namespace FactoryHostBackEnd.Services
                     handle.Cancellation.Cancel();
                     handle.CancelStepWaiter();
                     handle.Dispose();
-                    await hubContext.Clients.All.SendAsync("ScriptStopped", id);
+                    await trafficBus.Clients.All.SendAsync("ScriptStopped", id);
                     _logger.LogInformation("Stopped controlled execution for script {ScriptId}", id);
                     return true;
                 }
@@ -442,17 +442,17 @@ namespace FactoryHostBackEnd.Services
             }
         }
 
-        private async Task ExecuteScriptWithUpdatesAsync(int scriptId, string scriptName, string connectionName, ISecsTrafficBus hubContext, ScriptExecutionHandle handle)
+        private async Task ExecuteScriptWithUpdatesAsync(int scriptId, string scriptName, string connectionName, ISecsTrafficBus trafficBus, ScriptExecutionHandle handle)
         {
             var cancellationToken = handle.Cancellation.Token;
             try
             {
                 _logger.LogInformation("Starting controlled execution for script: {ScriptName} (ID: {ScriptId})", scriptName, scriptId);
-                await hubContext.Clients.All.SendAsync("ScriptStarted", scriptId, scriptName, cancellationToken);
+                await trafficBus.Clients.All.SendAsync("ScriptStarted", scriptId, scriptName, cancellationToken);
 
                 if (!await ValidateScriptAsync(scriptId))
                 {
-                    await hubContext.Clients.All.SendAsync("ScriptCompleted", scriptId, false, "Script validation failed", cancellationToken);
+                    await trafficBus.Clients.All.SendAsync("ScriptCompleted", scriptId, false, "Script validation failed", cancellationToken);
                     return;
                 }
 
@@ -466,7 +466,7 @@ namespace FactoryHostBackEnd.Services
                 }
                 if (orderedItems.Count == 0 && FindScript(scriptId) == null)
                 {
-                    await hubContext.Clients.All.SendAsync("ScriptCompleted", scriptId, false, "Script not found", cancellationToken);
+                    await trafficBus.Clients.All.SendAsync("ScriptCompleted", scriptId, false, "Script not found", cancellationToken);
                     return;
                 }
 
@@ -478,10 +478,10 @@ namespace FactoryHostBackEnd.Services
                         return;
                     }
 
-                    var stepResult = await ExecuteScriptItemWithUpdatesAsync(item, scriptId, connectionName, hubContext, cancellationToken, handle.SingleStepMode);
+                    var stepResult = await ExecuteScriptItemWithUpdatesAsync(item, scriptId, connectionName, trafficBus, cancellationToken, handle.SingleStepMode);
                     if (stepResult != null && stepResult.Status == ScriptItemExecutionStatus.Failed)
                     {
-                        await hubContext.Clients.All.SendAsync("ScriptCompleted", scriptId, false, stepResult.ErrorMessage ?? $"Execution failed at step {item.OrderPosition}", cancellationToken);
+                        await trafficBus.Clients.All.SendAsync("ScriptCompleted", scriptId, false, stepResult.ErrorMessage ?? $"Execution failed at step {item.OrderPosition}", cancellationToken);
                         return;
                     }
 
@@ -492,7 +492,7 @@ namespace FactoryHostBackEnd.Services
                             stepResult.ReplyStatus == ReplyValidationStatus.Timeout ||
                             stepResult.ReplyStatus == ReplyValidationStatus.Invalid)
                         {
-                            await hubContext.Clients.All.SendAsync("ScriptCompleted", scriptId, false, 
+                            await trafficBus.Clients.All.SendAsync("ScriptCompleted", scriptId, false, 
                                 $"Script stopped due to invalid reply at step {item.OrderPosition}: {stepResult.ErrorMessage}", cancellationToken);
                             return;
                         }
@@ -503,14 +503,14 @@ namespace FactoryHostBackEnd.Services
                     {
                         var tcs = new TaskCompletionSource<bool>();
                         handle.SetStepWaiter(tcs);
-                        await hubContext.Clients.All.SendAsync("ScriptWaitingForUser", scriptId, item.OrderPosition, cancellationToken);
+                        await trafficBus.Clients.All.SendAsync("ScriptWaitingForUser", scriptId, item.OrderPosition, cancellationToken);
                         using var ctr = cancellationToken.Register(() => tcs.TrySetCanceled());
                         try { await tcs.Task; }
                         catch (OperationCanceledException) { _logger.LogInformation("Script {ScriptId} single-step wait cancelled", scriptId); return; }
                     }
                 }
 
-                await hubContext.Clients.All.SendAsync("ScriptCompleted", scriptId, true, null, cancellationToken);
+                await trafficBus.Clients.All.SendAsync("ScriptCompleted", scriptId, true, null, cancellationToken);
                 _logger.LogInformation("Completed controlled execution for script: {ScriptName} (ID: {ScriptId})", scriptName, scriptId);
             }
             catch (OperationCanceledException)
@@ -520,7 +520,7 @@ namespace FactoryHostBackEnd.Services
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error in controlled execution for script {ScriptId}", scriptId);
-                await hubContext.Clients.All.SendAsync("ScriptCompleted", scriptId, false, ex.Message, cancellationToken);
+                await trafficBus.Clients.All.SendAsync("ScriptCompleted", scriptId, false, ex.Message, cancellationToken);
             }
             finally
             {
@@ -624,8 +624,7 @@ namespace FactoryHostBackEnd.Services
                             if (rootTemplates.Any(r => r.DataType == GarnoNex.Secs.Values.SecsValueType.List))
                                 continue;
                         }
-                        var convertedBody = ConvertTemplateBodyToMessageBody(rootTemplate);
-                        message.Value.Add(convertedBody);
+                        message.Value.Add(ConvertTemplateBodyToMessageBody(rootTemplate));
                     }
                 }
             }
@@ -695,8 +694,7 @@ namespace FactoryHostBackEnd.Services
                     {
                         foreach (var childTemplate in templateBody.List.OrderBy(tb => tb.OrderPosition))
                         {
-                            var convertedChild = ConvertTemplateBodyToMessageBody(childTemplate);
-                            messageBody.ListValue.Add(convertedChild);
+                            messageBody.ListValue.Add(ConvertTemplateBodyToMessageBody(childTemplate));
                         }
                     }
                     break;
@@ -705,7 +703,7 @@ namespace FactoryHostBackEnd.Services
             return messageBody;
         }
 
-        private async Task<ScriptItemExecutionResult> ExecuteScriptItemWithUpdatesAsync(ScriptItem item, int ownerScriptId, string connectionName, ISecsTrafficBus hubContext, CancellationToken cancellationToken, bool singleStepMode = true)
+        private async Task<ScriptItemExecutionResult> ExecuteScriptItemWithUpdatesAsync(ScriptItem item, int ownerScriptId, string connectionName, ISecsTrafficBus trafficBus, CancellationToken cancellationToken, bool singleStepMode = true)
         {
             var result = new ScriptItemExecutionResult
             {
@@ -717,7 +715,7 @@ namespace FactoryHostBackEnd.Services
             };
 
             // Send step started notification
-            await hubContext.Clients.All.SendAsync("ScriptItemStarted", item.ScriptId, item.Id, item.OrderPosition, cancellationToken);
+            await trafficBus.Clients.All.SendAsync("ScriptItemStarted", item.ScriptId, item.Id, item.OrderPosition, cancellationToken);
 
             try
             {
@@ -737,8 +735,8 @@ namespace FactoryHostBackEnd.Services
                             result.ReplyStatus = ReplyValidationStatus.Invalid;
                             result.EndTime = DateTime.UtcNow;
                             result.Duration = result.EndTime - result.StartTime;
-                            await EmitScriptItemCompletedAsync(hubContext, item, result, cancellationToken);
-                            await hubContext.Clients.All.SendAsync("ScriptCompleted", item.ScriptId, false, "No SECS connection available", cancellationToken);
+                            await EmitScriptItemCompletedAsync(trafficBus, item, result, cancellationToken);
+                            await trafficBus.Clients.All.SendAsync("ScriptCompleted", item.ScriptId, false, "No SECS connection available", cancellationToken);
                             return result;
                         }
                     }
@@ -769,7 +767,7 @@ namespace FactoryHostBackEnd.Services
                             result.ReplyStatus = ReplyValidationStatus.Invalid;
                             result.EndTime = DateTime.UtcNow;
                             result.Duration = result.EndTime - result.StartTime;
-                            await EmitScriptItemCompletedAsync(hubContext, item, result, cancellationToken);
+                            await EmitScriptItemCompletedAsync(trafficBus, item, result, cancellationToken);
                             return result;
                         }
                     }
@@ -781,7 +779,7 @@ namespace FactoryHostBackEnd.Services
                         result.ReplyStatus = ReplyValidationStatus.Invalid;
                         result.EndTime = DateTime.UtcNow;
                         result.Duration = result.EndTime - result.StartTime;
-                        await EmitScriptItemCompletedAsync(hubContext, item, result, cancellationToken);
+                        await EmitScriptItemCompletedAsync(trafficBus, item, result, cancellationToken);
                         return result;
                     }
 
@@ -801,7 +799,7 @@ namespace FactoryHostBackEnd.Services
 
                     string templateIndicator = isTemplateMessage ? $"[Template: {item.TemplateName}]" : "";
                     var tx_message = $"S{message.StreamNumber}F{message.FunctionNumber} ({message.Name}){templateIndicator} <LIST />";
-                    await hubContext.Clients.All.SendAsync("MessageSent", "Tx", $"{tx_message}|TID:{currentTid}", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
+                    await trafficBus.Clients.All.SendAsync("MessageSent", "Tx", $"{tx_message}|TID:{currentTid}", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
 
                     if (secsResult.Success)
                     {
@@ -809,20 +807,20 @@ namespace FactoryHostBackEnd.Services
 
                         if (!string.IsNullOrEmpty(secsResult.Response) && secsResult.Response != "Message sent successfully")
                         {
-                            await hubContext.Clients.All.SendAsync("MessageSent", "Rx", secsResult.Response, DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
+                            await trafficBus.Clients.All.SendAsync("MessageSent", "Rx", secsResult.Response, DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                             if (result.ReplyStatus == ReplyValidationStatus.S9Error)
                             {
-                                await hubContext.Clients.All.SendAsync("MessageSent", "Error", $"S9 Error detected in reply: {secsResult.Response}", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
+                                await trafficBus.Clients.All.SendAsync("MessageSent", "Error", $"S9 Error detected in reply: {secsResult.Response}", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                             }
                             else if (result.ReplyStatus == ReplyValidationStatus.Timeout)
                             {
-                                await hubContext.Clients.All.SendAsync("MessageSent", "Error", "Timeout: No reply received", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
+                                await trafficBus.Clients.All.SendAsync("MessageSent", "Error", "Timeout: No reply received", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                             }
                         }
                         else if (message.ExpectsReply)
                         {
                             var defaultReply = $"S{message.StreamNumber}F{message.FunctionNumber + 1} <LIST><ASC /></LIST>";
-                            await hubContext.Clients.All.SendAsync("MessageSent", "Rx", $"{defaultReply}|TID:{currentTid}", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
+                            await trafficBus.Clients.All.SendAsync("MessageSent", "Rx", $"{defaultReply}|TID:{currentTid}", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                             result.ReplyStatus = ReplyValidationStatus.Success;
                         }
                         else
@@ -845,7 +843,7 @@ namespace FactoryHostBackEnd.Services
                         result.Status = ScriptItemExecutionStatus.Failed;
                         result.ErrorMessage = $"Failed to send message: {secsResult.ErrorMessage}";
                         result.ReplyStatus = ReplyValidationStatus.Invalid;
-                        await hubContext.Clients.All.SendAsync("ScriptCompleted", item.ScriptId, false, result.ErrorMessage, cancellationToken);
+                        await trafficBus.Clients.All.SendAsync("ScriptCompleted", item.ScriptId, false, result.ErrorMessage, cancellationToken);
                     }
 
                     // Clean up temporary message if it was created from a template
@@ -863,20 +861,20 @@ namespace FactoryHostBackEnd.Services
                 }
                 else if (item.Type == ScriptItemType.Delay && item.DelayMs.HasValue)
                 {
-                    await hubContext.Clients.All.SendAsync("MessageSent", "Info", $"Waiting {item.DelayMs}ms...", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
+                    await trafficBus.Clients.All.SendAsync("MessageSent", "Info", $"Waiting {item.DelayMs}ms...", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                     await Task.Delay(item.DelayMs.Value, cancellationToken);
-                    await hubContext.Clients.All.SendAsync("MessageSent", "Info", "Delay completed", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
+                    await trafficBus.Clients.All.SendAsync("MessageSent", "Info", "Delay completed", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                     result.Status = ScriptItemExecutionStatus.Completed;
                     result.ReplyStatus = ReplyValidationStatus.NoReplyExpected;
                 }
                 else if (item.Type == ScriptItemType.Script && item.ChildScriptId.HasValue)
                 {
                     var childName = item.ChildScript?.Name ?? $"Script {item.ChildScriptId}";
-                    await hubContext.Clients.All.SendAsync("MessageSent", "Info", $"Executing nested script '{childName}'...", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
+                    await trafficBus.Clients.All.SendAsync("MessageSent", "Info", $"Executing nested script '{childName}'...", DateTime.Now.ToString("HH:mm:ss.fff"), cancellationToken);
                     ScriptExecutionHandle? ownerHandle = _runningExecutions.TryGetValue(ownerScriptId, out var registeredHandle)
                         ? registeredHandle
                         : null;
-                    var childFailure = await ExecuteControlledChildScriptAsync(item.ChildScriptId.Value, ownerScriptId, connectionName, hubContext, cancellationToken, ownerHandle);
+                    var childFailure = await ExecuteControlledChildScriptAsync(item.ChildScriptId.Value, ownerScriptId, connectionName, trafficBus, cancellationToken, ownerHandle);
                     if (childFailure != null)
                     {
                         result.Status = ScriptItemExecutionStatus.Failed;
@@ -897,7 +895,7 @@ namespace FactoryHostBackEnd.Services
                 result.EndTime = DateTime.UtcNow;
                 result.Duration = result.EndTime - result.StartTime;
 
-                await EmitScriptItemCompletedAsync(hubContext, item, result, cancellationToken);
+                await EmitScriptItemCompletedAsync(trafficBus, item, result, cancellationToken);
                 return result;
             }
             catch (OperationCanceledException)
@@ -906,7 +904,7 @@ namespace FactoryHostBackEnd.Services
                 result.ErrorMessage = "Operation cancelled";
                 result.EndTime = DateTime.UtcNow;
                 result.Duration = result.EndTime - result.StartTime;
-                await EmitScriptItemCompletedAsync(hubContext, item, result, cancellationToken);
+                await EmitScriptItemCompletedAsync(trafficBus, item, result, cancellationToken);
                 throw;
             }
             catch (Exception ex)
@@ -916,15 +914,15 @@ namespace FactoryHostBackEnd.Services
                 result.ErrorMessage = ex.Message;
                 result.EndTime = DateTime.UtcNow;
                 result.Duration = result.EndTime - result.StartTime;
-                await EmitScriptItemCompletedAsync(hubContext, item, result, cancellationToken);
-                await hubContext.Clients.All.SendAsync("ScriptCompleted", item.ScriptId, false, $"Error executing item: {ex.Message}", cancellationToken);
+                await EmitScriptItemCompletedAsync(trafficBus, item, result, cancellationToken);
+                await trafficBus.Clients.All.SendAsync("ScriptCompleted", item.ScriptId, false, $"Error executing item: {ex.Message}", cancellationToken);
                 return result;
             }
         }
 
-        private static async Task EmitScriptItemCompletedAsync(ISecsTrafficBus hubContext, ScriptItem item, ScriptItemExecutionResult result, CancellationToken cancellationToken)
+        private static async Task EmitScriptItemCompletedAsync(ISecsTrafficBus trafficBus, ScriptItem item, ScriptItemExecutionResult result, CancellationToken cancellationToken)
         {
-            await hubContext.Clients.All.SendAsync(
+            await trafficBus.Clients.All.SendAsync(
                 "ScriptItemCompleted",
                 item.ScriptId,
                 item.Id,
@@ -939,7 +937,7 @@ namespace FactoryHostBackEnd.Services
         /// Returns null on success or an error message on failure.
         /// Nested script single-step pauses are shared so the owner script can step through nested scripts.
         /// </summary>
-        private async Task<string?> ExecuteControlledChildScriptAsync(int childScriptId, int ownerScriptId, string connectionName, ISecsTrafficBus hubContext, CancellationToken cancellationToken, ScriptExecutionHandle? ownerHandle)
+        private async Task<string?> ExecuteControlledChildScriptAsync(int childScriptId, int ownerScriptId, string connectionName, ISecsTrafficBus trafficBus, CancellationToken cancellationToken, ScriptExecutionHandle? ownerHandle)
         {
             bool singleStepMode = ownerHandle?.SingleStepMode ?? false;
 
@@ -964,7 +962,7 @@ namespace FactoryHostBackEnd.Services
                 }
 
                 var childResult = await ExecuteScriptItemWithUpdatesAsync(
-                    childItem, ownerScriptId, connectionName, hubContext, cancellationToken, singleStepMode);
+                    childItem, ownerScriptId, connectionName, trafficBus, cancellationToken, singleStepMode);
 
                 if (childResult == null || childResult.Status == ScriptItemExecutionStatus.Failed)
                 {
@@ -984,7 +982,7 @@ namespace FactoryHostBackEnd.Services
                 {
                     var tcs = new TaskCompletionSource<bool>();
                     ownerHandle?.SetStepWaiter(tcs);
-                    await hubContext.Clients.All.SendAsync("ScriptWaitingForUser", ownerScriptId, childItem.OrderPosition, cancellationToken);
+                    await trafficBus.Clients.All.SendAsync("ScriptWaitingForUser", ownerScriptId, childItem.OrderPosition, cancellationToken);
                     using var ctr = cancellationToken.Register(() => tcs.TrySetCanceled());
                     try
                     {

@@ -23,7 +23,7 @@ namespace FactoryHostBackEnd.Controllers
             try
             {
                 var existingTemplates = await context.SECSMessageTemplates
-                    .Where(t => t.StreamNumber == 8)
+                    .Where(t => t.StreamNumber == S8Stream)
                     .Include(t => t.Value)
                     .ToListAsync();
 
@@ -77,7 +77,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 8,
+                StreamNumber = S8Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>()
             };
@@ -88,7 +88,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 8,
+                StreamNumber = S8Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {

@@ -37,8 +37,7 @@ namespace FactoryHostBackEnd.Models
             }
             else if (reader.TokenType == JsonTokenType.Number)
             {
-                var numValue = reader.GetInt32();
-                return (SecsValueType)numValue;
+                return (SecsValueType)reader.GetInt32();
             }
 
             return SecsValueType.ValueAny;

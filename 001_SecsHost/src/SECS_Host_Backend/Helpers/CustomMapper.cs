@@ -15,56 +15,54 @@ namespace FactoryHostBackEnd.Helpers
                 OrderPosition = messagebodyDto.OrderPosition
             };
 
-            if (messagebodyDto.Value is JsonElement rawElement)
+            if (messagebodyDto.Value is JsonElement element)
             {
-                var elementForList = rawElement;
-                if (messagebodyDto.DataType == SecsValueType.List && elementForList.ValueKind == JsonValueKind.Array)
+                if (messagebodyDto.DataType == SecsValueType.List && element.ValueKind == JsonValueKind.Array)
                 {
-                    var items = System.Text.Json.JsonSerializer.Deserialize<List<SECSMessageBodyDto>>(elementForList.GetRawText(), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+                    var items = System.Text.Json.JsonSerializer.Deserialize<List<SECSMessageBodyDto>>(element.GetRawText(), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
                     body.ListValue = new List<SECSMessageBody>();
                     if (items != null) foreach (var item in items) body.ListValue.Add(MapToSECSMessageBody(item));
                 }
-                else if (elementForList.ValueKind == JsonValueKind.String)
+                else if (element.ValueKind == JsonValueKind.String)
                 {
-                    var str = elementForList.GetString();
+                    var str = element.GetString();
                     if (messagebodyDto.DataType == SecsValueType.Binary)
                         body.BinaryValue = ParseBinaryStringValue(str);
                     else
                         body.StringValue = str;
                 }
-                else if (elementForList.ValueKind == JsonValueKind.Number)
+                else if (element.ValueKind == JsonValueKind.Number)
                 {
                     if (messagebodyDto.DataType == SecsValueType.Binary)
                     {
-                        var num = elementForList.GetByte();
-                        body.BinaryValue = new byte[] { num };
+                        body.BinaryValue = new byte[] { element.GetByte() };
                     }
                     else if (messagebodyDto.DataType >= SecsValueType.I1 && messagebodyDto.DataType <= SecsValueType.F8)
                     {
-                        if (!SecsScalarValueHelper.TryApplyScalarFromJson(body, messagebodyDto.DataType, elementForList, out _))
+                        if (!SecsScalarValueHelper.TryApplyScalarFromJson(body, messagebodyDto.DataType, element, out _))
                         {
                             // leave null on invalid input
                         }
                     }
                     else
-                        body.IntValue = elementForList.GetInt32();
+                        body.IntValue = element.GetInt32();
                 }
-                else if (elementForList.ValueKind == JsonValueKind.True || elementForList.ValueKind == JsonValueKind.False)
+                else if (element.ValueKind == JsonValueKind.True || element.ValueKind == JsonValueKind.False)
                 {
-                    body.IntValue = elementForList.GetBoolean() ? 1 : 0;
+                    body.IntValue = element.GetBoolean() ? 1 : 0;
                 }
-                else if (elementForList.ValueKind == JsonValueKind.Array && messagebodyDto.DataType == SecsValueType.Binary)
+                else if (element.ValueKind == JsonValueKind.Array && messagebodyDto.DataType == SecsValueType.Binary)
                 {
                     try
                     {
-                        var arrBytes = System.Text.Json.JsonSerializer.Deserialize<byte[]>(elementForList.GetRawText());
+                        var arrBytes = System.Text.Json.JsonSerializer.Deserialize<byte[]>(element.GetRawText());
                         body.BinaryValue = NormalizeBinaryValue(arrBytes);
                     }
                     catch (Exception)
                     {
                         try
                         {
-                            var intArr = System.Text.Json.JsonSerializer.Deserialize<int[]>(elementForList.GetRawText());
+                            var intArr = System.Text.Json.JsonSerializer.Deserialize<int[]>(element.GetRawText());
                             if (intArr is not null && intArr.Length > 0)
                                 body.BinaryValue = intArr.Select(i => (byte)(i & 0xFF)).ToArray();
                         }
@@ -76,9 +74,9 @@ namespace FactoryHostBackEnd.Helpers
             {
                 body.BinaryValue = bytes;
             }
-            else if (messagebodyDto.Value is string str1)
+            else if (messagebodyDto.Value is string stringValue)
             {
-                body.StringValue = str1;
+                body.StringValue = stringValue;
             }
             else if (messagebodyDto.Value is int intVal)
             {
@@ -91,9 +89,9 @@ namespace FactoryHostBackEnd.Helpers
                     SecsScalarValueHelper.TryApplyScalarFromObject(body, messagebodyDto.DataType, intVal, out _);
                 }
             }
-            else if (messagebodyDto.Value is long lValue)
+            else if (messagebodyDto.Value is long longValue)
             {
-                SecsScalarValueHelper.TryApplyScalarFromObject(body, messagebodyDto.DataType, lValue, out _);
+                SecsScalarValueHelper.TryApplyScalarFromObject(body, messagebodyDto.DataType, longValue, out _);
             }
             else if (messagebodyDto.Value is ulong ulValue)
             {
@@ -155,13 +153,13 @@ namespace FactoryHostBackEnd.Helpers
             }
             else if (messagebodyDto.DataType == SecsValueType.Binary)
             {
-                if (messagebodyDto.Value is int imageByte)
+                if (messagebodyDto.Value is int singleByte)
                 {
-                    body.BinaryValue = new byte[] { (byte)(imageByte & 0xFF) };
+                    body.BinaryValue = new byte[] { (byte)(singleByte & 0xFF) };
                 }
-                else if (messagebodyDto.Value is byte[] imageBytes)
+                else if (messagebodyDto.Value is byte[] byteArray)
                 {
-                    body.BinaryValue = imageBytes;
+                    body.BinaryValue = byteArray;
                 }
                 else if (messagebodyDto.Value is System.Collections.IEnumerable enumerable && !(messagebodyDto.Value is string))
                 {

@@ -132,8 +132,7 @@ namespace FactoryHostBackEnd.Helpers
             var assembly = typeof(MessageDescriptionCatalog).Assembly;
             foreach (var resourceName in assembly.GetManifestResourceNames())
             {
-                if (!resourceName.EndsWith(SeedFileName, StringComparison.OrdinalIgnoreCase) &&
-                    !resourceName.EndsWith(SeedFileName, StringComparison.OrdinalIgnoreCase)) continue;
+                if (!resourceName.EndsWith(SeedFileName, StringComparison.OrdinalIgnoreCase)) continue;
 
                 var tempPath = Path.Combine(Path.GetTempPath(), "GarnoNex.SECSHost." + SeedFileName);
                 using var stream = assembly.GetManifestResourceStream(resourceName);

@@ -525,8 +525,7 @@ namespace FactoryHostBackEnd.Services
                     {
                         // Extract only the body content from the response for cleaner display
                         string responseBodyContent = ExtractResponseBodyContent(response);
-                        string fullResponseMessage = $"S{response.Stream}F{response.Function}";
-                        result.Response = $"{fullResponseMessage} ({SecsMessageDisplayFormatter.NormalizeAngleBracketContent(responseBodyContent)})";
+                        result.Response = $"S{response.Stream}F{response.Function} ({SecsMessageDisplayFormatter.NormalizeAngleBracketContent(responseBodyContent)})";
                     }
                     else
                     {
@@ -649,9 +648,9 @@ namespace FactoryHostBackEnd.Services
 
         public List<string> GetRecipeList(string connectionName)
         {
-            var device = TryGetRegisteredConnection(connectionName)
+            var entry = TryGetRegisteredConnection(connectionName)
                 ?? throw new InvalidOperationException("Could not find requested secs connection");
-            device.LifecycleGate.Wait();
+            entry.LifecycleGate.Wait();
             try
             {
                 // S7F19 requests the equipment's process program directory (header only).
@@ -659,7 +658,7 @@ namespace FactoryHostBackEnd.Services
 
                 List<string> recipeList = new List<string>();
 
-                var response = device.Connection.SendMessageAndWaitForReply(s7F19);
+                var response = entry.Connection.SendMessageAndWaitForReply(s7F19);
 
                 if (response?.Body is LValue lValue)
                 {
@@ -673,7 +672,7 @@ namespace FactoryHostBackEnd.Services
             }
             finally
             {
-                device.LifecycleGate.Release();
+                entry.LifecycleGate.Release();
             }
         }
 
@@ -860,9 +859,9 @@ namespace FactoryHostBackEnd.Services
 
         public void EnableCollectionReport(string connectionName)
         {
-            var device = TryGetRegisteredConnection(connectionName)
+            var entry = TryGetRegisteredConnection(connectionName)
                 ?? throw new InvalidOperationException("Could not find requested secs connection");
-            device.LifecycleGate.Wait();
+            entry.LifecycleGate.Wait();
             try
             {
                 // Send S2F37 Enable message
@@ -870,11 +869,11 @@ namespace FactoryHostBackEnd.Services
                 {
                     Enable = true
                 };
-                device.Connection.SendMessageAndWaitForReply(enableMessage);
+                entry.Connection.SendMessageAndWaitForReply(enableMessage);
             }
             finally
             {
-                device.LifecycleGate.Release();
+                entry.LifecycleGate.Release();
             }
         }
 

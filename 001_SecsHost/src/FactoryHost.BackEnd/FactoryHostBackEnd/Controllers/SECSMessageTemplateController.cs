@@ -21,7 +21,7 @@ namespace FactoryHostBackEnd.Controllers
             try
             {
                 var existingTemplates = await context.SECSMessageTemplates
-                    .Where(t => t.StreamNumber == 18)
+                    .Where(t => t.StreamNumber == S18Stream)
                     .Include(t => t.Value)
                     .ToListAsync();
 
@@ -138,7 +138,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 18,
+                StreamNumber = S18Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>()
             };
@@ -149,7 +149,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 18,
+                StreamNumber = S18Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {
@@ -163,7 +163,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 18,
+                StreamNumber = S18Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {
@@ -195,7 +195,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 18,
+                StreamNumber = S18Stream,
                 FunctionNumber = function,
                 Value = body
             };
@@ -209,7 +209,7 @@ namespace FactoryHostBackEnd.Controllers
             try
             {
                 var existingTemplates = await context.SECSMessageTemplates
-                    .Where(t => t.StreamNumber == 19)
+                    .Where(t => t.StreamNumber == S19Stream)
                     .Include(t => t.Value)
                     .ToListAsync();
 
@@ -326,7 +326,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 19,
+                StreamNumber = S19Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>()
             };
@@ -337,7 +337,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 19,
+                StreamNumber = S19Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {
@@ -351,7 +351,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 19,
+                StreamNumber = S19Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {
@@ -383,7 +383,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 19,
+                StreamNumber = S19Stream,
                 FunctionNumber = function,
                 Value = body
             };

@@ -70,19 +70,19 @@ namespace FactoryHostBackEnd.Services
                     _logger.LogInformation("DEBUG: About to send SignalR for equipment message S{Stream}F{Function}", e.Message.Stream, e.Message.Function);
                     
                     using var scope = _serviceProvider.CreateScope();
-                    var hubContext = scope.ServiceProvider.GetRequiredService<ISecsTrafficBus>();
+                    var trafficBus = scope.ServiceProvider.GetRequiredService<ISecsTrafficBus>();
                     
                     // Use actual extracted content format
                     string direction = "Rx";
-                    string messageType = $"S{e.Message.Stream}F{e.Message.Function}";
+                    string streamFunction = $"S{e.Message.Stream}F{e.Message.Function}";
                     string actualContent = ExtractSecsContent(e.Message);
-                    string messageWithTid = $"{messageType} ({actualContent})|TID:{e.Message.TransactionId}";
+                    string messageWithTid = $"{streamFunction} ({actualContent})|TID:{e.Message.TransactionId}";
                     
                     _logger.LogInformation("SENDING SignalR notification for EQUIPMENT MESSAGE: {Message} on {ConnectionName}", 
                         messageWithTid, ConnectionName);
                     
                     // Send notification for EVERY equipment message with correct format
-                    await hubContext.Clients.All.SendAsync("MessageSent", direction, messageWithTid, DateTime.Now.ToString("HH:mm:ss.fff"));
+                    await trafficBus.Clients.All.SendAsync("MessageSent", direction, messageWithTid, DateTime.Now.ToString("HH:mm:ss.fff"));
                         
                     _logger.LogInformation("SUCCESS - SignalR notification sent for equipment message: {Message}", messageWithTid);
                 }
@@ -562,7 +562,7 @@ namespace FactoryHostBackEnd.Services
                     }
 
                     using var scope = _serviceProvider.CreateScope();
-                    var hubContext = scope.ServiceProvider.GetRequiredService<ISecsTrafficBus>();
+                    var trafficBus = scope.ServiceProvider.GetRequiredService<ISecsTrafficBus>();
 
                     // Small delay to ensure PrimaryMessageReceived has completed
                     // This prevents the sorting issue where responses appear before requests
@@ -574,15 +574,15 @@ namespace FactoryHostBackEnd.Services
                         // Create response message notification with CORRECT format
                         string direction = "Tx";
                         int responseFunction = e.Message.Function + 1;
-                        string messageType = $"S{e.Message.Stream}F{responseFunction}";
+                        string streamFunction = $"S{e.Message.Stream}F{responseFunction}";
                         string actualResponse = GenerateResponseContent(e.Message.Stream, e.Message.Function);
-                        string responseWithTid = $"{messageType} ({actualResponse})|TID:{e.Message.TransactionId}";
+                        string responseWithTid = $"{streamFunction} ({actualResponse})|TID:{e.Message.TransactionId}";
                         
                         _logger.LogInformation("SENDING SignalR notification for HOST RESPONSE: {Message} on {ConnectionName}", 
                             responseWithTid, ConnectionName);
                         
                         // Send notification
-                        await hubContext.Clients.All.SendAsync("MessageSent", direction, responseWithTid, DateTime.Now.ToString("HH:mm:ss.fff"));
+                        await trafficBus.Clients.All.SendAsync("MessageSent", direction, responseWithTid, DateTime.Now.ToString("HH:mm:ss.fff"));
                         
                         _logger.LogInformation("SUCCESS - SignalR notification sent for host response: {Message}", responseWithTid);
                 }
@@ -865,8 +865,7 @@ namespace FactoryHostBackEnd.Services
                                     };
                                     
                                     // Wrap each PPID-GRANT pair in an LValue to preserve structure
-                                    var ppidGrantPair = new LValue(responseItem);
-                                    s7f20ResponseItems.Add(ppidGrantPair);
+                                    s7f20ResponseItems.Add(new LValue(responseItem));
                                 }
                             }
                         }
@@ -882,8 +881,7 @@ namespace FactoryHostBackEnd.Services
                             };
                             
                             // Wrap default response in LValue to preserve structure
-                            var defaultPpidGrantPair = new LValue(defaultResponseItems);
-                            s7f20ResponseItems.Add(defaultPpidGrantPair);
+                            s7f20ResponseItems.Add(new LValue(defaultResponseItems));
                         }
                         
                         // Create S7F20 with structured response body

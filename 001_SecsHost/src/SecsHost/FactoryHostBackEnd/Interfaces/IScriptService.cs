@@ -26,9 +26,9 @@ public partial interface IScriptService
 
 
 
-    // Enhanced execution with hub context and single step support
-    Task<bool> StartControlledExecutionAsync(int id, string connectionName, ISecsTrafficBus? hubContext, bool singleStepMode = true);
-    Task<bool> StopControlledExecutionAsync(int id, ISecsTrafficBus? hubContext);
+    // Enhanced execution with traffic bus and single step support
+    Task<bool> StartControlledExecutionAsync(int id, string connectionName, ISecsTrafficBus? trafficBus, bool singleStepMode = true);
+    Task<bool> StopControlledExecutionAsync(int id, ISecsTrafficBus? trafficBus);
     Task<bool> ContinueScriptExecutionAsync(int id);
 
 

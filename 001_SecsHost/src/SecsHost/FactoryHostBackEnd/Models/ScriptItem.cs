@@ -21,7 +21,7 @@ public enum ScriptItemType
 public partial class ScriptItem
 {
     /// <summary>
-    /// Message name resolved from SecsMessageDefinitions for display
+    /// Message name resolved from the message/template for display
     /// </summary>
     [MaxLength(100)]
     public string? MessageName { get; set; }

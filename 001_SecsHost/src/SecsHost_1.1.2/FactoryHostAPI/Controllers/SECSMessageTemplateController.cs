@@ -14,7 +14,7 @@ namespace FactoryHostBackEnd.Controllers
             try
             {
                 var existingTemplates = await context.SECSMessageTemplates
-                    .Where(t => t.StreamNumber == 15)
+                    .Where(t => t.StreamNumber == S15Stream)
                     .Include(t => t.Value)
                     .ToListAsync();
 
@@ -205,7 +205,7 @@ namespace FactoryHostBackEnd.Controllers
             new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 15,
+                StreamNumber = S15Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>()
             };
@@ -215,7 +215,7 @@ namespace FactoryHostBackEnd.Controllers
             new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 15,
+                StreamNumber = S15Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {
@@ -232,7 +232,7 @@ namespace FactoryHostBackEnd.Controllers
             new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 15,
+                StreamNumber = S15Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {
@@ -276,7 +276,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 15,
+                StreamNumber = S15Stream,
                 FunctionNumber = function,
                 Value = bodies
             };

@@ -77,8 +77,7 @@ namespace FactoryHostBackEnd.Controllers
                 mapped.Value = new List<SECSMessageBody>();
                 foreach (var body in secsMessageDto.Value)
                 {
-                    var mappedBody = CustomMapper.MapToSECSMessageBody(body);
-                    mapped.Value.Add(mappedBody);
+                    mapped.Value.Add(CustomMapper.MapToSECSMessageBody(body));
                 }
             }
 
@@ -128,8 +127,7 @@ namespace FactoryHostBackEnd.Controllers
                 mapped.Value = new List<SECSMessageBody>();
                 foreach (var body in secsMessageDto.Value)
                 {
-                    var mappedBody = CustomMapper.MapToSECSMessageBody(body);
-                    mapped.Value.Add(mappedBody);
+                    mapped.Value.Add(CustomMapper.MapToSECSMessageBody(body));
                 }
             }
             await _secsMessageService.UpdateSecsMessageAsync(mapped);

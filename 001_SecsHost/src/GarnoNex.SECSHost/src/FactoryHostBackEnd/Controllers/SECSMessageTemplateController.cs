@@ -17,7 +17,7 @@ namespace FactoryHostBackEnd.Controllers
             {
                 // Delete existing S6 templates first
                 var existingTemplates = await context.SECSMessageTemplates
-                    .Where(t => t.StreamNumber == 6)
+                    .Where(t => t.StreamNumber == S6Stream)
                     .Include(t => t.Value)
                     .ToListAsync();
 
@@ -77,7 +77,7 @@ namespace FactoryHostBackEnd.Controllers
                     // === S6F8: Formatted Variable Data Send ===
                     new SECSMessageTemplate
                     {
-                        Name = "S6F8", StreamNumber = 6, FunctionNumber = 8,
+                        Name = "S6F8", StreamNumber = S6Stream, FunctionNumber = 8,
                         Value = new List<SECSMessageTemplateBody>
                         {
                             new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.L, Label = "Data Transfer Data (same structure as S6F3: DATAID CEID + report data lists)" }
@@ -118,7 +118,7 @@ namespace FactoryHostBackEnd.Controllers
                     // === S6F16: Event Report Data (response to S6F15) ===
                     new SECSMessageTemplate
                     {
-                        Name = "S6F16", StreamNumber = 6, FunctionNumber = 16,
+                        Name = "S6F16", StreamNumber = S6Stream, FunctionNumber = 16,
                         Value = new List<SECSMessageTemplateBody>
                         {
                             new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.L, Label = "Event Report Data (same structure as S6F11: DATAID CEID + report list)" }
@@ -131,7 +131,7 @@ namespace FactoryHostBackEnd.Controllers
                     // === S6F18: Annotated Event Report Data ===
                     new SECSMessageTemplate
                     {
-                        Name = "S6F18", StreamNumber = 6, FunctionNumber = 18,
+                        Name = "S6F18", StreamNumber = S6Stream, FunctionNumber = 18,
                         Value = new List<SECSMessageTemplateBody>
                         {
                             new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.L, Label = "Annotated Event Report Data (same structure as S6F13)" }
@@ -144,7 +144,7 @@ namespace FactoryHostBackEnd.Controllers
                     // === S6F20: Individual Report Data ===
                     new SECSMessageTemplate
                     {
-                        Name = "S6F20", StreamNumber = 6, FunctionNumber = 20,
+                        Name = "S6F20", StreamNumber = S6Stream, FunctionNumber = 20,
                         Value = new List<SECSMessageTemplateBody>
                         {
                             new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.L, Label = "Variable Data List (L:n of report variable values V)" }
@@ -157,7 +157,7 @@ namespace FactoryHostBackEnd.Controllers
                     // === S6F22: Annotated Individual Report Data ===
                     new SECSMessageTemplate
                     {
-                        Name = "S6F22", StreamNumber = 6, FunctionNumber = 22,
+                        Name = "S6F22", StreamNumber = S6Stream, FunctionNumber = 22,
                         Value = new List<SECSMessageTemplateBody>
                         {
                             new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.L, Label = "Annotated Variable List (L:n, each L:2 VID V)" }
@@ -173,7 +173,7 @@ namespace FactoryHostBackEnd.Controllers
                     // === S6F25: Notification Report ===
                     new SECSMessageTemplate
                     {
-                        Name = "S6F25", StreamNumber = 6, FunctionNumber = 25,
+                        Name = "S6F25", StreamNumber = S6Stream, FunctionNumber = 25,
                         Value = new List<SECSMessageTemplateBody>
                         {
                             new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.L, Label = "Notification Report (L:7 DATAID OPID LINKID RCPSPEC RMCHGSTAT + attribute lists + RMACK/errors)" }
@@ -238,7 +238,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 6,
+                StreamNumber = S6Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>()
             };
@@ -251,7 +251,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 6,
+                StreamNumber = S6Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {
@@ -295,7 +295,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 6,
+                StreamNumber = S6Stream,
                 FunctionNumber = function,
                 Value = bodyItems
             };
@@ -309,7 +309,7 @@ namespace FactoryHostBackEnd.Controllers
             {
                 // Delete existing S7 templates first
                 var existingTemplates = await context.SECSMessageTemplates
-                    .Where(t => t.StreamNumber == 7)
+                    .Where(t => t.StreamNumber == S7Stream)
                     .Include(t => t.Value)
                     .ToListAsync();
 
@@ -391,7 +391,7 @@ namespace FactoryHostBackEnd.Controllers
                     // === S7F17: Request Delete by PPID List (V.B) ===
                     new SECSMessageTemplate
                     {
-                        Name = "S7F17", StreamNumber = 7, FunctionNumber = 17,
+                        Name = "S7F17", StreamNumber = S7Stream, FunctionNumber = 17,
                         Value = new List<SECSMessageTemplateBody>
                         {
                             new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.L, Label = "PPID List (L:n of Process Program IDs to delete: A)" }
@@ -407,7 +407,7 @@ namespace FactoryHostBackEnd.Controllers
                     // === S7F20: Current PPID List Data (L:2 MMODE PPID list) ===
                     new SECSMessageTemplate
                     {
-                        Name = "S7F20", StreamNumber = 7, FunctionNumber = 20,
+                        Name = "S7F20", StreamNumber = S7Stream, FunctionNumber = 20,
                         Value = new List<SECSMessageTemplateBody>
                         {
                             new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.L, Label = "PPID List (L:n of Process Program IDs in current directory: A)" }
@@ -531,7 +531,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 7,
+                StreamNumber = S7Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>()
             };
@@ -544,7 +544,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 7,
+                StreamNumber = S7Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {
@@ -593,7 +593,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 7,
+                StreamNumber = S7Stream,
                 FunctionNumber = function,
                 Value = bodyItems
             };
@@ -604,7 +604,7 @@ namespace FactoryHostBackEnd.Controllers
             return new SECSMessageTemplate
             {
                 Name = name,
-                StreamNumber = 7,
+                StreamNumber = S7Stream,
                 FunctionNumber = function,
                 Value = new List<SECSMessageTemplateBody>
                 {

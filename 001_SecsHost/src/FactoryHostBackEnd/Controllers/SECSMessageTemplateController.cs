@@ -1,386 +1,443 @@
 using FactoryHostBackEnd.Database;
+using FactoryHostBackEnd.Interfaces;
 using FactoryHostBackEnd.Models;
-using GarnoNex.Secs.Values;
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading.Tasks;
+using static GarnoNex.Secs.Values.SecsValueType;
 
 namespace FactoryHostBackEnd.Controllers
 {
-    /// <summary>
-    /// Seeder for S16 (Process Job Management) and S17 (Data Report, Trace and Event Report Management) templates.
-    /// Additive to the shared SECSMessageTemplates table — templates of other streams are untouched.
-    /// Templates use the position-shifted convention: root list at OrderPosition 0, children at 1+.
-    /// </summary>
     public partial class SECSMessageTemplateController
     {
-        public async Task<object> InitializeS16Templates(TemplateDbShim context)
+        private static SECSMessageTemplate S7FormattedPpTemplate(string name, byte function)
+        {
+            return S7ListWithChildren(name, function, new[]
+            {
+                ("PPID (Process Program ID: A)", A),
+                ("MDLN (Equipment Model Type: A)", A),
+                ("SOFTREV (Software Revision: A)", A),
+                ("Process Command List (L:c, each L:2 CCODE + L:p PPARM)", L),
+            });
+        }
+
+        public async Task<object> InitializeS8Templates(TemplateDbShim context)
         {
             try
             {
-                List<SECSMessageTemplate> existingTemplates = await context.SECSMessageTemplates
-                    .Where(t => t.StreamNumber == S16Stream)
+                var existingTemplates = await context.SECSMessageTemplates
+                    .Where(t => t.StreamNumber == S8Stream)
                     .Include(t => t.Value)
                     .ToListAsync();
+
                 if (existingTemplates.Any())
                 {
-                    foreach (SECSMessageTemplate template in existingTemplates)
+                    foreach (var template in existingTemplates)
+                    {
                         if (template.Value != null && template.Value.Any())
-                            foreach (SECSMessageTemplateBody body in template.Value)
+                        {
+                            foreach (var body in template.Value)
+                            {
                                 await DeleteTemplateBodyRecursive(context, body);
+                            }
+                        }
+                    }
                     context.SECSMessageTemplates.RemoveRange(existingTemplates);
                     await context.SaveChangesAsync();
                 }
 
                 var templates = new List<SECSMessageTemplate>
                 {
-                    // --- S16F0: Abort ---
-                    S16HeaderOnly("S16F0", 0),
-
-                    // --- S16F1 ---
-                    // L:2  DATAID(U4), DATALENGTH(U4)
-                    S16ListWithChildren("S16F1", 1,
-                        ("DATAID (Data identifier: U4)",   SecsValueType.U4),
-                        ("DATALENGTH (Data length in bytes: U4)", SecsValueType.U4)),
-
-                    // --- S16F2 ---
-                    S16SingleField("S16F2", 2, "GRANT (Grant code: B:1, 0=Granted, 1=Busy, 2=NoSpace, 3=DuplicateDATAID)", SecsValueType.B),
-
-                    // --- S16F3: Process Job Create Request ---
-                    S16ComplexList("S16F3", 3, "Process Job Create Request (DATAID MF MID PRRECIPEMETHOD RCPSPEC recipe params PRPROCESSSTART)"),
-
-                    // --- S16F4: Process Job Create Acknowledge ---
-                    S16PrjCreateAck("S16F4", 4),
-
-                    // --- S16F5: Process Job Command Request ---
-                    // L:4  DATAID(U4), PRJOBID(A), PRCMDNAME(A), L:n (CPNAME(A)/CPVAL)
-                    S16ListWithChildren("S16F5", 5,
-                        ("DATAID (Data identifier: U4)", SecsValueType.U4),
-                        ("PRJOBID (Process Job ID: A[1..80])", SecsValueType.A),
-                        ("PRCMDNAME (Process command: A, e.g. START/STOP/PAUSE/RESUME/ABORT/CANCEL)", SecsValueType.A),
-                        ("Command Parameters (L:n CPNAME/CPVAL pairs)", SecsValueType.List)),
-
-                    // --- S16F6: Process Job Command Acknowledge ---
-                    S16PrjCmdAck("S16F6", 6),
-
-                    // --- S16F7: Process Job Alert Notify ---
-                    S16ComplexList("S16F7", 7, "Process Job Alert Notify (TIMESTAMP PRJOBID PRJOBMILESTONE + ACKA + error list)"),
-
-                    // --- S16F8: Process Job Alert Notify Acknowledge ---
-                    S16HeaderOnly("S16F8", 8),
-
-                    // --- S16F9: Process Job Event Notify ---
-                    S16ComplexList("S16F9", 9, "Process Job Event Notify (PREVENTID TIMESTAMP PRJOBID + L:n VID/V pairs)"),
-
-                    // --- S16F10: Process Job Event Notify Acknowledge ---
-                    S16HeaderOnly("S16F10", 10),
-
-                    // --- S16F11: Enhanced Process Job Create Request ---
-                    S16ComplexList("S16F11", 11, "Enhanced Process Job Create (DATAID PRJOBID MF carriers/substrates PRRECIPEMETHOD RCPSPEC recipe params PRPROCESSSTART PRPAUSEEVENT)"),
-
-                    // --- S16F12: Enhanced Process Job Create Acknowledge ---
-                    S16PrjCreateAck("S16F12", 12),
-
-                    // --- S16F13: Process Job Alternate Create Request ---
-                    // L:2  PRJOBID(A), ORIGPRJOBID(A)
-                    S16ListWithChildren("S16F13", 13,
-                        ("PRJOBID (New Process Job ID: A[1..80])",        SecsValueType.A),
-                        ("ORIGPRJOBID (Original Process Job ID: A[1..80])", SecsValueType.A)),
-
-                    // --- S16F14: Process Job Alternate Create Acknowledge ---
-                    S16PrjCreateAck("S16F14", 14),
-
-                    // --- S16F15: Multiple Process Job Create Request ---
-                    S16ComplexList("S16F15", 15, "Multiple Process Job Create (DATAID + L:p job definitions, each L:6 as S16F11)"),
-
-                    // --- S16F16: Multiple Process Job Create Acknowledge ---
-                    S16ComplexList("S16F16", 16, "Multiple Process Job Create Ack (L:m PRJOBID list + ACKA + error list)"),
-
-                    // --- S16F17: Process Job Dequeue Request ---
-                    S16ComplexList("S16F17", 17, "Process Job Dequeue (L:m PRJOBID list)"),
-
-                    // --- S16F18: Process Job Dequeue Acknowledge ---
-                    S16ComplexList("S16F18", 18, "Process Job Dequeue Ack (L:m PRJOBID removed + ACKA + error list)"),
-
-                    // --- S16F19: Process Job List Request ---
-                    S16HeaderOnly("S16F19", 19),
-
-                    // --- S16F20: Process Job List Reply ---
-                    S16ComplexList("S16F20", 20, "Process Job List (L:m PRJOBID/PRSTATE pairs)"),
-
-                    // --- S16F21: Process Job Space Request ---
-                    S16HeaderOnly("S16F21", 21),
-
-                    // --- S16F22: Process Job Space Reply ---
-                    S16SingleField("S16F22", 22, "PRJOBSPACE (Available process job space: U2)", SecsValueType.U2),
-
-                    // --- S16F23: Process Job Recipe Variables Set Request ---
-                    // L:2  PRJOBID(A), L:n (RCPPARNM(A)/RCPPARVAL)
-                    S16ListWithChildren("S16F23", 23,
-                        ("PRJOBID (Process Job ID: A[1..80])", SecsValueType.A),
-                        ("RECVARIABLELIST (L:n RCPPARNM/RCPPARVAL pairs)", SecsValueType.List)),
-
-                    // --- S16F24: Process Job Recipe Variables Set Acknowledge ---
-                    S16AckOnly("S16F24", 24, "ACKA (Set recipe variables acknowledge) + error list"),
-
-                    // --- S16F25: Set Process Start Method Request ---
-                    // L:2  L:m (PRJOBID(A)), PRPROCESSSTART(BOOLEAN)
-                    S16ListWithChildren("S16F25", 25,
-                        ("PRJOBID List (L:m PRJOBID)", SecsValueType.List),
-                        ("PRPROCESSSTART (Process start method: BOOLEAN)", SecsValueType.Boolean)),
-
-                    // --- S16F26: Set Process Start Method Acknowledge ---
-                    S16ComplexList("S16F26", 26, "Set Start Method Ack (L:k PRJOBID updated + ACKA + error list)"),
-
-                    // --- S16F27: Control Job Command Request ---
-                    // L:3  CTLJOBID(A), CTLJOBCMD(U1), L:2 (CPNAME(A)/CPVAL)
-                    S16ListWithChildren("S16F27", 27,
-                        ("CTLJOBID (Control Job ID: A)",      SecsValueType.A),
-                        ("CTLJOBCMD (Control job command: U1)", SecsValueType.U1),
-                        ("Command Parameters (L:2 CPNAME/CPVAL)", SecsValueType.List)),
-
-                    // --- S16F28: Control Job Command Acknowledge ---
-                    // L:2  ACKA(BOOLEAN), L:n (ERRCODE(U4), ERRTEXT(A))
-                    S16ListWithChildren("S16F28", 28,
-                        ("ACKA (Command acknowledge: BOOLEAN)",    SecsValueType.Boolean),
-                        ("Error List (L:n ERRCODE/ERRTEXT pairs)", SecsValueType.List)),
-
-                    // --- S16F29: Material Order Mode Request ---
-                    S16SingleField("S16F29", 29, "PRMTRLORDER (Material order method: U1)", SecsValueType.U1),
-
-                    // --- S16F30: Material Order Mode Acknowledge ---
-                    S16SingleField("S16F30", 30, "ACKA (Set material order acknowledge: BOOLEAN)", SecsValueType.Boolean),
-                    // --- S16F65: Extended Control Request ---
-                    // Uses the position-shifted convention (root at OrderPosition 0, children at 1+).
-                    S16ListWithChildren("S16F65", 65,
-                        ("CONTROL_COMMAND (Vendor-specific command: A)", SecsValueType.A),
-                        ("CommandParameters (L:m command-specific parameters)", SecsValueType.List)),
-                    // --- S16F66: Extended Control Acknowledge ---
-                    S16ListWithChildren("S16F66", 66,
-                        ("ack_code (BINARY[1]: 0x00=AcceptedExecuted, 0x01=AcceptedPending, 0x02=RejectedInvalidParams, 0x03=RejectedNotReady, 0x04=RejectedUnsupported, 0xFF=VendorError)", SecsValueType.B),
-                        ("ReturnData (Optional return data: L[n])", SecsValueType.List)),
+                    S8HeaderOnly("S8F0", 0),
+                    S8HeaderOnly("S8F1", 1),
+                    S8SingleField("S8F2", 2, "BPD (Boot Program Data: B, variable length binary)", B),
+                    S8HeaderOnly("S8F3", 3),
+                    S8SingleField("S8F4", 4, "EPD (Executive Program Data: B, variable length binary)", B)
                 };
 
-                foreach (SECSMessageTemplate messageTemplate in templates)
-                    if (messageTemplate.Value != null)
-                        foreach (SECSMessageTemplateBody b in messageTemplate.Value)
-                            b.SECSMessageTemplateName = messageTemplate.Name;
+                foreach (var template in templates)
+                {
+                    foreach (var body in template.Value)
+                    {
+                        body.SECSMessageTemplateName = template.Name;
+                    }
+                }
 
                 await context.SECSMessageTemplates.AddRangeAsync(templates);
                 await context.SaveChangesAsync();
-                WireListParentIds(templates);
-                await context.SaveChangesAsync();
 
-                return Ok(new { Message = $"Successfully initialized {templates.Count} S16 templates", Count = templates.Count });
+                return Ok(new { message = "S8 templates initialized successfully", count = templates.Count });
             }
             catch (Exception ex)
             {
-                return StatusCode(500, new { Message = "Error initializing S16 templates", Error = ex.Message, StackTrace = ex.StackTrace });
+                var message = ex.Message + (ex.InnerException is not null ? " | Inner: " + ex.InnerException.Message : "");
+                return BadRequest(new { message = "Error initializing S8 templates", error = message, stackTrace = ex.ToString() });
             }
         }
 
-        #region Private helpers
-
-        private static SECSMessageTemplate S16HeaderOnly(string name, byte function) =>
-            new() { Name = name, StreamNumber = S16Stream, FunctionNumber = function, Value = [] };
-
-        private static SECSMessageTemplate S16SingleField(string name, byte function, string label, SecsValueType dataType) =>
-            new()
-            {
-                Name = name, StreamNumber = S16Stream, FunctionNumber = function,
-                Value = [ new SECSMessageTemplateBody { OrderPosition = 0, DataType = dataType, Label = label } ]
-            };
-
-        private static SECSMessageTemplate S16ComplexList(string name, byte function, string label) =>
-            new()
-            {
-                Name = name, StreamNumber = S16Stream, FunctionNumber = function,
-                Value = [ new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.List, Label = label } ]
-            };
-
-        /// <summary>S16F4, S16F12, S16F14: L:3 [ PRJOBID(A), ACKA(BOOLEAN), L:n ERRCODE/ERRTEXT ]</summary>
-        private static SECSMessageTemplate S16PrjCreateAck(string name, byte function)
-            => S16ListWithChildren(name, function,
-                ("PRJOBID (Process Job ID echo: A[1..80])", SecsValueType.A),
-                ("ACKA (Creation acknowledge: BOOLEAN)",    SecsValueType.Boolean),
-                ("Error List (L:n ERRCODE/ERRTEXT pairs)",  SecsValueType.List));
-
-        /// <summary>S16F6: L:3 [ PRJOBID(A), ACKA(BOOLEAN), L:n ERRCODE/ERRTEXT ]</summary>
-        private static SECSMessageTemplate S16PrjCmdAck(string name, byte function)
-            => S16ListWithChildren(name, function,
-                ("PRJOBID (Process Job ID echo: A[1..80])", SecsValueType.A),
-                ("ACKA (Command acknowledge: BOOLEAN)",     SecsValueType.Boolean),
-                ("Error List (L:n ERRCODE/ERRTEXT pairs)",  SecsValueType.List));
-
-        /// <summary>S16F24: L:2 [ ACKA(BOOLEAN), L:n (ERRCODE/ERRTEXT) ]</summary>
-        private static SECSMessageTemplate S16AckOnly(string name, byte function, string label)
-            => S16ListWithChildren(name, function,
-                ("ACKA (Acknowledge: BOOLEAN)",          SecsValueType.Boolean),
-                ("Error List (L:n ERRCODE/ERRTEXT pairs)", SecsValueType.List));
-
-        /// <summary>
-        /// Builds a structured template where position 0 is an L:n root list and
-        /// positions 1..n are named children typed primitives or nested Lists.
-        /// </summary>
-        private static SECSMessageTemplate S16ListWithChildren(
-            string name, byte function, params (string label, SecsValueType dataType)[] children)
+        private static SECSMessageTemplate S8HeaderOnly(string name, byte function)
         {
-            List<SECSMessageTemplateBody> body = [
-                new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.List, Label = $"{name}_RootList" }
-            ];
-            for (int i = 0; i < children.Length; i++)
-                body.Add(new SECSMessageTemplateBody { OrderPosition = i + 1, DataType = children[i].dataType, Label = children[i].label });
-            return new SECSMessageTemplate { Name = name, StreamNumber = S16Stream, FunctionNumber = function, Value = body };
+            return new SECSMessageTemplate
+            {
+                Name = name,
+                StreamNumber = S8Stream,
+                FunctionNumber = function,
+                Value = new List<SECSMessageTemplateBody>()
+            };
         }
 
-        #endregion
+        private static SECSMessageTemplate S8SingleField(string name, byte function, string label, GarnoNex.Secs.Values.SecsValueType dataType)
+        {
+            return new SECSMessageTemplate
+            {
+                Name = name,
+                StreamNumber = S8Stream,
+                FunctionNumber = function,
+                Value = new List<SECSMessageTemplateBody>
+                {
+                    new() { OrderPosition = 0, DataType = dataType, Label = label }
+                }
+            };
+        }
 
-        public async Task<object> InitializeS17Templates(TemplateDbShim context)
+        public SECSMessageTemplateController(ISECSMessageTemplateService secsMessageTemplateService)
+        {
+            _secsMessageTemplateService = secsMessageTemplateService;
+        }
+
+        private static object Ok(object? value = null) => value ?? new { success = true };
+        private static object StatusCode(int statusCode, object value) => value;
+        private static object BadRequest(object value) => value;
+        private static object NotFound(object value) => value;
+
+        public async Task<List<string>> Get() => await _secsMessageTemplateService.GetSecsMessageTemplateNamesAsync();
+
+        public async Task<SECSMessageTemplate> Get(string name) => await _secsMessageTemplateService.GetSecsMessageByNameAsync(name);
+
+        public async Task<object> InitializeS5Templates(TemplateDbShim context)
         {
             try
             {
-                List<SECSMessageTemplate> existingTemplates = await context.SECSMessageTemplates
-                    .Where(t => t.StreamNumber == S17Stream)
+                var templateNamesToDelete = new[] { "S5F1", "S5F2", "S5F3", "S5F3-EnableAll", "S5F4", "S5F5", "S5F6", "S5F7", "S5F8", "S5F9", "S5F10", "S5F11" };
+
+                var existingTemplates = await context.SECSMessageTemplates
+                    .Where(t => templateNamesToDelete.Contains(t.Name))
                     .Include(t => t.Value)
                     .ToListAsync();
+
                 if (existingTemplates.Any())
                 {
-                    foreach (SECSMessageTemplate template in existingTemplates)
+                    foreach (var template in existingTemplates)
+                    {
                         if (template.Value != null && template.Value.Any())
-                            foreach (SECSMessageTemplateBody b in template.Value)
-                                await DeleteTemplateBodyRecursive(context, b);
+                        {
+                            foreach (var body in template.Value)
+                            {
+                                await DeleteTemplateBodyRecursive(context, body);
+                            }
+                        }
+                    }
                     context.SECSMessageTemplates.RemoveRange(existingTemplates);
                     await context.SaveChangesAsync();
                 }
 
-                var templates = new List<SECSMessageTemplate>
+                var templates = new List<SECSMessageTemplate>();
+
+                // S5F1: Alarm Report Send
+                var s5f1Root = new SECSMessageTemplateBody { OrderPosition = 0, DataType = L, Label = "ALCD_ALID_ALTX_List" };
+                templates.Add(new SECSMessageTemplate
                 {
-                    // --- S17F0: Abort ---
-                    S17HeaderOnly("S17F0", 0),
+                    Name = "S5F1",
+                    StreamNumber = 5,
+                    FunctionNumber = 1,
+                    Value = new List<SECSMessageTemplateBody>
+                    {
+                        s5f1Root,
+                        new SECSMessageTemplateBody { OrderPosition = 1, DataType = B, Label = "ALCD (Alarm Code: B:1, 0x80=Set, 0x00=Cleared)", ParentId = null },
+                        new SECSMessageTemplateBody { OrderPosition = 2, DataType = U4, Label = "ALID (Alarm ID)", ParentId = null },
+                        new SECSMessageTemplateBody { OrderPosition = 3, DataType = A, Label = "ALTX (Alarm Text: A:120, empty string if not provided)", ParentId = null }
+                    }
+                });
 
-                    // --- S17F1: Data Report Create Request ---
-                    // L:4  DATAID(U4), RPTID(U4), DATASRC(A), L:n VID(U4)
-                    S17ListWithChildren("S17F1", 1,
-                        ("DATAID (Data identifier: U4)",               SecsValueType.U4),
-                        ("RPTID (Report ID: U4)",                      SecsValueType.U4),
-                        ("DATASRC (Data source: A)",                   SecsValueType.A),
-                        ("VID List (L:n variable IDs: U4)",            SecsValueType.List)),
+                // S5F2: Alarm Report Acknowledge
+                templates.Add(new SECSMessageTemplate
+                {
+                    Name = "S5F2",
+                    StreamNumber = 5,
+                    FunctionNumber = 2,
+                    Value = new List<SECSMessageTemplateBody>
+                    {
+                        new() { OrderPosition = 0, DataType = B, Label = "ACKC5 (B:1 format, 0=Accepted, 1=Error)" }
+                    }
+                });
 
-                    // --- S17F2: Data Report Create Acknowledge ---
-                    // L:2  RPTID(U4), ERRCODE(U4)
-                    S17ListWithChildren("S17F2", 2,
-                        ("RPTID (Report ID: U4)",      SecsValueType.U4),
-                        ("ERRCODE (Error code: U4)",   SecsValueType.U4)),
+                // S5F3: Enable/Disable Alarm with ALIDVECTOR
+                var s5f3Root = new SECSMessageTemplateBody { OrderPosition = 0, DataType = L, Label = "ALED_ALIDVECTOR_List" };
+                var s5f3Aliivector = new SECSMessageTemplateBody { OrderPosition = 2, DataType = L, Label = "ALIDVECTOR (List of Alarm IDs - ALIDs added when creating message, L:0 for all)", ParentId = null };
+                templates.Add(new SECSMessageTemplate
+                {
+                    Name = "S5F3",
+                    StreamNumber = 5,
+                    FunctionNumber = 3,
+                    Value = new List<SECSMessageTemplateBody>
+                    {
+                        s5f3Root,
+                        new SECSMessageTemplateBody { OrderPosition = 1, DataType = B, Label = "ALED (B:1, 0x80=Enable, 0x00=Disable)", ParentId = null },
+                        s5f3Aliivector
+                    }
+                });
 
-                    // --- S17F3: Data Report Delete Request ---
-                    S17ComplexList("S17F3", 3, "Data Report Delete Request (L:n RPTID list)"),
+                // S5F3-EnableAll: Enable/Disable All Alarms
+                var s5f3EnableAllRoot = new SECSMessageTemplateBody { OrderPosition = 0, DataType = L, Label = "ALED_ALIDVECTOR_List" };
+                templates.Add(new SECSMessageTemplate
+                {
+                    Name = "S5F3-EnableAll",
+                    StreamNumber = 5,
+                    FunctionNumber = 3,
+                    Value = new List<SECSMessageTemplateBody>
+                    {
+                        s5f3EnableAllRoot,
+                        new SECSMessageTemplateBody { OrderPosition = 1, DataType = B, Label = "ALED (B:1, 0x80=Enable all)", ParentId = null },
+                        new SECSMessageTemplateBody { OrderPosition = 2, DataType = L, Label = "ALIDVECTOR (L:0 = empty list for all alarms)", ParentId = null }
+                    }
+                });
 
-                    // --- S17F4: Data Report Delete Acknowledge ---
-                    S17AckWithErrors("S17F4", 4),
+                // S5F4: Enable/Disable Alarm Acknowledge
+                templates.Add(new SECSMessageTemplate
+                {
+                    Name = "S5F4",
+                    StreamNumber = 5,
+                    FunctionNumber = 4,
+                    Value = new List<SECSMessageTemplateBody>
+                    {
+                        new() { OrderPosition = 0, DataType = B, Label = "ACKC5 (B:1 format, 0=Accepted, 1=Error/Rejected)" }
+                    }
+                });
 
-                    // --- S17F5: Trace Create Request ---
-                    S17ComplexList("S17F5", 5, "Trace Create Request (DATAID TRID CEED RPTID list TRSPER TOTSMP REPGSZ EVNTSRC/CEID pairs TRAUTOD RPTOC)"),
+                // S5F5: List Alarms Request
+                templates.Add(new SECSMessageTemplate
+                {
+                    Name = "S5F5",
+                    StreamNumber = 5,
+                    FunctionNumber = 5,
+                    Value = new List<SECSMessageTemplateBody>
+                    {
+                        new() { OrderPosition = 0, DataType = L, Label = "ALIDVECTOR (U4 list, empty for all alarms)" }
+                    }
+                });
 
-                    // --- S17F6: Trace Create Acknowledge ---
-                    // L:2  TRID(U4), ERRCODE(U4)
-                    S17ListWithChildren("S17F6", 6,
-                        ("TRID (Trace Request ID: U4)", SecsValueType.U4),
-                        ("ERRCODE (Error code: U4)",   SecsValueType.U4)),
+                // S5F6: List Alarm Data
+                var s5f6Root = new SECSMessageTemplateBody { OrderPosition = 0, DataType = L, Label = "Alarm_List" };
+                templates.Add(new SECSMessageTemplate
+                {
+                    Name = "S5F6",
+                    StreamNumber = 5,
+                    FunctionNumber = 6,
+                    Value = new List<SECSMessageTemplateBody>
+                    {
+                        s5f6Root
+                    }
+                });
 
-                    // --- S17F7: Trace Delete Request ---
-                    S17ComplexList("S17F7", 7, "Trace Delete Request (L:n TRID list)"),
+                // S5F7: List Enabled Alarm Request
+                templates.Add(new SECSMessageTemplate
+                {
+                    Name = "S5F7",
+                    StreamNumber = 5,
+                    FunctionNumber = 7,
+                    Value = new List<SECSMessageTemplateBody>()
+                });
 
-                    // --- S17F8: Trace Delete Acknowledge ---
-                    S17AckWithErrors("S17F8", 8),
+                // S5F8: List Enabled Alarm Data
+                templates.Add(new SECSMessageTemplate
+                {
+                    Name = "S5F8",
+                    StreamNumber = 5,
+                    FunctionNumber = 8,
+                    Value = new List<SECSMessageTemplateBody>
+                    {
+                        new() { OrderPosition = 0, DataType = L, Label = "ALIDVECTOR (List of enabled Alarm IDs - ALIDs added when creating message)" }
+                    }
+                });
 
-                    // --- S17F9: Link Event Report Create Request ---
-                    // L:4  DATAID(U4), EVNTSRC(A), CEID(U4), L:n RPTID(U4)
-                    S17ListWithChildren("S17F9", 9,
-                        ("DATAID (Data identifier: U4)",              SecsValueType.U4),
-                        ("EVNTSRC (Event source: A)",                 SecsValueType.A),
-                        ("CEID (Collection Event ID: U4)",            SecsValueType.U4),
-                        ("RPTID List (L:n report IDs: U4)",           SecsValueType.List)),
+                // S5F9: Unrecognized Device ID
+                templates.Add(new SECSMessageTemplate
+                {
+                    Name = "S5F9",
+                    StreamNumber = 5,
+                    FunctionNumber = 9,
+                    Value = new List<SECSMessageTemplateBody>
+                    {
+                        new() { OrderPosition = 0, DataType = L, Label = "Exception Data List" }
+                    }
+                });
 
-                    // --- S17F10: Link Event Report Create Acknowledge ---
-                    S17ListWithChildren("S17F10", 10,
-                        ("EVNTSRC (Event source: A)",                 SecsValueType.A),
-                        ("CEID (Collection Event ID: U4)",            SecsValueType.U4),
-                        ("ERRCODE (Error code: U4)",                  SecsValueType.U4)),
+                // S5F10: Alarm Filter Reset
+                templates.Add(new SECSMessageTemplate
+                {
+                    Name = "S5F10",
+                    StreamNumber = 5,
+                    FunctionNumber = 10,
+                    Value = new List<SECSMessageTemplateBody>()
+                });
 
-                    // --- S17F11: Link Event Report Delete Request ---
-                    // L:3  EVNTSRC(A), CEID(U4), RPTID(U4)
-                    S17ListWithChildren("S17F11", 11,
-                        ("EVNTSRC (Event source: A)",                 SecsValueType.A),
-                        ("CEID (Collection Event ID: U4)",            SecsValueType.U4),
-                        ("RPTID (Report ID: U4)",                     SecsValueType.U4)),
+                // S5F11: Alarm Filter Reset Acknowledge
+                templates.Add(new SECSMessageTemplate
+                {
+                    Name = "S5F11",
+                    StreamNumber = 5,
+                    FunctionNumber = 11,
+                    Value = new List<SECSMessageTemplateBody>
+                    {
+                        new() { OrderPosition = 0, DataType = B, Label = "ACKC5 (B:1, 0=Accepted, 1=Error)" }
+                    }
+                });
 
-                    // --- S17F12: Link Event Report Delete Acknowledge ---
-                    S17ListWithChildren("S17F12", 12,
-                        ("EVNTSRC (Event source: A)",                 SecsValueType.A),
-                        ("CEID (Collection Event ID: U4)",            SecsValueType.U4),
-                        ("RPTID (Report ID: U4)",                     SecsValueType.U4),
-                        ("ERRCODE (Error code: U4)",                  SecsValueType.U4)),
-
-                    // --- S17F13: Trace Reset Request ---
-                    S17ComplexList("S17F13", 13, "Trace Reset Request (L:n TRID list)"),
-
-                    // --- S17F14: Trace Reset Acknowledge ---
-                    S17AckWithErrors("S17F14", 14),
-                };
-
-                foreach (SECSMessageTemplate messageTemplate in templates)
-                    if (messageTemplate.Value != null)
-                        foreach (SECSMessageTemplateBody b in messageTemplate.Value)
-                            b.SECSMessageTemplateName = messageTemplate.Name;
+                foreach (var template in templates)
+                {
+                    foreach (var body in template.Value)
+                    {
+                        body.SECSMessageTemplateName = template.Name;
+                    }
+                }
 
                 await context.SECSMessageTemplates.AddRangeAsync(templates);
                 await context.SaveChangesAsync();
-                WireListParentIds(templates);
+
+                foreach (var template in templates)
+                {
+                    var list = template.Value.FirstOrDefault(b => b.OrderPosition == 0 && b.DataType == L);
+                    if (list != null)
+                    {
+                        // Handle S5F3 specifically with nested ALIDVECTOR
+                        if (template.Name == "S5F3")
+                        {
+                            var aledBody = template.Value.FirstOrDefault(b => b.OrderPosition == 1);
+                            var aliivectorBody = template.Value.FirstOrDefault(b => b.OrderPosition == 2 && b.DataType == L);
+                            
+                            if (aledBody != null)
+                            {
+                                aledBody.ParentId = list.Id;
+                            }
+                            if (aliivectorBody != null)
+                            {
+                                aliivectorBody.ParentId = list.Id;
+                            }
+                        }
+                        // Handle S5F1 and other templates with flat structure
+                        else
+                        {
+                            if (template.Name == "S5F1")
+                            {
+                                foreach (var body in template.Value.Where(b => b.OrderPosition > 0))
+                                {
+                                    body.ParentId = list.Id;
+                                }
+                            }
+                            else
+                            {
+                                foreach (var body in template.Value.Where(b => b.OrderPosition > 0))
+                                {
+                                    body.ParentId = list.Id;
+                                }
+                            }
+                        }
+                    }
+                }
+
                 await context.SaveChangesAsync();
 
-                return Ok(new { Message = "S17 templates initialized successfully", Count = templates.Count });
+                return Ok(new { message = "S5 templates initialized successfully", count = templates.Count });
             }
             catch (Exception ex)
             {
-                var message = ex.Message;
-                if (ex.InnerException != null) message += " | Inner: " + ex.InnerException.Message;
-                return BadRequest(new { Message = "Error initializing S17 templates", Error = message, StackTrace = ex.ToString() });
+                var message = ex.Message + (ex.InnerException is not null ? " | Inner: " + ex.InnerException.Message : "");
+                return BadRequest(new { message = "Error initializing S5 templates", error = message, stackTrace = ex.ToString() });
             }
         }
 
-        #region Private helpers
-
-        private static SECSMessageTemplate S17HeaderOnly(string name, byte function) =>
-            new() { Name = name, StreamNumber = S17Stream, FunctionNumber = function, Value = [] };
-
-        private static SECSMessageTemplate S17ComplexList(string name, byte function, string label) =>
-            new()
-            {
-                Name = name, StreamNumber = S17Stream, FunctionNumber = function,
-                Value = [ new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.List, Label = label } ]
-            };
-
-        private static SECSMessageTemplate S17AckWithErrors(string name, byte function)
-            => S17ListWithChildren(name, function,
-                ("ACKA (Acknowledge: BOOLEAN)",               SecsValueType.Boolean),
-                ("Error List (L:m TRID/RPTID + ERRCODE + ERRTEXT)", SecsValueType.List));
-
-        /// <summary>
-        /// Builds a structured template where position 0 is an L:n root list and
-        /// positions 1..n are named children typed primitives or nested Lists.
-        /// </summary>
-        private static SECSMessageTemplate S17ListWithChildren(
-            string name, byte function, params (string label, SecsValueType dataType)[] children)
+        public async Task<object> InitializeS10Templates(TemplateDbShim context)
         {
-            List<SECSMessageTemplateBody> body = [
-                new SECSMessageTemplateBody { OrderPosition = 0, DataType = SecsValueType.List, Label = $"{name}_RootList" }
-            ];
-            for (int i = 0; i < children.Length; i++)
-                body.Add(new SECSMessageTemplateBody { OrderPosition = i + 1, DataType = children[i].dataType, Label = children[i].label });
-            return new SECSMessageTemplate { Name = name, StreamNumber = S17Stream, FunctionNumber = function, Value = body };
-        }
+            try
+            {
+                var existingTemplates = await context.SECSMessageTemplates
+                    .Where(t => t.StreamNumber == 10 && (t.FunctionNumber == 3 || t.FunctionNumber == 4))
+                    .Include(t => t.Value)
+                    .ToListAsync();
 
-        #endregion
+                if (existingTemplates.Any())
+                {
+                    foreach (var template in existingTemplates)
+                    {
+                        if (template.Value != null && template.Value.Any())
+                        {
+                            foreach (var body in template.Value)
+                            {
+                                await DeleteTemplateBodyRecursive(context, body);
+                            }
+                        }
+                    }
+                    context.SECSMessageTemplates.RemoveRange(existingTemplates);
+                    await context.SaveChangesAsync();
+                }
+
+                var templates = new List<SECSMessageTemplate>();
+
+                // S10F3: Terminal Display Single
+                var s10f3TidTextList = new SECSMessageTemplateBody { OrderPosition = 0, DataType = L, Label = "TID_TEXT_List" };
+                templates.Add(new SECSMessageTemplate
+                {
+                    Name = "S10F3",
+                    StreamNumber = 10,
+                    FunctionNumber = 3,
+                    Value = new List<SECSMessageTemplateBody>
+                    {
+                        s10f3TidTextList,
+                        new() { OrderPosition = 1, DataType = B, Label = "TID (Terminal ID: B:1, 0-255)", ParentId = null },
+                        new() { OrderPosition = 2, DataType = A, Label = "TEXT (Message text: A, variable length)", ParentId = null }
+                    }
+                });
+
+                // S10F4: Terminal Display Single Acknowledge
+                templates.Add(new SECSMessageTemplate
+                {
+                    Name = "S10F4",
+                    StreamNumber = 10,
+                    FunctionNumber = 4,
+                    Value = new List<SECSMessageTemplateBody>
+                    {
+                        new() { OrderPosition = 0, DataType = B, Label = "ACKC10 (B:1 format, 0=Accepted, 1=Not displayed, 2=Terminal N/A)" }
+                    }
+                });
+
+                foreach (var template in templates)
+                {
+                    foreach (var body in template.Value)
+                    {
+                        body.SECSMessageTemplateName = template.Name;
+                    }
+                }
+
+                await context.SECSMessageTemplates.AddRangeAsync(templates);
+                await context.SaveChangesAsync();
+
+                foreach (var template in templates)
+                {
+                    var list = template.Value.FirstOrDefault(b => b.OrderPosition == 0 && b.DataType == L);
+                    if (list != null)
+                    {
+                        foreach (var body in template.Value.Where(b => b.OrderPosition > 0))
+                        {
+                            body.ParentId = list.Id;
+                        }
+                    }
+                }
+
+                await context.SaveChangesAsync();
+
+                return Ok(new { message = "S10 templates initialized successfully", count = templates.Count });
+            }
+            catch (Exception ex)
+            {
+                return BadRequest(new { message = "Error initializing S10 templates", error = ex.Message });
+            }
+        }
     }
 }

@@ -31,6 +31,14 @@ public class BackEndJobsTests
         Assert.Equal(count, (await templates.Get()).Count);
         var s2f31 = await templates.Get("S2F31");
         Assert.Equal((2, 31), (s2f31.StreamNumber, s2f31.FunctionNumber));
+
+        // A list template's items hang under its root, each at its own position.
+        foreach (var name in await templates.Get())
+        {
+            var bodies = (await templates.Get(name)).Value;
+            Assert.True(bodies.DistinctBy(b => b.OrderPosition).Count() == bodies.Count
+                && (bodies.Count(b => b.ParentId == null) <= 1 || bodies.All(b => b.DataType != SecsValueType.List)), name);
+        }
     }
 
     [Fact]

@@ -63,7 +63,7 @@ namespace FactoryHostBackEnd.Controllers
 				};
 				var s2f13ECID = new SECSMessageTemplateBody
 				{
-					OrderPosition = 0,
+					OrderPosition = 1,
 					DataType = SecsValueType.U4,
 					Label = "ECID (Equipment Constant ID: U4, 0-4294967295)",
 					ParentId = null
@@ -90,7 +90,7 @@ namespace FactoryHostBackEnd.Controllers
 				};
 				var s2f14ECV = new SECSMessageTemplateBody
 				{
-					OrderPosition = 0,
+					OrderPosition = 1,
 					DataType = SecsValueType.None,
 					Label = "ECV (Equipment Constant Value: variable type)",
 					ParentId = null
@@ -117,7 +117,7 @@ namespace FactoryHostBackEnd.Controllers
 				};
 				var s2f15PairList = new SECSMessageTemplateBody
 				{
-					OrderPosition = 0,
+					OrderPosition = 1,
 					DataType = SecsValueType.List,
 					Label = "ECID_ECV_Pair",
 					ParentId = null
@@ -133,14 +133,14 @@ namespace FactoryHostBackEnd.Controllers
 						s2f15PairList,
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 0,
+							OrderPosition = 2,
 							DataType = SecsValueType.U4,
 							Label = "ECID (Equipment Constant ID: U4, 0-4294967295)",
 							ParentId = null
 						},
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 1,
+							OrderPosition = 3,
 							DataType = SecsValueType.None,
 							Label = "ECV (Equipment Constant Value: variable type)",
 							ParentId = null
@@ -248,35 +248,35 @@ namespace FactoryHostBackEnd.Controllers
 						s2f23TraceParams,
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 0,
+							OrderPosition = 1,
 							DataType = SecsValueType.U4,
 							Label = "TRID (Trace ID: U4)",
 							ParentId = null
 						},
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 1,
+							OrderPosition = 2,
 							DataType = SecsValueType.AsciiString,
 							Label = "DSPER (Data sample period: A, typically HHMMSS)",
 							ParentId = null
 						},
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 2,
+							OrderPosition = 3,
 							DataType = SecsValueType.U4,
 							Label = "TOTSMP (Total samples: U4)",
 							ParentId = null
 						},
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 3,
+							OrderPosition = 4,
 							DataType = SecsValueType.U4,
 							Label = "REPGSZ (Report group size: U4)",
 							ParentId = null
 						},
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 4,
+							OrderPosition = 5,
 							DataType = SecsValueType.U4,
 							Label = "SVID (Status Variable ID: U4; comma-separated list supported)",
 							ParentId = null
@@ -394,21 +394,21 @@ namespace FactoryHostBackEnd.Controllers
 						s2f33List,
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 0,
+							OrderPosition = 1,
 							DataType = SecsValueType.U4,
 							Label = "DATAID (Data ID: U4)",
 							ParentId = null
 						},
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 1,
+							OrderPosition = 2,
 							DataType = SecsValueType.U4,
 							Label = "RPTID (Report Number: U4)",
 							ParentId = null
 						},
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 2,
+							OrderPosition = 3,
 							DataType = SecsValueType.U4,
 							Label = "VID (Variable ID: U4; comma-separated list supported)",
 							ParentId = null
@@ -452,21 +452,21 @@ namespace FactoryHostBackEnd.Controllers
 						s2f35List,
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 0,
+							OrderPosition = 1,
 							DataType = SecsValueType.U4,
 							Label = "DATAID (Data ID: U4)",
 							ParentId = null
 						},
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 1,
+							OrderPosition = 2,
 							DataType = SecsValueType.U4,
 							Label = "CEID (Collection Event ID: U4)",
 							ParentId = null
 						},
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 2,
+							OrderPosition = 3,
 							DataType = SecsValueType.U4,
 							Label = "RPTID (Report Number: U4; comma-separated list supported)",
 							ParentId = null
@@ -510,14 +510,14 @@ namespace FactoryHostBackEnd.Controllers
 						s2f37List,
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 0,
+							OrderPosition = 1,
 							DataType = SecsValueType.Bool,
 							Label = "CEED (TRUE=enable, FALSE=disable)",
 							ParentId = null
 						},
 						new SECSMessageTemplateBody
 						{
-							OrderPosition = 1,
+							OrderPosition = 2,
 							DataType = SecsValueType.U4,
 							Label = "CEID (Collection Event ID: U4; empty = all events)",
 							ParentId = null
@@ -582,6 +582,10 @@ namespace FactoryHostBackEnd.Controllers
 				});
 
 				await context.SECSMessageTemplates.AddRangeAsync(templates);
+				await context.SaveChangesAsync();
+
+				// Wire L-item ParentId to the position 0 list root
+				WireListParentIds(templates);
 				await context.SaveChangesAsync();
 
 				return Ok(new { message = $"Successfully initialized {templates.Count} S2 templates", count = templates.Count });

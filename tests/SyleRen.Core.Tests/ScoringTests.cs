@@ -34,6 +34,8 @@ public class ScoringTests
         }
         Assert.All(scorers, s => Assert.Equal(0, s.ScoreChunk("  ")));
         Assert.Equal("Safety Alarms", AlarmChunkScorer.DetectAlarmCategory("EMO pressed: emergency stop, safety door open"));
+        // The one-letter SECS-II types count only in SML form, not as the article "A".
+        Assert.Equal((0, 3), (SecsGemChunkScorer.ScoreChunk("A cat sat on the mat."), SecsGemChunkScorer.ScoreChunk("<A \"LOT1\">")));
     }
 
     [Fact]

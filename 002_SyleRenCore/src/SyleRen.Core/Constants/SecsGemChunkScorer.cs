@@ -24,9 +24,9 @@ public static class SecsGemChunkScorer
         @"\b(EQUIPMENT_OFFLINE|ATTEMPT_ONLINE|HOST_OFFLINE|ONLINE_LOCAL|ONLINE_REMOTE|IDLE|PROCESSING|PAUSED)\b",
         RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
-    // SECS-II data types
+    // SECS-II data types (the one-letter A, B and L only in SML form, <A ...> or A[n], not as words)
     private static readonly Regex SecsDataTypePattern = new(
-        @"\b(A|B|BO|U[124]|I[124]|F[48]|L)\s*(\[\d*\])?\b",
+        @"<(A|B|L)\b|\b(A|B|L)\s*\[\d*\]|\b(BO|U[124]|I[124]|F[48])\s*(\[\d*\])?\b",
         RegexOptions.Compiled);
 
     // High confidence - distinctive SECS/GEM terms

@@ -12,6 +12,7 @@ public sealed class WaferProcessingViewModel : INotifyPropertyChanged, IDisposab
     private readonly SecsBackendService _backend = new();
     private CancellationTokenSource? _runCts;
     private bool _pjReservedAndCreated;
+    private int _pjWaferCount;
     private int _nextSlotIndex = 1;
 
     private string _selectedConnection = string.Empty;
@@ -223,9 +224,9 @@ public sealed class WaferProcessingViewModel : INotifyPropertyChanged, IDisposab
                 return false;
             }
 
-            await EnsurePjReservedAndCreatedAsync(waferCount, ct);
+            await EnsurePjReservedAndCreatedAsync(WaferCount, ct);
 
-            for (var i = 0; i < waferCount; i++)
+            for (var i = 0; i < waferCount && _nextSlotIndex <= _pjWaferCount; i++)
             {
                 ct.ThrowIfCancellationRequested();
                 var slotNo = _nextSlotIndex++;
@@ -379,6 +380,7 @@ public sealed class WaferProcessingViewModel : INotifyPropertyChanged, IDisposab
         }
 
         _pjReservedAndCreated = true;
+        _pjWaferCount = waferCount;
         _nextSlotIndex = 1;
     }
 
